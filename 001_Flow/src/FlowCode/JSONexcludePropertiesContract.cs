@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace Flow.FlowCode
+{
+    /// <summary>
+    /// Camel-cases property names and drops the excluded ones from the JSON output.
+    /// </summary>
+    public class JSONexcludePropertiesContract : CamelCasePropertyNamesContractResolver
+    {
+        readonly IEnumerable<string> listExclude;
+
+        public JSONexcludePropertiesContract(IEnumerable<string> excludedProperties)
+        {
+            var modifiedExclude = new List<string>();
+            foreach (var s in excludedProperties)
+            {
+                // Names are matched after camel-casing, so "Name" is stored as "name". An empty
+                // string throws here, since Substring(0, 1) needs one character.
+                if (s.Substring(0, 1) != s.Substring(0, 1).ToLower())
+                {
+                    modifiedExclude.Add(s.Substring(0, 1).ToLower() + s.Substring(1));
+                }
+                else
+                {
+                    modifiedExclude.Add(s);
+                }
+            }
+            listExclude = modifiedExclude;
+        }
+
+        protected override IList<JsonProperty> CreateProperties(System.Type type, MemberSerialization memberSerialization)
+        {
+            // Exclusion compares the final JSON names, which the base resolver has already
+            // camel-cased.
+            return base.CreateProperties(type, memberSerialization).ToList().FindAll(p => !listExclude.Contains(p.PropertyName));
+        }
+    }
+}

@@ -1,0 +1,196 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+
+namespace MineRia.Net
+{
+    /// <summary>
+    /// UDP client that keeps its timeouts mirrored onto the socket and sends each datagram to the
+    /// endpoint given to Connect.
+    /// </summary>
+    class BLUdpClient : BLClient
+    {
+        private UDPClientImpl udpClient;
+        private IPEndPoint endpoint;
+        private Object receiveLock = new Object();
+
+        #region initialization and disposal
+
+        public BLUdpClient()
+            : base()
+        {
+            udpClient = new UDPClientImpl();
+            udpClient.SendTimeout = SendTimeout;
+            udpClient.ReceiveTimeout = ReceiveTimeout;
+        }
+        public BLUdpClient(String hostName, int port) : base(hostName, port)
+        {
+            udpClient = new UDPClientImpl(Host, Port);
+            udpClient.SendTimeout = SendTimeout;
+            udpClient.ReceiveTimeout = ReceiveTimeout;
+        }
+        /// <summary>
+        /// Closes and drops the socket; calling it again does nothing.
+        /// </summary>
+        public override void Dispose()
+        {
+            if (udpClient != null)
+            {
+                udpClient.Close();
+                udpClient = null;
+            }
+        }
+        ~BLUdpClient()
+        {
+            Dispose();
+        }
+
+        #endregion
+
+        #region basic properties
+
+        public override int SendTimeout
+        {
+            get { return base.SendTimeout; }
+            set
+            {
+                base.SendTimeout = value;
+                if (udpClient != null)
+                {
+                    udpClient.SendTimeout = value;
+                }
+            }
+        }
+        public override int ReceiveTimeout
+        {
+            get { return base.ReceiveTimeout; }
+            set
+            {
+                base.ReceiveTimeout = value;
+                if (udpClient != null)
+                {
+                    udpClient.ReceiveTimeout = value;
+                }
+            }
+        }
+        public override Boolean IsConnected
+        {
+            get { return ((udpClient != null) && (udpClient.Connected)); }
+        }
+
+        public override void Flush()
+        {
+            // no receive buffer to flush
+        }
+
+        #endregion
+
+        #region connect and disconnect
+
+        /// <summary>
+        /// After this the client is null and Connect always returns false, because Connect only
+        /// runs when the client is still set.
+        /// </summary>
+        public override void Disconnect(Boolean notify = true)
+        {
+            if (udpClient != null)
+            {
+                Flush();
+
+                try
+                {
+                    if (udpClient != null)
+                    {
+                        udpClient.Close();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LastError = ex.Message;
+                }
+
+                udpClient = null;
+            }
+        }
+        public override Boolean Connect(String hostName, int port)
+        {
+            LastError = "";
+
+            // Connect needs an existing client, which it then replaces with one bound to the same
+            // local port as the remote one.
+            if (udpClient != null)
+            {
+                try
+                {
+                    IPAddress ipAddress;
+                    if (!IPAddress.TryParse(hostName, out ipAddress))
+                    {
+                        IPHostEntry host = Dns.GetHostEntry(hostName);
+                        if (host != null)
+                        {
+                            // Uses the first resolved address, which may be IPv6 even if the host
+                            // has IPv4 addresses too.
+                            ipAddress = host.AddressList[0];
+                        }
+                    }
+                    if (ipAddress != null)
+                    {
+                        endpoint = new IPEndPoint(ipAddress, port);
+                    }
+
+                    // The previous client is not closed before it is replaced, and the new one
+                    // does not get the timeouts.
+                    udpClient = new UDPClientImpl(port);
+                    // If resolving gave no address, the endpoint may be null or left from an
+                    // earlier call.
+                    udpClient.Connect(endpoint);
+
+                    if (udpClient.Connected)
+                    {
+                        Host = hostName;
+                        Port = port;
+
+                        return (true);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LastError = "Connect failed - " + ex.Message;
+                    return (false);
+                }
+            }
+
+            return (false);
+        }
+
+        #endregion
+
+        #region write and read
+
+        public override Boolean Send(byte[] data)
+        {
+            try
+            {
+                LastError = "";
+
+                if (IsConnected)
+                {
+                    // A partial send counts as failure; exceptions set LastError instead of being
+                    // thrown.
+                    int bytes = udpClient.Send(data, data.Length, endpoint);
+                    if (bytes == data.Length)
+                    {
+                        return (true);
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                LastError = "Send failed - " + ex.Message;
+            }
+
+            return (false);
+        }
+        #endregion
+    }
+}
