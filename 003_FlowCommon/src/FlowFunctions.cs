@@ -212,7 +212,7 @@ namespace Flow.Common
         /// </summary>
         /// <param name="message"></param>
         /// <returns></returns>
-        public static string CleanErrorTextForUserAlert(string message)
+        public static string CleanErrorTextForUserAlert(this string message)
         {
             return HttpUtility.JavaScriptStringEncode(message);
         }

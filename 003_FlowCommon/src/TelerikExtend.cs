@@ -35,7 +35,7 @@ namespace Flow.Common
                                  recurrenceEditorClientId);
         }
 
-        public static bool IsSaturdayChecked(RadSchedulerRecurrenceEditor recurEditor)
+        public static bool IsSaturdayChecked(this RadSchedulerRecurrenceEditor recurEditor)
         {
             if (recurEditor == null)
             {

@@ -49,7 +49,7 @@ namespace Flow.Data
         {
             //Scrub '\' from the message and replace with a '/'.
             message = message.Replace('\\', '/');
-            AuditHelper.AddEntry(AuditHelper.AuditClass.Database, type, message, 0u);
+            AuditHelper.AddEntry(AuditHelper.AuditClass.General, type, message, 0u);
         }
 
         protected int GetUserId()

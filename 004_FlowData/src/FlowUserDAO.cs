@@ -142,7 +142,7 @@ namespace Flow.Data
                     newUser.UserGroup
                 );
                 user = this.GetUser(assignedId);
-                AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Add, string.Format(
+                AddAuditItem(this.GetUserId(), AuditHelper.AuditType.INS, string.Format(
                     "added the {0} user with Security Group: {1} Name: {2}",
                     this.ApplyBold(user.LoginName),
                     this.ApplyBold(this.GetUserGroupName(user.UserGroup)),
@@ -323,7 +323,7 @@ namespace Flow.Data
             {
                 if (user.LoginName != userById.LoginName)
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "changed the login of the user from {0} to {1}",
                         this.ApplyBold(userById.LoginName),
                         this.ApplyBold(user.LoginName)
@@ -332,7 +332,7 @@ namespace Flow.Data
 
                 if (updatePassword)
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "changed the password of the user {0}",
                         this.ApplyBold(user.LoginName)
                     ));
@@ -340,7 +340,7 @@ namespace Flow.Data
 
                 if (user.FirstName != userById.FirstName)
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "changed the first name of the {0} user from {1} to {2}",
                         this.ApplyBold(user.LoginName),
                         this.ApplyBold(userById.FirstName),
@@ -350,7 +350,7 @@ namespace Flow.Data
 
                 if (user.LastName != userById.LastName)
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "changed the last name of the {0} user from {1} to {2}",
                         this.ApplyBold(user.LoginName),
                         this.ApplyBold(userById.LastName),
@@ -360,7 +360,7 @@ namespace Flow.Data
 
                 if (Convert.ToString(this.GetNullableValue(user.Email, "")) != Convert.ToString(this.GetNullableValue(userById.Email, "")))
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "changed the email address of the {0} user from {1} to {2}",
                         this.ApplyBold(user.LoginName),
                         this.ApplyBold(userById.Email),
@@ -370,7 +370,7 @@ namespace Flow.Data
 
                 if (user.Enabled != userById.Enabled)
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "{0} the {1} user",
                         (user.Enabled ? "enabled" : "disabled"),
                         this.ApplyBold(user.LoginName)
@@ -379,7 +379,7 @@ namespace Flow.Data
 
                 if (user.UserGroup != userById.UserGroup)
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "changed the user group of the {0} user from {1} to {2}",
                         this.ApplyBold(user.LoginName),
                         this.ApplyBold(this.GetUserGroupName(userById.UserGroup)),
@@ -390,7 +390,7 @@ namespace Flow.Data
                 if (user.HubId != userById.HubId)
                 {
                     HubDAO hubDAO = new HubDAO();
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "changed the assigned hub of the {0} user from {1} to {2}",
                         this.ApplyBold(user.LoginName),
                         this.ApplyBold(hubDAO.GetHubName(userById.HubId)),
@@ -400,7 +400,7 @@ namespace Flow.Data
 
                 if (user.LoginType != userById.LoginType)
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "changed the login type of the {0} user from {1} to {2}",
                         this.ApplyBold(user.LoginName),
                         this.ApplyBold(userById.LoginType),
@@ -467,7 +467,7 @@ namespace Flow.Data
                 // on an already deleted user adds no entry.
                 if (user.Deleted && !userById.Deleted)
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Delete, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.DEL, string.Format(
                         "removed user {0}",
                         this.ApplyBold(userById.LoginName)
                     ));
@@ -510,7 +510,7 @@ namespace Flow.Data
 
                 if (!user.Deleted && userById.Deleted)
                 {
-                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Update, string.Format(
+                    AddAuditItem(this.GetUserId(), AuditHelper.AuditType.UPD, string.Format(
                         "restored user {0}",
                         this.ApplyBold(userById.LoginName)
                     ));
@@ -560,7 +560,7 @@ namespace Flow.Data
                     throw new Exception(string.Format("Failed permanently removing the user record for {0} id={1}).", user.LoginName, user.Id), ex);
                 }
 
-                AddAuditItem(this.GetUserId(), AuditHelper.AuditType.Delete, string.Format(
+                AddAuditItem(this.GetUserId(), AuditHelper.AuditType.DEL, string.Format(
                     "permanently removed user {0}",
                     this.ApplyBold(userById.LoginName)
                 ));

@@ -113,7 +113,7 @@ namespace Flow.Data
                 }
 
                 // add audit item
-                AddAuditItem(AuditHelper.AuditType.Update, string.Format("updated the {0} content group name from {1} to {0}", ApplyBold(hubName), ApplyBold(old_hubName)));
+                AddAuditItem(AuditHelper.AuditType.UPD, string.Format("updated the {0} content group name from {1} to {0}", ApplyBold(hubName), ApplyBold(old_hubName)));
             }
 
             return result;
@@ -144,7 +144,7 @@ namespace Flow.Data
             }
 
             // add audit item
-            AddAuditItem(AuditHelper.AuditType.Insert, string.Format("added the {0} content group", ApplyBold(hubName)));
+            AddAuditItem(AuditHelper.AuditType.INS, string.Format("added the {0} content group", ApplyBold(hubName)));
         }
 
         [DataObjectMethod(DataObjectMethodType.Delete, true)]
@@ -196,7 +196,7 @@ namespace Flow.Data
             if (resourceCount == 0 && userCount == 0)
             {
                 // add audit item
-                AddAuditItem(AuditHelper.AuditType.Delete, string.Format("removed the {0} content group", ApplyBold(name)));
+                AddAuditItem(AuditHelper.AuditType.DEL, string.Format("removed the {0} content group", ApplyBold(name)));
             }
             else
             {

@@ -178,7 +178,7 @@ namespace Flow.Data
             }
 
             // add audit item
-            AddAuditItem(AuditHelper.AuditType.Delete, string.Format("removed the {0} utility status", ApplyBold(name)));
+            AddAuditItem(AuditHelper.AuditType.DEL, string.Format("removed the {0} utility status", ApplyBold(name)));
         }
 
         #endregion

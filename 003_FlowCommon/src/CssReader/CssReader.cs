@@ -56,4 +56,50 @@ namespace Flow.Common.CssReader
             set { _path = value; }
         }        
     }
+
+    /// <summary>
+    /// Reads style sheets into rules and answers a property of a selector, the last rule that
+    /// sets it winning as in the browser, or the given default.
+    /// </summary>
+    public class BasicReader
+    {
+        private readonly List<CssRule> _rules = new List<CssRule>();
+
+        public void AddStyleSheet(string name, string path)
+        {
+            CssStyleFile file = new CssStyleFile(name, path);
+            string text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(path), @"/\*.*?\*/", "", System.Text.RegularExpressions.RegexOptions.Singleline);
+            foreach (string block in text.Split('}'))
+            {
+                int open = block.IndexOf('{');
+                if (open < 0) continue;
+                SortedList<string, string> declarations = new SortedList<string, string>();
+                foreach (string declaration in block.Substring(open + 1).Split(';'))
+                {
+                    int colon = declaration.IndexOf(':');
+                    if (colon > 0)
+                    {
+                        declarations[declaration.Substring(0, colon).Trim().ToLowerInvariant()] = declaration.Substring(colon + 1).Trim();
+                    }
+                }
+                foreach (string selector in block.Substring(0, open).Split(','))
+                {
+                    _rules.Add(new CssRule { SourceFile = file, Selector = selector.Trim(), Declarations = declarations });
+                }
+            }
+        }
+
+        public string GetValue(string selector, string property, string defaultValue)
+        {
+            string value;
+            for (int i = _rules.Count - 1; i >= 0; i--)
+            {
+                if (_rules[i].Selector == selector && _rules[i].Declarations.TryGetValue(property.ToLowerInvariant(), out value))
+                {
+                    return value;
+                }
+            }
+            return defaultValue;
+        }
+    }
 }
