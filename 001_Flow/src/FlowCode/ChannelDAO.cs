@@ -284,7 +284,7 @@ namespace Flow.FlowCode
           c.HubName = dao.GetHubName(c.HubId);
         }
 
-        AddAuditItem(GetUserId(), AuditHelper.AuditType.Add,
+        AddAuditItem(GetUserId(), AuditHelper.AuditType.INS,
                       String.Format("added the {0} channel in {4} with IP Address: {1}:{2} Snipe Segment Delay: {3}",
                                       ApplyBold(c.Name), ApplyBold(c.IPAddress), ApplyBold(c.Port), ApplyBold(c.Lower3rdSegmentDelay), ApplyBold(c.HubName)));
       }
@@ -341,9 +341,9 @@ namespace Flow.FlowCode
             {
               cmd.CommandText = sql;
 
-              // A disable or a restore binds only @deleted. Field edits bind the remaining
-              // columns, and @name and @id are already bound from the check.
-              if (isDisabling || isRestoring)
+              // DisableSql binds only @deleted. Field edits bind the remaining columns, and
+              // @name and @id are already bound from the check.
+              if (sql == DisableSql)
               {
                 cmd.Parameters.AddWithValue("deleted", (c.Deleted ? 1 : 0));
               }
@@ -379,25 +379,25 @@ namespace Flow.FlowCode
         // edits, each changed field gets its own audit entry.
         if (isDisabling)
         {
-          AddAuditItem(GetUserId(), AuditHelper.AuditType.Delete, String.Format("disabled the {0} channel", ApplyBold(original.Name)));
+          AddAuditItem(GetUserId(), AuditHelper.AuditType.DEL, String.Format("disabled the {0} channel", ApplyBold(original.Name)));
         }
         else if (isRestoring)
         {
-          AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit, String.Format("restored the {0} channel", ApplyBold(original.Name)));
+          AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD, String.Format("restored the {0} channel", ApplyBold(original.Name)));
         }
         else
         {
           if (c.Name != original.Name)
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit, String.Format("changed the Name of the channel from {0} to {1}", ApplyBold(original.Name), ApplyBold(c.Name)));
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD, String.Format("changed the Name of the channel from {0} to {1}", ApplyBold(original.Name), ApplyBold(c.Name)));
 
           if (c.IPAddress != original.IPAddress)
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit, String.Format("changed the IP Address of the {0} channel from {1} to {2}", ApplyBold(c.Name), ApplyBold(original.IPAddress), ApplyBold(c.IPAddress)));
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD, String.Format("changed the IP Address of the {0} channel from {1} to {2}", ApplyBold(c.Name), ApplyBold(original.IPAddress), ApplyBold(c.IPAddress)));
 
           if (c.Port != original.Port)
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit, String.Format("changed the port of the {0} channel from {1} to {2}", ApplyBold(c.Name), ApplyBold(original.Port), ApplyBold(c.Port)));
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD, String.Format("changed the port of the {0} channel from {1} to {2}", ApplyBold(c.Name), ApplyBold(original.Port), ApplyBold(c.Port)));
 
           if (c.Lower3rdSegmentDelay != original.Lower3rdSegmentDelay)
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit, String.Format("changed the Snipe Segment Delay of the {0} channel from {1} to {2}", ApplyBold(c.Name), ApplyBold(original.Lower3rdSegmentDelay), ApplyBold(c.Lower3rdSegmentDelay)));
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD, String.Format("changed the Snipe Segment Delay of the {0} channel from {1} to {2}", ApplyBold(c.Name), ApplyBold(original.Lower3rdSegmentDelay), ApplyBold(c.Lower3rdSegmentDelay)));
      
           // Hub names are resolved only when the hub actually changed and the name is missing on
           // either side.
@@ -412,13 +412,13 @@ namespace Flow.FlowCode
             {
               original.HubName = dao.GetHubName(original.HubId);
             }
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit, String.Format("changed the Content Group of the {0} channel from {1} to {2}", ApplyBold(c.Name), ApplyBold(original.HubName), ApplyBold(c.HubName)));
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD, String.Format("changed the Content Group of the {0} channel from {1} to {2}", ApplyBold(c.Name), ApplyBold(original.HubName), ApplyBold(c.HubName)));
           }
 
           // If the value actually changed
           if (c.TimeAdjust != original.TimeAdjust)
           {
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit, String.Format("changed the time adjustment of the {0} channel from {1} to {2}",
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD, String.Format("changed the time adjustment of the {0} channel from {1} to {2}",
                          ApplyBold(c.Name), ApplyBold(original.TimeAdjustString ?? "(none)"), ApplyBold(c.TimeAdjustString ?? "(none)")));
           }
         }
@@ -504,7 +504,7 @@ namespace Flow.FlowCode
       }
 
       // The audit is written only after a successful commit.
-      AddAuditItem(GetUserId(), AuditHelper.AuditType.Delete, String.Format("permanently removed the {0} channel", ApplyBold(c.Name)));
+      AddAuditItem(GetUserId(), AuditHelper.AuditType.DEL, String.Format("permanently removed the {0} channel", ApplyBold(c.Name)));
     }
 
     /// <summary>
@@ -668,7 +668,7 @@ namespace Flow.FlowCode
       }
 
       // The name is read again after the update for the audit text. This costs one more query.
-      AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit, String.Format("changed status of the {0} channel to {1}", ApplyBold(GetChannelName(channelId)), ApplyBold((online ? "ONLINE" : "OFFLINE"))));
+      AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD, String.Format("changed status of the {0} channel to {1}", ApplyBold(GetChannelName(channelId)), ApplyBold((online ? "ONLINE" : "OFFLINE"))));
 
       return updated;
     }
@@ -756,12 +756,12 @@ namespace Flow.FlowCode
       {
         if (collided)
         {
-          AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit,
+          AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD,
             String.Format("new scheduling collision found for the {0} channel", ApplyBold(original.Name)));
         }
         else
         {
-          AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit,
+          AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD,
             String.Format("resolved all the current scheduling collisions on the {0} channel", ApplyBold(original.Name)));
         }
       }
@@ -781,7 +781,7 @@ namespace Flow.FlowCode
       get
       {
         // The preference is read again on every access, and nothing is cached.
-        Preferences preferences = new TalmeviaPreferences(false);
+        Common.Preferences preferences = new TalmeviaPreferences(false);
         return preferences.PreferenceKeyInt(SnipeSegmentDelayKey);
       }
     }
@@ -794,10 +794,10 @@ namespace Flow.FlowCode
     {
       // The old value is read before writing, so the audit can show both values.
       var oldDelay = DefaultLower3rdSegmentDelay;
-      Preferences preferences = new TalmeviaPreferences(false);
+      Common.Preferences preferences = new TalmeviaPreferences(false);
       preferences.UpdatePreferenceKey(SnipeSegmentDelayKey, delay);
 
-      AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit,
+      AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD,
         String.Format("change the default snipe segment delay from {0} to {1}", ApplyBold(oldDelay), ApplyBold(delay)));
     }
 

@@ -457,7 +457,7 @@ UNION SELECT
                                 // command and is reused by the INSERT.
                                 cmd.CommandText = sqlCheckUnique = sql;
                                 cmd.Parameters.AddWithValue("desc", s.Description);
-                                SetNullableParameter(cmd, "clientId", s.ClientId, 0);
+                                SetNullableParameter(cmd, "clientId", s.ClientId ?? 0, 0);
                                 cmd.Parameters.AddWithValue("snipeId", s.SnipeId);
                                 cmd.Parameters.AddWithValue("tagTime", s.TagTime);
                                 cmd.Parameters.AddWithValue("start", s.Start);
@@ -505,7 +505,7 @@ UNION SELECT
             }
 
             // The audit entry is written after the commit, so it is only recorded on success.
-            base.AddAuditItem(base.GetUserId(), Flow.Common.AuditHelper.AuditType.Add, string.Format("added the {0} named snipe with description: {1}", base.ApplyBold(s.Name), base.ApplyBold(s.Description)));
+            base.AddAuditItem(base.GetUserId(), Flow.Common.AuditHelper.AuditType.INS, string.Format("added the {0} named snipe with description: {1}", base.ApplyBold(s.Name), base.ApplyBold(s.Description)));
             return s.Id;
         }
 
@@ -632,7 +632,7 @@ UNION SELECT
                             {
                                 cmd.CommandText = sqlCheckUnique = sql;
                                 cmd.Parameters.AddWithValue("desc", s.Description);
-                                SetNullableParameter(cmd, "clientId", s.ClientId, 0);
+                                SetNullableParameter(cmd, "clientId", s.ClientId ?? 0, 0);
                                 cmd.Parameters.AddWithValue("snipeId", s.SnipeId);
                                 cmd.Parameters.AddWithValue("tagTime", s.TagTime);
                                 cmd.Parameters.AddWithValue("start", s.Start);
@@ -686,7 +686,7 @@ UNION SELECT
                 throw new Exception("Duplicate name. Please change and try again.");
             }
 
-            base.AddAuditItem(base.GetUserId(), Flow.Common.AuditHelper.AuditType.Update, string.Format("updated the {0} named snipe", base.ApplyBold(s.Name)));
+            base.AddAuditItem(base.GetUserId(), Flow.Common.AuditHelper.AuditType.UPD, string.Format("updated the {0} named snipe", base.ApplyBold(s.Name)));
             return s.Id;
         }
 

@@ -130,7 +130,7 @@ namespace Flow.FlowCode
                 throw new RecordedException(String.Format("Failed creating the program rating record for {0}.", rating.Code));
             }
             // The audit entry is written only after the insert succeeds.
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.Add,
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.INS,
                   string.Format("added the rating code: {0};", ApplyBold(rating.Code)));
         }
 
@@ -165,7 +165,7 @@ namespace Flow.FlowCode
                 ReportError(ex, HttpUtility.HtmlEncode(sql));
                 throw new RecordedException(String.Format("Failed removing the program rating {0}.", rating.Code));
             }
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.Remove,
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.DEL,
                     string.Format("removed the rating code: {0};", ApplyBold(rating.Code)));
         }
 
@@ -175,7 +175,7 @@ namespace Flow.FlowCode
             bool updated = UpdateRatingDB(rating);
             if (updated)
             {
-                AddAuditItem(GetUserId(), AuditHelper.AuditType.Edit,
+                AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD,
                            String.Format("Updated the {0} program rating", ApplyBold(rating.Code)));
             }
             return updated;

@@ -210,7 +210,7 @@ order by mc.allowed, mc.startTime;", mscon))
             // Arguments: {0} type, {1} title, {2} start, {3} recurrence suffix, {4} channel name.
             // The title is HTML-encoded because the audit text carries markup.
             string strAudit = string.Format("has scheduled the <span style=\"font-weight:bold;\">{4} {0}: {1}</span> for {2}{3}", ScheduleItemIn.ResourceTypeSingular, HttpUtility.HtmlEncode(ScheduleItemIn.Title), ScheduleItemIn.StartTime, RecurrenceAuditAdd(ScheduleItemIn.RecurrenceState), TalmeviaHelper.ReturnChannelName(ScheduleItemIn.Channel.ToString()));
-            AuditHelper.AddEntry(AuditHelper.AuditClass.Scheduling, AuditHelper.AuditType.ADD, strAudit);
+            AuditHelper.AddEntry(AuditHelper.AuditClass.Scheduling, AuditHelper.AuditType.INS, strAudit);
             ResourceDAO.Insert(ScheduleItemIn);
         }
 
@@ -293,7 +293,7 @@ order by mc.allowed, mc.startTime;", mscon))
             }
 
             string strAudit = string.Format("has updated the schedule for <span style=\"font-weight:bold;\">{4} {0}: {1}</span> for {2}{3}", NewScheduleItemIn.ResourceTypeSingular, HttpUtility.HtmlEncode(NewScheduleItemIn.Title), NewScheduleItemIn.StartTime, RecurrenceAuditAdd(NewScheduleItemIn.RecurrenceState), TalmeviaHelper.ReturnChannelName(NewScheduleItemIn.Channel.ToString()));
-            AuditHelper.AddEntry(AuditHelper.AuditClass.Scheduling, AuditHelper.AuditType.CHG, strAudit);
+            AuditHelper.AddEntry(AuditHelper.AuditClass.Scheduling, AuditHelper.AuditType.UPD, strAudit);
             ResourceDAO.Update(NewScheduleItemIn);
         }
 

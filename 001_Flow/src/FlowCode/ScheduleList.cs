@@ -93,13 +93,12 @@ namespace Flow.FlowCode
         private Resource loadScheduleResource(string resourceID)
         {
             Resource rs = new Resource();
-            // Indexes the dictionary by keys 1..Count, so type ids must run from 1 with no gaps,
-            // or the lookup throws KeyNotFoundException. The last match wins.
-            for(int i = 1;i <= ResourceList.Count;i++)
+            // The type ids are the TalmeviaType values, so the entries are searched by key.
+            foreach (Resource r in ResourceList.Values)
             {
-                if (ResourceList[i].Key.ToString() == resourceID)
+                if (r.Key.ToString() == resourceID)
                 {
-                    rs = ResourceList[i];
+                    rs = r;
                 }
             }
             return rs;

@@ -25,7 +25,7 @@ namespace Flow.FlowCode.Preferences
 
             switch (serialDecode.Product)
             {
-                case SerialEnum.Product.Talmevia:
+                case SerialEnum.Product.B:
                     TalmeviaPreferences talmeviaPreferences = new TalmeviaPreferences(false);
                     var bPreferences = talmeviaPreferences.PreferenceList.Where(x => x.External == true);
                     foreach (PreferencesItem pItem in bPreferences)

@@ -289,7 +289,7 @@ namespace Flow.FlowCode.Tag {
 			} else {
 				// group inserted, add an audti item
 				HubDAO hubDao = new HubDAO();
-				base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Added
+				base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.INS
 					, String.Format("added the {0} dynamic field group in content group {1}.", base.ApplyBold(t.Name), base.ApplyBold(hubDao.GetHubName(t.HubId))));
 				return rc;
 			}
@@ -330,7 +330,7 @@ namespace Flow.FlowCode.Tag {
 				throw new Exception(String.Format("An error occured while trying to remove the dynamic field group {0}.", groupName), ex);
 			}
 			// group removed
-			base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Removed
+			base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.DEL
 				, String.Format("removed the {0} dynamic field group", base.ApplyBold(groupName)));
 		}
 
@@ -456,7 +456,7 @@ namespace Flow.FlowCode.Tag {
 				} //end the connection
 			}// end try
 			catch(WarningException ex) {
-				base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Warning, ex.Message);
+				base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.INF, ex.Message);
 				throw;
 			}
 			catch(RecordModifiedException) {
@@ -484,27 +484,27 @@ namespace Flow.FlowCode.Tag {
 				try {
 					if(g.Name != oldTagGroup.Name) {
 						// the name changed
-						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Changed
+						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.UPD
 							, String.Format("changed the name for the {0} dynamic field group from {1} to {2}.", base.ApplyBold(g.Name), base.ApplyBold(oldTagGroup.Name), base.ApplyBold(g.Name)));
 					}
 					if(g.Module != oldTagGroup.Module) {
 						// module changed
-						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Changed
+						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.UPD
 							, String.Format("changed the module for the {0} dynamic field group from {1} to {2}.", base.ApplyBold(g.Name), base.ApplyBold(oldTagGroup.Module), base.ApplyBold(g.Module)));
 					}
 					if(g.Topic != oldTagGroup.Topic) {
 						// topic changed
-						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Changed
+						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.UPD
 							, String.Format("changed the topic for the {0} dynamic field group from {1} to {2}.", base.ApplyBold(g.Name), base.ApplyBold(oldTagGroup.Topic), base.ApplyBold(g.Topic)));
 					}
 					if(g.Code != oldTagGroup.Code) {
 						// code changed
-						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Changed
+						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.UPD
 							, String.Format("changed the code for the {0} dynamic field group from {1} to {2}.", base.ApplyBold(g.Name), base.ApplyBold(oldTagGroup.Code), base.ApplyBold(g.Code)));
 					}
 					if(g.HubId != oldTagGroup.HubId) {
 						HubDAO hubDAO = new HubDAO();
-						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Changed
+						base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.UPD
 							, String.Format("changed the content group of the {0} dynamic field group from {1} to {2}."
 								, base.ApplyBold(g.Name), base.ApplyBold(hubDAO.GetHubName(oldTagGroup.HubId)), base.ApplyBold(hubDAO.GetHubName(g.HubId))));
 					}
@@ -567,7 +567,7 @@ namespace Flow.FlowCode.Tag {
 					throw new RecordedException("The group name is in use. Please change and try again.");
 				} else {
 					// group didn't exist... updated
-					base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Changed
+					base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.UPD
 						, String.Format("updated the {0} dynamic field group name from {1} to {0}", base.ApplyBold(groupName), base.ApplyBold(old_groupName)));
 				}
 			}
@@ -633,7 +633,7 @@ namespace Flow.FlowCode.Tag {
 				throw new RecordedException(string.Format("Failed removing all the items from the group."));
 			}
 			// items deleted, add the audit message
-			base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.Removed
+			base.AddAuditItem(base.GetUserId(), AuditHelper.AuditType.DEL
 				, String.Format("removed all group dynamic fields for the {0} group.", base.ApplyBold(groupName)));
 		}
 		#endregion --------------------

@@ -8,7 +8,6 @@ using System.Web.UI.WebControls;
 using Flow.Data;
 using MySql.Data.MySqlClient;
 using Flow.Common;
-using Flow.Common.AuditHelper;
 using System.Text.RegularExpressions;
 using System.Web;
 
@@ -306,11 +305,11 @@ namespace Flow.FlowCode.Tag
                             // The related record is the base record even though the rows are
                             // looked up by the named snipe id.
                             tagValue.RelatedRecordId = this.associatedId;
-                            tagValue.Name = this.GetNullableString((IDataRecord)mySqlDataReader, 1);
+                            tagValue.Name = this.GetNullableString(mySqlDataReader, 1);
                             tagValue.Key = tagValue.Name;
-                            tagValue.Value = this.GetNullableString((IDataRecord)mySqlDataReader, 2);
-                            tagValue.DataType = this.GetNullableString((IDataRecord)mySqlDataReader, 3);
-                            tagValue.Tag.Id = this.GetNullableInt((IDataRecord)mySqlDataReader, 4, 0);
+                            tagValue.Value = this.GetNullableString(mySqlDataReader, 2);
+                            tagValue.DataType = this.GetNullableString(mySqlDataReader, 3);
+                            tagValue.Tag.Id = this.GetNullableInt(mySqlDataReader, 4, 0);
                             tagValue.Tag.Key = tagValue.Key;
                             tagValue.Tag.DataType = tagValue.DataType;
                             list.Add(tagValue);
@@ -365,18 +364,18 @@ namespace Flow.FlowCode.Tag
                             TagValue item = new TagValue();
                             item.Id = reader.GetInt32(0);
                             item.RelatedRecordId = this.associatedId;
-                            item.Name = this.GetNullableString((IDataRecord)reader, 1);
-                            item.Key = this.GetNullableString((IDataRecord)reader, 2);
-                            item.Value = this.GetNullableString((IDataRecord)reader, 3);
-                            item.DataType = this.GetNullableString((IDataRecord)reader, 4);
-                            item.Tag.Id = this.GetNullableInt((IDataRecord)reader, 5, 0);
+                            item.Name = this.GetNullableString(reader, 1);
+                            item.Key = this.GetNullableString(reader, 2);
+                            item.Value = this.GetNullableString(reader, 3);
+                            item.DataType = this.GetNullableString(reader, 4);
+                            item.Tag.Id = this.GetNullableInt(reader, 5, 0);
                             // A row counts as coming from the data feed whenever datafeedChar
                             // holds any non-blank text.
-                            item.FromDatafeed = !string.IsNullOrWhiteSpace(this.GetNullableString((IDataRecord)reader, 6));
+                            item.FromDatafeed = !string.IsNullOrWhiteSpace(this.GetNullableString(reader, 6));
                             item.ModifiedDate = new DateTime?(reader.GetDateTime(7));
                             // Rows with no tag group take this DAO's module name, so every used
                             // item has a module.
-                            item.Tag.Group.Module = this.GetNullableString((IDataRecord)reader, 8, this.moduleName);
+                            item.Tag.Group.Module = this.GetNullableString(reader, 8, this.moduleName);
                             result.Add(item);
                         }
                     }
@@ -432,9 +431,9 @@ namespace Flow.FlowCode.Tag
                         while (mySqlDataReader.Read())
                         {
                             Tag tag = new Tag();
-                            tag.Key = this.GetNullableString((IDataRecord)mySqlDataReader, 0);
+                            tag.Key = this.GetNullableString(mySqlDataReader, 0);
                             tag.Name = tag.Key;
-                            tag.DataType = this.GetNullableString((IDataRecord)mySqlDataReader, 1);
+                            tag.DataType = this.GetNullableString(mySqlDataReader, 1);
                             tag.Group.Module = moduleName;
                             result.Add(tag);
                         }
@@ -542,9 +541,9 @@ namespace Flow.FlowCode.Tag
                             tagEditorItem.GroupName = mySqlDataReader.GetString(1);
                             tagEditorItem.TagId = mySqlDataReader.GetInt32(2);
                             tagEditorItem.DataType = mySqlDataReader.GetString(3);
-                            tagEditorItem.Name = this.GetNullableString((IDataRecord)mySqlDataReader, 4);
-                            tagEditorItem.Key = this.GetNullableString((IDataRecord)mySqlDataReader, 5);
-                            tagEditorItem.ModuleName = this.GetNullableString((IDataRecord)mySqlDataReader, 6);
+                            tagEditorItem.Name = this.GetNullableString(mySqlDataReader, 4);
+                            tagEditorItem.Key = this.GetNullableString(mySqlDataReader, 5);
+                            tagEditorItem.ModuleName = this.GetNullableString(mySqlDataReader, 6);
                             result.Add(tagEditorItem);
                         }
                     }
@@ -754,7 +753,7 @@ namespace Flow.FlowCode.Tag
             if (result != 0) //0 normally
                 throw new RecordedException("The key is in use. Please change and try again.");
             // The audit entry is written only after the insert committed.
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.create,
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.INS,
                 string.Format("added the {0} dynamic field with value {1} in the {2}.", ApplyBold(t.Key), ApplyBold(t.Value), ApplyBold(sourceText)));
             return id;
         }
@@ -824,7 +823,7 @@ namespace Flow.FlowCode.Tag
                 }
                 catch (WarningException wx)
                 {
-                    AddAuditItem(GetUserId(), AuditHelper.AuditType.error, wx.Message);
+                    AddAuditItem(GetUserId(), AuditHelper.AuditType.ERR, wx.Message);
                     throw;
                 }
                 catch (RecordModifiedException)
@@ -847,11 +846,11 @@ namespace Flow.FlowCode.Tag
             try
             {
                 if (t.Value != old.Value)
-                    AddAuditItem(GetUserId(), AuditHelper.AuditType.update,
+                    AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD,
                         string.Format("changed the value for the {0} dynamic field from {1} to {2} in {3}.",
                             ApplyBold(t.Key), ApplyBold(old.Value), ApplyBold(t.Value), ApplyBold(sourceText)));
                 if (t.DataType != old.DataType)
-                    AddAuditItem(GetUserId(), AuditHelper.AuditType.update,
+                    AddAuditItem(GetUserId(), AuditHelper.AuditType.UPD,
                         string.Format("changed the type for the {0} dynamic field from {1} to {2} in {3}.",
                             ApplyBold(t.Key), ApplyBold(old.DataType), ApplyBold(t.DataType), ApplyBold(sourceText)));
             }
@@ -890,7 +889,7 @@ namespace Flow.FlowCode.Tag
                 ReportError(ex, HttpUtility.HtmlEncode(cmd));
                 throw new RecordedException(string.Format("Failed deleting the dynamic field value."));
             }
-            AddAuditItem(GetUserId(), AuditHelper.AuditType.create,
+            AddAuditItem(GetUserId(), AuditHelper.AuditType.DEL,
                 string.Format("deleted the {0} dynamic field in the {1}.", ApplyBold(t.Key), ApplyBold(sourceText)));
         }
 

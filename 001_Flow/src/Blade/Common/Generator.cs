@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using System.Xml.Serialization;
+using Flow.FlowCode.Tag;
+using Newtonsoft.Json;
+
+namespace Flow.Blade.Common
+{
+    /// <summary>
+    /// Writers shared by the Blade generators.
+    /// </summary>
+    public abstract class Generator
+    {
+        protected const string OdbcDatetimeFormat = "yyyy-MM-dd HH:mm:ss";
+
+        /// <summary>
+        /// Writes a whole XML document holding only the error text, as GetAsRun.ashx does.
+        /// </summary>
+        protected void WriteErrorMessageXml(Stream output, string message, ParameterValues pv)
+        {
+            using (var writer = new XmlTextWriter(output, System.Text.Encoding.UTF8))
+            {
+                writer.WriteStartDocument();
+                WriteTimestampXml(writer, pv);
+                new XmlSerializer(typeof(string)).Serialize(writer, "Error: " + message);
+                writer.WriteEndDocument();
+            }
+        }
+
+        protected void WriteTimestampXml(XmlWriter writer, ParameterValues pv)
+        {
+            if (pv.Timestamp)
+                writer.WriteComment(string.Format("Generated: {0:u}", DateTime.Now));
+        }
+
+        /// <summary>
+        /// One element per tag, named from its key; boolean tags are written as true or false.
+        /// </summary>
+        protected void WriteTags(List<TagValue> tags, XmlWriter writer, string prefix)
+        {
+            foreach (TagValue tag in tags)
+            {
+                writer.WriteStartElement(prefix + InputHelper.CleanXmlKeyName(tag.Key));
+                writer.WriteValue(TagText(tag));
+                writer.WriteEndElement();
+            }
+        }
+
+        /// <summary>
+        /// One property per tag, named from its key; boolean tags are written as true or false.
+        /// </summary>
+        protected void WriteTags(List<TagValue> tags, JsonWriter writer, string prefix)
+        {
+            foreach (TagValue tag in tags)
+            {
+                writer.WritePropertyName(prefix + InputHelper.CleanJsonKeyName(tag.Key));
+                if (tag.DataType == TagDAO.DataTypeBoolean)
+                    writer.WriteValue(TagValueDAO.IsTrue(tag.Value));
+                else
+                    writer.WriteValue(tag.Value);
+            }
+        }
+
+        private static string TagText(TagValue tag)
+        {
+            if (tag.DataType == TagDAO.DataTypeBoolean)
+                return TagValueDAO.IsTrue(tag.Value) ? "true" : "false";
+            return tag.Value ?? "";
+        }
+    }
+}
