@@ -138,7 +138,7 @@ namespace Flow
                     ShowErrorMessage("The countdown date should be after the start date");
                 else if (resourceList.SelectedItem == null)
                     ShowErrorMessage("please select a bug");
-                else if (!FlowCode.TalmeviaHelper.IsRecurrenceRuleComplete(cal_recur, out recurError))
+                else if (!FlowCode.TalmeviaHelper.IsRecurrenceRuleComplete(cal_recur, ref recurError))
                     ShowErrorMessage(recurError);
                 else
                 {

@@ -257,7 +257,7 @@ namespace Flow
             }
 
             string recurError = "";
-            if (!FlowCode.TalmeviaHelper.IsRecurrenceRuleComplete(cal_recur, out recurError))
+            if (!FlowCode.TalmeviaHelper.IsRecurrenceRuleComplete(cal_recur, ref recurError))
             {
                 ShowErrorMessage(recurError);
                 return false;//short-circuit
