@@ -77,6 +77,7 @@ namespace Telerik.Web.UI
 
     public class ResourceType
     {
+        public ResourceType() { }
         public ResourceType(string name) { Name = name; }
         public ResourceType(string name, bool allowMultipleValues) : this(name) { AllowMultipleValues = allowMultipleValues; }
         public string Name { get; set; }

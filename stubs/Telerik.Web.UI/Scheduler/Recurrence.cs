@@ -126,7 +126,7 @@ namespace Telerik.Web.UI
             }
         }
 
-        public static RecurrenceDay DayOf(DayOfWeek d) { return (RecurrenceDay)(1 << (int)d); }
+        internal static RecurrenceDay DayOf(DayOfWeek d) { return (RecurrenceDay)(1 << (int)d); }
 
         public override string ToString()
         {
