@@ -357,10 +357,8 @@ namespace MineRia
 		{
 			get
 			{
-				// Dividing by the frame rate drops any partial second, so 45 frames at 30 fps
-				// gives 1000 ms, not 1500.
-				int totalSeconds = ToFrames(Hour, Minute, Second, Frame) / this._fps;
-				return (uint)(totalSeconds * 1000);
+				long totalFrames = ToFrames(Hour, Minute, Second, Frame);
+				return (uint)(totalFrames * 1000 / this._fps);
 			}
 		}
 

@@ -203,8 +203,6 @@ namespace MineRia.Net
 
         public override bool Connect(string hostName, int port)
         {
-            string host = ResolveHost(hostName);
-
             ErrorLog.Log(ErrorLogType.eDebug, "BLTcpClient.Connect", "Function called.");
             LastError = "";
 
@@ -217,6 +215,7 @@ namespace MineRia.Net
             {
                 try
                 {
+                    string host = ResolveHost(hostName);
                     IPAddress ipAddress;
                     if (!IPAddress.TryParse(hostName, out ipAddress))
                     {

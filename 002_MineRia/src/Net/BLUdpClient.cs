@@ -8,7 +8,7 @@ namespace MineRia.Net
     /// UDP client that keeps its timeouts mirrored onto the socket and sends each datagram to the
     /// endpoint given to Connect.
     /// </summary>
-    class BLUdpClient : BLClient
+    public class BLUdpClient : BLClient
     {
         private UDPClientImpl udpClient;
         private IPEndPoint endpoint;
@@ -177,7 +177,7 @@ namespace MineRia.Net
                 {
                     // A partial send counts as failure; exceptions set LastError instead of being
                     // thrown.
-                    int bytes = udpClient.Send(data, data.Length, endpoint);
+                    int bytes = udpClient.Send(data, data.Length);
                     if (bytes == data.Length)
                     {
                         return (true);

@@ -112,6 +112,7 @@ namespace MineRia.Net
         public bool SendAll(string data, Encoding encoding)
         {
             bool result = true;
+            connections.RemoveAll(x => !x.IsConnected);
 
             foreach (var c in connections)
             {
@@ -124,6 +125,7 @@ namespace MineRia.Net
         public bool SendAll(byte[] data, int offset = 0, int length = -1)
         {
             bool result = true;
+            connections.RemoveAll(x => !x.IsConnected);
 
             foreach (var c in connections)
             {
@@ -136,6 +138,7 @@ namespace MineRia.Net
         public bool SendAll(object data)
         {
             bool result = true;
+            connections.RemoveAll(x => !x.IsConnected);
 
             foreach (var c in connections)
             {
@@ -240,6 +243,7 @@ namespace MineRia.Net
                 listener = new TcpListener(IPAddress.Any, this.Port);
                 listener.Server.NoDelay = true;
                 listener.Start();
+                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 IsRunning = true;
 
                 hListenStarted.Set();
