@@ -10,9 +10,14 @@ namespace MineRia
     {
         private const string URL = "http://api.product-updates.example/productinfo/{0}";
 
+        /// <summary>
+        /// Address of the product information service, {0} being the product name.
+        /// </summary>
+        public static string UpdateURL { get; set; } = URL;
+
         private static string GetDownloadString(string product)
         {
-            var WebReq = WebRequest.Create(string.Format(URL, Uri.EscapeDataString(product)));
+            var WebReq = WebRequest.Create(string.Format(UpdateURL, Uri.EscapeDataString(product)));
             WebReq.Timeout = 8000;
             WebResponse webresponse = WebReq.GetResponse();
             using (Stream stream = webresponse.GetResponseStream())
