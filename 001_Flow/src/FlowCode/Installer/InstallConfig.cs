@@ -174,7 +174,7 @@ namespace Flow.FlowCode.Installer
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Some folder permissions will need to be set manually due to error: " + ex.Message, "Folder Permission Error");
+                ShowMessage("Some folder permissions will need to be set manually due to error: " + ex.Message, "Folder Permission Error");
             }
 
             // A blank field or an invalid database only shows a message here. Commit still returns
@@ -216,18 +216,28 @@ namespace Flow.FlowCode.Installer
 
                         string serverPath = String.IsNullOrWhiteSpace(targetVDir) ? "" : @"/" + targetVDir;
                         string webAddress = string.Format(@"{2}://{0}{1}/Uploads/InstallReport.htm", HostName, serverPath, protocol);
-                        Process.Start(webAddress);
+                        // Without a browser (a server under Mono) Process.Start throws: the report's address goes to the log.
+                        try { Process.Start(webAddress); } catch (Win32Exception) { Context.LogMessage("Install report: " + webAddress); }
                     }
                 }
                 else
                 {
-                    MessageBox.Show("Invalid database details given. " + _cfg.ErrorDetails);
+                    ShowMessage("Invalid database details given. " + _cfg.ErrorDetails);
                 }
             }
             else
             {
-                MessageBox.Show("You left one of the database fields blank. The installer was not able to properly configure your system. Please run through the installer again.");
+                ShowMessage("You left one of the database fields blank. The installer was not able to properly configure your system. Please run through the installer again.");
             }
+        }
+
+        /// <summary>
+        /// A message box needs a desktop, which Mono on a server lacks: there the message goes to the install log.
+        /// </summary>
+        private void ShowMessage(string text, string caption = "")
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix) Context.LogMessage(caption + " " + text);
+            else MessageBox.Show(text, caption);
         }
 
         [SecurityPermissionAttribute(SecurityAction.Demand)]
