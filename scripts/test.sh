@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# The test command: builds, starts a private MariaDB (fresh, in .testrun/db), creates the test database with the
+# program's own installer (scripts/install.sh), hands the tests the FlowConnection string the installer wrote
+# (tests/Flow.Tests/App.config reads Web.Live.config beside the test assembly), runs the tests, stops the server.
+set -u
+root=$(cd "$(dirname "$0")/.." && pwd); cd "$root"
+export MONO_IOMAP=all
+run=$root/.testrun; out=$root/tests/Flow.Tests/bin/Debug/net48
+stop() {
+  local pid; pid=$(cat "$run/db/mysqld.pid" 2>/dev/null) || return 0
+  scripts/db.sh stop "$run/db"
+  while kill -0 "$pid" 2>/dev/null; do sleep 0.2; done
+}
+stop; rm -rf "$run"
+dotnet build Flow.sln || exit 1
+trap stop EXIT
+site=$(scripts/install.sh "$run" flowtest) || exit 1
+cp "$site/Configurations/Web.Live.config" "$out/Web.Live.config"
+dotnet test tests/Flow.Tests --no-build "$@"
