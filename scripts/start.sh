@@ -1,0 +1,66 @@
+#!/usr/bin/env bash
+# Starts the Flow web site: builds, starts a private MariaDB, installs the database on first start,
+# lays 001_Flow/src out into RUN/site (the install folder; the installer's writes stay there) and
+# serves it with fastcgi-mono-server4 behind nginx on http://127.0.0.1:PORT/.
+#   scripts/start.sh             foreground; Ctrl-C (or scripts/stop.sh) ends what it started
+# Settings (environment): FLOW_PORT (8080), FLOW_RUN (run folder, default .run), FLOW_NOBUILD=1 skips the build.
+set -eu
+root=$(cd "$(dirname "$0")/.." && pwd)
+port=${FLOW_PORT:-8080}
+run=$(mkdir -p "${FLOW_RUN:-$root/.run}" && cd "${FLOW_RUN:-$root/.run}" && pwd)
+site=$run/site
+export MONO_IOMAP=all
+
+[ "${FLOW_NOBUILD:-}" = 1 ] || dotnet build "$root/001_Flow/Flow.csproj" -nologo -v q
+trap '"$root/scripts/stop.sh"' INT TERM
+dbport=$("$root/scripts/db.sh" start "$run/db" | tail -1)
+
+# Lay the site out as an install does; the files the installer writes are kept from the first start.
+rsync -a --exclude '*.cs' --exclude obj --exclude /Uploads --exclude /web.config --exclude /Web.config \
+  --exclude /Configurations/Web.Live.config "$root/001_Flow/src/" "$site/"
+[ -e "$site/Web.config" ] || [ -e "$site/web.config" ] || cp "$root/001_Flow/src/Web.config" "$site/"
+[ -e "$site/Configurations/Web.Live.config" ] || { [ ! -e "$root/001_Flow/src/Configurations/Web.Live.config" ] ||
+  install -D -m 644 "$root/001_Flow/src/Configurations/Web.Live.config" "$site/Configurations/Web.Live.config"; }
+mkdir -p "$site/Uploads"
+
+# First start: the program's installer (scripts/install.sh, issue 4) creates the database "flow" and writes
+# the FlowConnection string into $site/Configurations/Web.Live.config. Later starts find the database.
+if ! mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null; then
+  if [ -x "$root/scripts/install.sh" ]; then "$root/scripts/install.sh" "$site" "$dbport"
+  else echo "start.sh: scripts/install.sh is missing; the database is not installed" >&2; fi
+fi
+# MariaDB may come back on another port: the stored connection string follows it.
+[ ! -f "$site/Configurations/Web.Live.config" ] ||
+  sed -i "s/server=127\.0\.0\.1;port=[0-9]*;/server=127.0.0.1;port=$dbport;/" "$site/Configurations/Web.Live.config"
+
+fcport=$(python3 -c 'import socket;s=socket.socket();s.bind(("127.0.0.1",0));print(s.getsockname()[1])')
+mkdir -p "$run/nginx"
+cat > "$run/nginx/nginx.conf" <<EOF
+daemon off;
+pid $run/nginx/nginx.pid;
+error_log $run/nginx/error.log;
+events { worker_connections 256; }
+http {
+  access_log $run/nginx/access.log;
+  client_body_temp_path $run/nginx/body; fastcgi_temp_path $run/nginx/fastcgi;
+  proxy_temp_path $run/nginx/proxy; uwsgi_temp_path $run/nginx/uwsgi; scgi_temp_path $run/nginx/scgi;
+  include /etc/nginx/mime.types;
+  server {
+    listen 127.0.0.1:$port;
+    root $site;
+    index default.aspx;
+    location / {
+      fastcgi_pass 127.0.0.1:$fcport;
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+    }
+  }
+}
+EOF
+fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcport >"$run/fastcgi.log" 2>&1 &
+echo $! > "$run/fastcgi.pid"
+nginx -c "$run/nginx/nginx.conf" >"$run/nginx/stdout.log" 2>&1 &
+echo $! > "$run/nginx.pid"
+echo "Flow: http://127.0.0.1:$port/"
+wait
