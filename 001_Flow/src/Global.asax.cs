@@ -66,10 +66,10 @@ namespace Flow
         
         private void RegisterRoutes(RouteCollection routes)
         {
-            routes.Add("LogoThumb", new Route("blade/logo/thumb/{logoID}", new LogoMedia.RouteHandler()));
-            routes.Add("ClientList", new Route("blade/clients/{state}/{format}/{*extras}", new Clients.RouteHandler()));
-            routes.Add("ProgramSchedule", new Route("blade/schedule/programs/{channel}/{startdate}/{enddate}/{format}/{*extras}", new Schedule.Programs.RouteHandler()));
-            routes.Add("Reports-AsRun", new Route("blade/reports/asrun/{startdate}/{enddate}/{format}/{*extras}", new AsRun.RouteHandler()));
+            routes.Add("LogoThumb", new Route("blade/logo/thumb/{logoID}", new Blade.LogoMedia.RouteHandler()));
+            routes.Add("ClientList", new Route("blade/clients/{state}/{format}/{*extras}", new Blade.Clients.RouteHandler()));
+            routes.Add("ProgramSchedule", new Route("blade/schedule/programs/{channel}/{startdate}/{enddate}/{format}/{*extras}", new Blade.Schedule.Programs.RouteHandler()));
+            routes.Add("Reports-AsRun", new Route("blade/reports/asrun/{startdate}/{enddate}/{format}/{*extras}", new Blade.AsRun.RouteHandler()));
             routes.Add(new Route("{resource}.axd/{*pathInfo}", new StopRoutingHandler()));
         }
 
