@@ -16,7 +16,7 @@ trap '"$root/scripts/stop.sh"' INT TERM
 dbport=$("$root/scripts/db.sh" start "$run/db" | tail -1)
 
 # Lay the site out as an install does; the files the installer writes are kept from the first start.
-rsync -a --exclude '*.cs' --exclude obj --exclude /Uploads --exclude /web.config --exclude /Web.config \
+rsync -a --delete --exclude '*.cs' --exclude obj --exclude /Uploads --exclude /web.config --exclude /Web.config \
   --exclude /Configurations/Web.Live.config "$root/001_Flow/src/" "$site/"
 [ -e "$site/Web.config" ] || [ -e "$site/web.config" ] || cp "$root/001_Flow/src/Web.config" "$site/"
 [ -e "$site/Configurations/Web.Live.config" ] || { [ ! -e "$root/001_Flow/src/Configurations/Web.Live.config" ] ||
@@ -48,7 +48,6 @@ http {
   server {
     listen 127.0.0.1:$port;
     root $site;
-    index default.aspx;
     location / {
       fastcgi_pass 127.0.0.1:$fcport;
       include /etc/nginx/fastcgi_params;
