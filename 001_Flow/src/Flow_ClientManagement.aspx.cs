@@ -223,7 +223,7 @@ namespace Flow
             {
                 // A stylesheet failure is only audited. The export continues without the extra
                 // styles.
-                AuditHelper.AddEntry(AuditHelper.AuditClass.GridReport, AuditHelper.AuditType.Error,
+                AuditHelper.AddEntry(AuditHelper.AuditClass.Error, AuditHelper.AuditType.ERR,
                             String.Format("Stylesheet retrieval error: {0}:{1} Inner Exception={2}",
                                         Server.HtmlEncode(ex.Source),
                                         Server.HtmlEncode(ex.Message),

@@ -4,9 +4,6 @@ using System.Web.UI.HtmlControls;
 using Flow.Common;
 using Telerik.Web.UI;
 using Flow.FlowCode;
-using Flow.FlowCode.WebSiteManagerServices;
-using Flow.FlowCode.TemplateManagerServices;
-using Flow.Modules.VideoLibrary;
 using System.Web.UI.WebControls;
 
 namespace Flow
@@ -98,9 +95,9 @@ namespace Flow
             // The brand image file name follows the edition option string.
             img_brandImage.ImageUrl = string.Format("images/shots/brand_{0}.png", serial.GetOptionString);
 
-            // The TALMEVIA edition swaps the logo, icon and footer text. Every other edition keeps
+            // The Brand-It edition swaps the logo, icon and footer text. Every other edition keeps
             // the default logos and the FLOW footer.
-            if (serial.GetOption == SerialDecode.ProductOption.TALMEVIA)
+            if (serial.GetOption == (int)SerialEnum.TalmeviaOptions.XPressionBrandIt)
             {
                 GalbeVikFooterLogo.Visible = false;
                 CompanyLogo.ImageUrl = "~/images/shots/Gardadex_Logo.png";

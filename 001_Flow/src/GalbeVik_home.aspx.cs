@@ -128,7 +128,7 @@ namespace Flow
             string user_IP = Request.ServerVariables["REMOTE_ADDR"].ToString();
             // Session["uID"] must already be set by the credential check; Convert.ToUInt32 of a
             // null gives 0.
-            AuditHelper.AddEntry(AuditHelper.AuditClass.SYSTEM, AuditHelper.AuditType.LOGIN_AFTER, 
+            AuditHelper.AddEntry(AuditHelper.AuditClass.System, AuditHelper.AuditType.LOG, 
                 string.Format("signed in on IP {0}", FlowFunctions.ApplyBold(user_IP)), Convert.ToUInt32(Session["uID"]));
 
             //now that user doesnt have ALL, copy their actual HUBID into session for error messages later!

@@ -28,7 +28,7 @@ namespace Flow
 
             Serial serial = new Serial();
             supportsTimedSnipe = !serial.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.TimedSnipe);
-            supportsSnipe = !serial.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.Lower_3Rd);
+            supportsSnipe = !serial.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.Snipe);
 
             schd_preview.ScheduleChanged += SchdPreviewScheduleChanged;
 
@@ -169,7 +169,7 @@ namespace Flow
                         // The item length is fixed at 30 minutes. How long it stays on air is set
                         // separately through Expiry.
                         DateTime endTime = startTime.AddMinutes(30);
-                        ScheduleItem sitem = new ScheduleItem(oId, startTime, endTime, Convert.ToInt32(Session["currentChannel"]), resId, (isTimed ? TalmeviaType.TimedSnipe : TalmeviaType.Snipe)
+                        ScheduleItem sitem = new ScheduleItem(oId, startTime, endTime, Convert.ToInt32(Session["currentChannel"]), resId, (isTimed ? TalmeviaType.Lower3rds : TalmeviaType.Lower3rdTails)
                             , cal_recur.RecurrenceRule, RecurrenceState.Master, true);
                         if (this.tme_endTime.SelectedTime != null)
                         {

@@ -6,13 +6,10 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
-using Flow.Lib;
 using Flow.FlowCode;
 using Flow.FlowCode.Tag;
 using System.Collections.Generic;
-using Flow.Lib.Helpers;
 using Flow.Common;
-using Flow.FlowCode.ClientCostCenter;
 
 namespace Flow
 {

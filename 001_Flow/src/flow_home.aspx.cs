@@ -31,8 +31,8 @@ namespace Flow
                 {
                     //Firstly, lets generate our links
                     
-                    lbl_col1.Text = GetLinks(DashboardColumn.Col1);
-                    lbl_col2.Text = GetLinks(DashboardColumn.Col2);
+                    lbl_col1.Text = GetLinks(DashboardColumn.A);
+                    lbl_col2.Text = GetLinks(DashboardColumn.B);
 
                 }
                 catch (Exception ex)

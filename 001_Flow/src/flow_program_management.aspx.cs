@@ -19,10 +19,10 @@ namespace Flow
 
         /// <summary>
         /// This instance field reads the static TagTable declared below it. Static fields are
-        /// initialised before any instance field, so the key always uses PgmProgram.
+        /// initialised before any instance field, so the key always uses Program.
         /// </summary>
         private string NewTagsSession = String.Format("Add_{0}_NewTags", TagTable);
-        private static TagValueDAO.SupportedTable TagTable = TagValueDAO.SupportedTable.PgmProgram;
+        private static TagValueDAO.SupportedTable TagTable = TagValueDAO.SupportedTable.Program;
 
 
         protected void Page_Init(object sender, EventArgs e)

@@ -128,7 +128,7 @@ namespace Flow
             catch (Exception ex)
             {
                 // log exception
-                AuditHelper.AddEntry(AuditHelper.AuditClass.SYS, AuditHelper.AuditType.ERR, String.Format("Stylesheet retrieval error: {0}:{1} Inner Exception={2}",
+                AuditHelper.AddEntry(AuditHelper.AuditClass.System, AuditHelper.AuditType.ERR, String.Format("Stylesheet retrieval error: {0}:{1} Inner Exception={2}",
                     Server.HtmlEncode(ex.Source),
                     Server.HtmlEncode(ex.Message),
                     Server.HtmlEncode(ex.InnerException != null ? ex.InnerException.Message : String.Empty)),
@@ -441,7 +441,7 @@ namespace Flow
                 case "W":
                     // Steps back n full weeks plus the offset returned by DaysUntilSunday, then
                     // spans seven days ending one minute before the next start.
-                    iExtraDays = TalmeviaHelper.DaysUntilSunday(DateTime.Now, isWeekEndAdjust: false);
+                    iExtraDays = TalmeviaHelper.DaysUntilSunday(DateTime.Now, nextSunday: false);
                     tempDate = DateTime.Now.AddDays((-1 * ((iNum * 7) + iExtraDays)));
                     iYear = tempDate.Year;
                     iMonth = tempDate.Month;

@@ -26,17 +26,17 @@ namespace Flow
             {
                 var showFirstTab = true;
                 var serialNumber = new Serial();
-                var hasFeature = serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.SCHEDULE) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.SCHEDULE);
+                var hasFeature = serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.Program) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.Program);
                 // The order of these calls sets which tab opens first: Programs, then As Run, then
                 // Client.
                 showFirstTab = SecurePanel(panelPrograms, hasFeature, showFirstTab);
                 // As Run and Client share one rule: they show if either the events feature or the
                 // as-run feature is licensed and not disabled.
-                hasFeature = serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.EVENTS) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.EVENTS)
-                          || serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.ASRUN) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.ASRUN);
+                hasFeature = serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.NextUp) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.NextUp)
+                          || serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.TimedSnipe) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.TimedSnipe);
                 showFirstTab = SecurePanel(panelAsRun, hasFeature, showFirstTab);
-                hasFeature = serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.EVENTS) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.EVENTS)
-                          || serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.ASRUN) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.ASRUN);
+                hasFeature = serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.NextUp) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.NextUp)
+                          || serialNumber.HasFeature(SerialEnum.TalmeviaFeatures.TimedSnipe) && !serialNumber.DisabledFeatures.Contains(SerialEnum.TalmeviaFeatures.TimedSnipe);
                 showFirstTab = SecurePanel(panelClient, hasFeature, showFirstTab);
 
                 chkFormatting.Checked = DefaultPreferences.UsePrettyFormat;

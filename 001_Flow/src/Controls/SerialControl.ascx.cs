@@ -65,7 +65,7 @@ namespace Flow.Controls
             lbl_channels.Text = "Set Serial Number To Begin";
             if (serialStatus.IsValid)
             {
-                if (serialStatus.Product == SerialEnum.Product.TALMEVIA)
+                if (serialStatus.Product == SerialEnum.Product.B)
                 {
                     // A past expiry shows as expired and an expiry year of 2099 as no expiry;
                     // otherwise the long date is shown.
@@ -121,7 +121,7 @@ namespace Flow.Controls
                 // Input is trimmed before decoding, and only a valid serial for this product is
                 // stored.
                 SerialDecode serialStatus = new SerialDecode(txt_serial.Text.Trim());
-                bool productCheck = (serialStatus.Product == SerialEnum.Product.TALMEVIA);
+                bool productCheck = (serialStatus.Product == SerialEnum.Product.B);
                 if (serialStatus.IsValid && productCheck)
                 {
                     FlowPreferences flowPrefs = new FlowPreferences();
@@ -148,15 +148,15 @@ namespace Flow.Controls
             // whether the session holds a user id.
             if (String.IsNullOrEmpty(serialNumIn))
             {
-                AuditHelper.AddEntry(AuditHelper.AuditClass.SYS, AuditHelper.AuditType.UPDATE, String.Concat("has <b>removed the system serial number</b>"));
+                AuditHelper.AddEntry(AuditHelper.AuditClass.System, AuditHelper.AuditType.UPD, String.Concat("has <b>removed the system serial number</b>"));
             }
             else if (HttpContext.Current.Session["uID"] != null)
             {
-                AuditHelper.AddEntry(AuditHelper.AuditClass.SYS, AuditHelper.AuditType.UPDATE, String.Concat("has updated the <b>system serial number</b> to <b>", serialNumIn, "</b>"));
+                AuditHelper.AddEntry(AuditHelper.AuditClass.System, AuditHelper.AuditType.UPD, String.Concat("has updated the <b>system serial number</b> to <b>", serialNumIn, "</b>"));
             }
             else
             {
-                AuditHelper.AddEntry(AuditHelper.AuditClass.SYS, AuditHelper.AuditType.UPDATE, String.Concat("An external configuration module user has updated the <b>system serial number</b> to <b>", serialNumIn, "</b>"));
+                AuditHelper.AddEntry(AuditHelper.AuditClass.System, AuditHelper.AuditType.UPD, String.Concat("An external configuration module user has updated the <b>system serial number</b> to <b>", serialNumIn, "</b>"));
             }
         }
     }
