@@ -112,7 +112,6 @@ namespace MineRia.Net
         public bool SendAll(string data, Encoding encoding)
         {
             bool result = true;
-            connections.RemoveAll(x => !x.IsConnected);
 
             foreach (var c in connections)
             {
@@ -125,7 +124,6 @@ namespace MineRia.Net
         public bool SendAll(byte[] data, int offset = 0, int length = -1)
         {
             bool result = true;
-            connections.RemoveAll(x => !x.IsConnected);
 
             foreach (var c in connections)
             {
@@ -138,7 +136,6 @@ namespace MineRia.Net
         public bool SendAll(object data)
         {
             bool result = true;
-            connections.RemoveAll(x => !x.IsConnected);
 
             foreach (var c in connections)
             {
@@ -290,6 +287,7 @@ namespace MineRia.Net
                 blClient.Disconnected += (s, e) =>
                 {
                     ErrorLog.Log(ErrorLogType.eDebug, "BLTcpClient.Disconnected event called!");
+                    connections.Remove(blClient);
                     if (this.Disconnected != null)
                     {
                         this.Disconnected(this, new DisconnectedEventArgs() { Client = blClient });
