@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using global::MineRia;
 using Xunit;
 
@@ -67,6 +70,70 @@ namespace Flow.Tests.MineRia
             Assert.Contains("Exception: \tIn Test: outer " + id, text);
             Assert.Contains("Exception: \tIn Test: \tinner " + id, text);
             Assert.DoesNotContain("hidden " + id, text);
+        }
+
+        [Fact]
+        public void ErrorLogMailsMessagesToTheSmtpServerOfItsSettings()
+        {
+            // SmtpClient takes the port from system.net/mailSettings, so the mail goes out from a
+            // fresh AppDomain whose config file names the listener's port.
+            int port = UtilitiesTests.FreePort();
+            string config = Path.Combine(dir, "mail.config");
+            File.WriteAllText(config, "<configuration><system.net><mailSettings><smtp><network host=\"127.0.0.1\" port=\"" + port +
+                "\" /></smtp></mailSettings></system.net></configuration>");
+            string mail = (string)Domain.Run(() =>
+            {
+                var listener = new TcpListener(IPAddress.Loopback, (int)Domain.Arg(0));
+                listener.Start();
+                var received = Task.Run(() => Smtp(listener.AcceptTcpClient()));
+                ErrorLog.LogFolder = (string)Domain.Arg(1);
+                ErrorLog.SetEmailOptions(ErrorLogType.eError, "127.0.0.1", "flow@flow.test", "ops@flow.test", "Flow alert");
+                ErrorLog.Log(ErrorLogType.eError, "mail me");
+                ErrorLog.Log(ErrorLogType.eInfo, "not mailed");
+                Domain.Result(received.Wait(10000) ? received.Result : "no mail");
+                listener.Stop();
+            }, config, port, dir + Path.DirectorySeparatorChar);
+            Assert.Contains("RCPT TO:<ops@flow.test>", mail);
+            Assert.Contains("Subject: Flow alert", mail);
+            Assert.Contains("Error: \tmail me", mail);
+            Assert.DoesNotContain("not mailed", mail);
+        }
+
+        static string Smtp(TcpClient client)
+        {
+            using (client)
+            {
+                var stream = client.GetStream();
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                var writer = new StreamWriter(stream, Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
+                var all = new StringBuilder();
+                writer.WriteLine("220 flow.test");
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    all.AppendLine(line);
+                    string verb = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line;
+                    if (verb == "DATA")
+                    {
+                        writer.WriteLine("354 go on");
+                        while ((line = reader.ReadLine()) != null && line != ".")
+                        {
+                            all.AppendLine(line);
+                        }
+                        writer.WriteLine("250 queued");
+                    }
+                    else if (verb == "QUIT")
+                    {
+                        writer.WriteLine("221 bye");
+                        break;
+                    }
+                    else
+                    {
+                        writer.WriteLine("250 ok");
+                    }
+                }
+                return all.ToString();
+            }
         }
 
         [Fact]

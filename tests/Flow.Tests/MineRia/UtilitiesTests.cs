@@ -21,7 +21,7 @@ namespace Flow.Tests.MineRia
     [Collection("MineRia")]
     public class UtilitiesTests
     {
-        static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
