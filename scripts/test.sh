@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
-# The test command: builds, starts a private MariaDB (fresh, in .testrun/db), creates the test database with the
-# program's own installer (scripts/install.sh), hands the tests the FlowConnection string the installer wrote
-# (tests/Flow.Tests/App.config reads Web.Live.config beside the test assembly), runs the tests, stops the server.
+# The test command: builds, starts a fresh private MariaDB (.testrun/db), creates the test database with the program's
+# own installer (scripts/install.sh, site laid out in .testrun/install), hands the tests the FlowConnection string the
+# installer wrote (tests/Flow.Tests/App.config reads Web.Live.config beside the test assembly), runs the tests and
+# stops the server. Arguments go to dotnet test (e.g. --filter Db).
 set -u
 root=$(cd "$(dirname "$0")/.." && pwd); cd "$root"
 export MONO_IOMAP=all
@@ -14,6 +15,6 @@ stop() {
 stop; rm -rf "$run"
 dotnet build Flow.sln || exit 1
 trap stop EXIT
-site=$(scripts/install.sh "$run" flowtest) || exit 1
-cp "$site/Configurations/Web.Live.config" "$out/Web.Live.config"
+port=$(scripts/db.sh start "$run/db") && scripts/install.sh "$run/install" "$port" flowtest || exit 1
+cp "$run/install/Configurations/Web.Live.config" "$out/Web.Live.config"
 dotnet test tests/Flow.Tests --no-build "$@"
