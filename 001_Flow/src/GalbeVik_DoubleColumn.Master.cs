@@ -95,7 +95,7 @@ namespace Flow
             // The brand image file name follows the edition option string.
             img_brandImage.ImageUrl = string.Format("images/shots/brand_{0}.png", serial.GetOptionString);
 
-            // The Brand-It option swaps the logo, icon and footer text. Every other option keeps
+            // The Brand-It edition swaps the logo, icon and footer text. Every other edition keeps
             // the default logos and the FLOW footer.
             if (serial.GetOption == (int)SerialEnum.TalmeviaOptions.XPressionBrandIt)
             {
