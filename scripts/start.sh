@@ -23,12 +23,9 @@ rsync -a --delete --exclude '*.cs' --exclude obj --exclude /Uploads --exclude /w
   install -D -m 644 "$root/001_Flow/src/Configurations/Web.Live.config" "$site/Configurations/Web.Live.config"; }
 mkdir -p "$site/Uploads"
 
-# First start: the program's installer (scripts/install.sh, issue 4) creates the database "flow" and writes
-# the FlowConnection string into $site/Configurations/Web.Live.config. Later starts find the database.
-if ! mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null; then
-  if [ -x "$root/scripts/install.sh" ]; then "$root/scripts/install.sh" "$site" "$dbport"
-  else echo "start.sh: scripts/install.sh is missing; the database is not installed" >&2; fi
-fi
+# First start: the program's installer (scripts/install.sh) creates the database "flow" and writes the
+# FlowConnection string into $site/Configurations/Web.Live.config. Later starts find the database.
+mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null || "$root/scripts/install.sh" "$run" flow >/dev/null
 # MariaDB may come back on another port: the stored connection string follows it.
 [ ! -f "$site/Configurations/Web.Live.config" ] ||
   sed -i "s/server=127\.0\.0\.1;port=[0-9]*;/server=127.0.0.1;port=$dbport;/" "$site/Configurations/Web.Live.config"
