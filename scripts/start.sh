@@ -10,6 +10,7 @@ port=${FLOW_PORT:-8080}
 run=$(mkdir -p "${FLOW_RUN:-$root/.run}" && cd "${FLOW_RUN:-$root/.run}" && pwd)
 site=$run/site
 export MONO_IOMAP=all
+"$root/scripts/deps.sh"
 
 [ "${FLOW_NOBUILD:-}" = 1 ] || dotnet build "$root/001_Flow/Flow.csproj" -nologo -v q
 trap '"$root/scripts/stop.sh"' INT TERM

@@ -6,6 +6,7 @@
 set -u
 root=$(cd "$(dirname "$0")/.." && pwd); cd "$root"
 export MONO_IOMAP=all
+scripts/deps.sh || exit 1
 run=$root/.testrun; out=$root/tests/Flow.Tests/bin/Debug/net48
 stop() {
   local pid; pid=$(cat "$run/db/mysqld.pid" 2>/dev/null) || return 0
