@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
+using System.Reflection;
 using Flow.Common;
 using Flow.FlowCode;
 using Flow.FlowCode.Tag;
@@ -17,8 +19,14 @@ namespace Flow.Tests.Data
 
         public DataJobsTests()
         {
-            QuickDataHelper.GetMySqlUserName(); // reads the connection strings before a request context exists
             TestWeb.NewContext().Session["uID"] = 1;
+            // Under Mono a request context switches the settings to the web configuration, which
+            // has no FlowConnection outside a site: the test assembly's own settings are put back.
+            var manager = typeof(ConfigurationManager);
+            var system = manager.GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+            if (system != null && system.GetValue(null).GetType().Name == "HttpConfigurationSystem")
+                manager.GetMethod("ChangeConfigurationSystem", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null,
+                    new[] { Activator.CreateInstance(manager.Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true) });
         }
 
         private static int Insert(string sql, params object[] values)
