@@ -19,9 +19,12 @@ namespace Flow.Tests.Data
 
         public DataJobsTests()
         {
+            // Under Mono, System.Web outside a site needs an application path (HttpRuntime.Cache
+            // reads its settings through it), and a request context switches the settings to the
+            // web configuration, which has no FlowConnection: the test assembly's are put back.
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             TestWeb.NewContext().Session["uID"] = 1;
-            // Under Mono a request context switches the settings to the web configuration, which
-            // has no FlowConnection outside a site: the test assembly's own settings are put back.
             var manager = typeof(ConfigurationManager);
             var system = manager.GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
             if (system != null && system.GetValue(null).GetType().Name == "HttpConfigurationSystem")
@@ -98,7 +101,7 @@ namespace Flow.Tests.Data
         public void ATagGroupKeyIsAddedReadUpdatedAndRemoved()
         {
             var groups = new TagGroupDAO();
-            var group = new TagGroup { Name = "Group " + Run, Module = "Program" };
+            var group = new TagGroup { Name = "Group " + Run, Code = "G" + Run, Module = "Program" };
             group.Id = groups.Add(group);
             var dao = new TagDAO();
             var tag = new Tag { Key = "HEADLINE", Name = "Headline", DataType = TagDAO.DataTypeText };
