@@ -91,8 +91,9 @@ namespace MineRia.Net
                 return false;
             }
             
+            Thread listenThread = mthrServer;
             abortEvent.Set();
-            mthrServer.Join();
+            listenThread.Join();
 
             CleanupThread();
 
@@ -287,7 +288,7 @@ namespace MineRia.Net
                 blClient.Disconnected += (s, e) =>
                 {
                     ErrorLog.Log(ErrorLogType.eDebug, "BLTcpClient.Disconnected event called!");
-                    connections.Remove(blClient);
+                    connections = connections.Where(x => x != blClient).ToList();
                     if (this.Disconnected != null)
                     {
                         this.Disconnected(this, new DisconnectedEventArgs() { Client = blClient });
