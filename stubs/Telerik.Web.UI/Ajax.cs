@@ -11,6 +11,11 @@ namespace Telerik.Web.UI
     /// <summary>The page's ScriptManager; also brings the small client helpers the callers' scripts use.</summary>
     public class RadScriptManager : ScriptManager
     {
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            ClientScripts.Register(Page);
+        }
     }
 
     public class RadStyleSheetManager : Control
@@ -34,7 +39,18 @@ namespace Telerik.Web.UI
 
         public static RadAjaxManager GetCurrent(Page page)
         {
-            return page == null ? null : page.Items[typeof(RadAjaxManager)] as RadAjaxManager;
+            if (page == null) return null;
+            return page.Items[typeof(RadAjaxManager)] as RadAjaxManager ?? Find(page);
+        }
+
+        static RadAjaxManager Find(Control c)
+        {
+            foreach (Control child in c.Controls)
+            {
+                var m = child as RadAjaxManager ?? Find(child);
+                if (m != null) return m;
+            }
+            return null;
         }
 
         protected override void OnInit(EventArgs e)
@@ -116,7 +132,10 @@ namespace Telerik.Web.UI
     internal static class ClientScripts
     {
         const string Script =
-            "window.$telerik=window.$telerik||{};if(!$telerik.$&&window.jQuery)$telerik.$=window.jQuery;\n" +
+            "window.$telerik=window.$telerik||{};$telerik.$=$telerik.$||function(s){if(window.jQuery)return jQuery.apply(this,arguments);" +
+            "var e=document.querySelectorAll(s);return{attr:function(n,v){for(var i=0;i<e.length;i++)e[i][n]=v;return this;}};};\n" +
+            "document.addEventListener('DOMContentLoaded',function(){var f=window.$find;if(!f||f.tk)return;window.$find=function(id,p){" +
+            "return f.apply(this,arguments)||(function(e){return e&&e.show?e:null;})(document.getElementById(id));};window.$find.tk=1;});\n" +
             "window.radalert=window.radalert||function(t,w,h,title){var d=document.createElement('div');" +
             "d.className='radalert';d.style.cssText='position:fixed;left:50%;top:30%;transform:translateX(-50%);z-index:10000;background:#fff;border:1px solid #888;padding:12px;box-shadow:0 2px 8px #888;max-width:'+(w||400)+'px';" +
             "d.innerHTML='<div>'+t+'</div><div style=\"text-align:right;margin-top:8px\"><button type=\"button\">OK</button></div>';" +

@@ -19,10 +19,10 @@ namespace Telerik.Web.UI
     [ParseChildren(true), PersistChildren(false)]
     public class GridTableView : Table
     {
-        RadGrid grid;
+        internal RadGrid grid;
         string layout;
         internal Hashtable SavedOld = new Hashtable();
-        internal int TotalCount;
+        internal int TotalCount { get { return (int?)ViewState["Total"] ?? 0; } set { ViewState["Total"] = value; } }
         public GridTableView() { Columns = new GridColumnCollection { Owner = this }; }
         public GridTableView(RadGrid owner) : this() { grid = owner; }
 
@@ -58,7 +58,8 @@ namespace Telerik.Web.UI
         public bool AllowPaging { get { return allowPaging ?? grid.AllowPaging; } set { allowPaging = value; } }
         public bool AllowSorting { get { return allowSorting ?? grid.AllowSorting; } set { allowSorting = value; } }
         public bool AllowFilteringByColumn { get { return allowFiltering ?? grid.AllowFilteringByColumn; } set { allowFiltering = value; } }
-        public int PageSize { get { return (int?)ViewState["PageSize"] ?? 10; } set { ViewState["PageSize"] = value; } }
+        public int PageSize { get { return (int?)ViewState["PageSize"] ?? grid.pageSize; } set { ViewState["PageSize"] = value; } }
+        internal void ResetPageSize() { ViewState.Remove("PageSize"); }
         public int CurrentPageIndex { get { return (int?)ViewState["Page"] ?? 0; } set { ViewState["Page"] = value; } }
         public int PageCount { get { return AllowPaging && PageSize > 0 ? Math.Max(1, (TotalCount + PageSize - 1) / PageSize) : 1; } }
         public int VirtualItemCount { get { return TotalCount; } }
@@ -291,6 +292,7 @@ namespace Telerik.Web.UI
                 default: item = new GridDataItem(); type = index % 2 == 0 ? GridItemType.Item : GridItemType.AlternatingItem; break;
             }
             item.Setup(this, type, index);
+            item.ID = "i" + Rows.Count;
             if (kind == 'D') item.EditBuilt = inPlace && item.Edit;
             if (kind == 'E') { ((GridEditFormItem)item).ParentItem = parent; parent.EditFormItem = (GridEditFormItem)item; }
             CreateCells(item, kind);
@@ -598,14 +600,25 @@ namespace Telerik.Web.UI
 
         public RadGrid()
         {
-            MasterTableView = new GridTableView(this) { ID = "ctl00" };
-            Controls.Add(MasterTableView);
+            MasterTableView = new GridTableView();
             EditIndexes = new GridIndexCollection(null);
             SelectedIndexes = new GridIndexCollection(null);
         }
 
         [PersistenceMode(PersistenceMode.InnerProperty)]
-        public GridTableView MasterTableView { get; private set; }
+        public GridTableView MasterTableView
+        {
+            get { return master; }
+            set
+            {
+                if (master != null) Controls.Remove(master);
+                master = value;
+                master.grid = this;
+                master.ID = "MTV";
+                Controls.Add(master);
+            }
+        }
+        GridTableView master;
         public GridColumnCollection Columns { get { return MasterTableView.Columns; } }
         [Bindable(true)]
         public object DataSource { get; set; }
@@ -627,7 +640,8 @@ namespace Telerik.Web.UI
         public string Skin { get; set; }
         public GridLines GridLines { get { return MasterTableView.GridLines; } set { MasterTableView.GridLines = value; } }
         public int CellSpacing { get { return MasterTableView.CellSpacing; } set { MasterTableView.CellSpacing = value; } }
-        public int PageSize { get { return MasterTableView.PageSize; } set { MasterTableView.PageSize = value; } }
+        internal int pageSize = 10;
+        public int PageSize { get { return master.PageSize; } set { pageSize = value; master.ResetPageSize(); } }
         public int CurrentPageIndex { get { return MasterTableView.CurrentPageIndex; } set { MasterTableView.CurrentPageIndex = value; } }
         public GridIndexCollection EditIndexes { get; private set; }
         public GridIndexCollection SelectedIndexes { get; private set; }

@@ -39,6 +39,13 @@ namespace Telerik.Web.UI
             }
         }
 
+        static string CellText(TableCell cell)
+        {
+            if (cell.Controls.Count == 0) return cell.Text;
+            var check = cell.Controls[0] as CheckBox;
+            return check != null ? check.Checked.ToString() : PlainText(CellHtml(cell));
+        }
+
         static string PlainText(string html)
         {
             return HttpUtility.HtmlDecode(Regex.Replace(html ?? "", "<(.|\\n)+?>", "")).Replace('\u00a0', ' ').Trim();
@@ -56,7 +63,7 @@ namespace Telerik.Web.UI
             {
                 var sb = new StringBuilder();
                 foreach (var r in rows.Where(r => r.PerColumn))
-                    sb.AppendLine(string.Join(",", cols.Select(i => Csv(i < r.Cells.Count ? (r.Cells[i].Controls.Count == 0 ? r.Cells[i].Text : PlainText(CellHtml(r.Cells[i]))) : ""))));
+                    sb.AppendLine(string.Join(",", cols.Select(i => Csv(i < r.Cells.Count ? CellText(r.Cells[i]) : ""))));
                 output = sb.ToString(); contentType = "text/csv"; ext = ".csv";
             }
             else
@@ -85,7 +92,7 @@ namespace Telerik.Web.UI
                 var lines = new List<string>();
                 if (!string.IsNullOrEmpty(ExportSettings.Pdf.PageTitle)) { lines.Add(ExportSettings.Pdf.PageTitle); lines.Add(""); }
                 foreach (var r in rows)
-                    lines.Add(r.PerColumn ? string.Join(" | ", cols.Where(i => i < r.Cells.Count).Select(i => PlainText(CellHtml(r.Cells[i]))))
+                    lines.Add(r.PerColumn ? string.Join(" | ", cols.Where(i => i < r.Cells.Count).Select(i => PlainText(CellText(r.Cells[i]))))
                                           : PlainText(CellHtml(r.Cells[0])));
                 bytes = SimplePdf.Make(lines, ExportSettings.Pdf.Title ?? ExportSettings.Pdf.PageTitle);
             }

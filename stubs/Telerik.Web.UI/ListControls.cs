@@ -418,6 +418,8 @@ namespace Telerik.Web.UI
             if (SelectedIndexChanged != null) SelectedIndexChanged(this, EventArgs.Empty);
         }
 
+        protected override HtmlTextWriterTag TagKey { get { return HtmlTextWriterTag.Div; } }
+
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             base.AddAttributesToRender(writer);

@@ -128,9 +128,14 @@ namespace Telerik.Web.UI
             {
                 var t = Tabs[i];
                 if (!t.Visible) continue;
-                string href = !string.IsNullOrEmpty(t.NavigateUrl) ? ResolveUrl(t.NavigateUrl) : Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString());
-                w.Write("<li class=\"rtsLI{0}\" style=\"display:inline-block;margin-right:4px\"><a class=\"rtsLink\" href=\"{1}\" data-value=\"{2}\"{3}>",
-                    t.Selected ? " rtsSelected" : "", HttpUtility.HtmlAttributeEncode(href), HttpUtility.HtmlAttributeEncode(t.Value ?? ""), t.Selected ? " style=\"font-weight:bold\"" : "");
+                bool post = AutoPostBack || TabClick != null;
+                string href = !string.IsNullOrEmpty(t.NavigateUrl) ? ResolveUrl(t.NavigateUrl) : post ? Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString()) : "javascript:void(0)";
+                string click = "var a=this,u=a.parentNode.parentNode;for(var k=0;k<u.children.length;k++){u.children[k].className='rtsLI';u.children[k].firstChild.style.fontWeight='';}" +
+                    "a.parentNode.className='rtsLI rtsSelected';a.style.fontWeight='bold';var tab={get_value:function(){return a.getAttribute('data-value');},get_text:function(){return a.textContent;}};" +
+                    (string.IsNullOrEmpty(OnClientTabSelected) ? "" : "if(window['" + OnClientTabSelected + "'])window['" + OnClientTabSelected + "'](u.parentNode,{get_tab:function(){return tab;}});");
+                w.Write("<li class=\"rtsLI{0}\" style=\"display:inline-block;margin-right:4px\"><a class=\"rtsLink\" href=\"{1}\" data-value=\"{2}\" onclick=\"{4}\"{3}>",
+                    t.Selected ? " rtsSelected" : "", HttpUtility.HtmlAttributeEncode(href), HttpUtility.HtmlAttributeEncode(t.Value ?? ""), t.Selected ? " style=\"font-weight:bold\"" : "",
+                    HttpUtility.HtmlAttributeEncode(click));
                 w.WriteEncodedText(t.Text ?? "");
                 w.Write("</a></li>");
             }
