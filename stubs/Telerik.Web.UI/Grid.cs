@@ -16,11 +16,28 @@ using System.Web.UI.WebControls;
 
 namespace Telerik.Web.UI
 {
-    [ParseChildren(true), PersistChildren(false)]
-    public class GridTableView : Table
+    /// <summary>The table control that holds a table view's rows.</summary>
+    internal class GridTable : Table
+    {
+        internal void ClearState() { ClearChildViewState(); }
+    }
+
+    /// <summary>A table view's settings and state; its rows live in a GridTable child of the grid.</summary>
+    public class GridTableView
     {
         internal RadGrid grid;
         string layout;
+        readonly GridTable table = new GridTable { ID = "MTV" };
+        readonly StateBag viewState = new StateBag();
+        bool tracking;
+        internal Table Table { get { return table; } }
+        internal TableRowCollection Rows { get { return table.Rows; } }
+        protected StateBag ViewState { get { return viewState; } }
+        public string ClientID { get { return table.ClientID; } }
+        public GridLines GridLines { get { return table.GridLines; } set { table.GridLines = value; } }
+        public int CellSpacing { get { return table.CellSpacing; } set { table.CellSpacing = value; } }
+        public Unit Width { get { return table.Width; } set { table.Width = value; } }
+        public string CssClass { get { return table.CssClass; } set { table.CssClass = value; } }
         internal Hashtable SavedOld = new Hashtable();
         internal int TotalCount { get { return (int?)ViewState["Total"] ?? 0; } set { ViewState["Total"] = value; } }
         public GridTableView() { Columns = new GridColumnCollection { Owner = this }; }
@@ -65,7 +82,7 @@ namespace Telerik.Web.UI
         public int VirtualItemCount { get { return TotalCount; } }
         public string FilterExpression { get { return (string)ViewState["Filter"] ?? ""; } set { ViewState["Filter"] = value; } }
         public bool IsItemInserted { get { return ViewState["Ins"] != null && (bool)ViewState["Ins"]; } set { ViewState["Ins"] = value; } }
-        internal bool IsTracking { get { return IsTrackingViewState; } }
+        internal bool IsTracking { get { return tracking; } }
 
         GridItem[] AllItems() { grid.EnsureItems(); return Rows.OfType<GridItem>().ToArray(); }
         public GridDataItemCollection Items
@@ -224,7 +241,7 @@ namespace Telerik.Web.UI
             Rows.Clear();
             if (binding)
             {
-                ClearChildViewState();
+                table.ClearState();
                 DataKeyValues.Clear();
                 SavedOld.Clear();
             }
@@ -484,31 +501,32 @@ namespace Telerik.Web.UI
 
         // ---- state ----
 
-        protected override void TrackViewState()
+        internal void TrackViewState()
         {
-            base.TrackViewState();
+            tracking = true;
+            ((IStateManager)viewState).TrackViewState();
             foreach (var c in Columns) c.Track();
         }
 
-        protected override object SaveViewState()
+        internal object SaveViewState()
         {
             object cols = Columns.Changed
                 ? (object)new Pair(true, Columns.Select(c => new Triplet(c.GetType().AssemblyQualifiedName, c.UniqueName, c.Save(true))).ToArray())
                 : Columns.Select(c => c.Save(false)).ToArray();
             return new object[]
             {
-                base.SaveViewState(), cols, layout, new ArrayList(DataKeyValues), SavedOld,
+                ((IStateManager)viewState).SaveViewState(), cols, layout, new ArrayList(DataKeyValues), SavedOld,
                 string.Join(",", SortExpressions.Select(s => s.FieldName + " " + s.SortOrder)),
                 GroupByExpressions.Select(g => g.FieldName).ToArray(),
                 grid.EditIndexes.Select(x => x[0]).ToArray(), grid.SelectedIndexes.Select(x => x[0]).ToArray()
             };
         }
 
-        protected override void LoadViewState(object savedState)
+        internal void LoadViewState(object savedState)
         {
             var a = savedState as object[];
-            if (a == null) { base.LoadViewState(savedState); return; }
-            base.LoadViewState(a[0]);
+            if (a == null) return;
+            ((IStateManager)viewState).LoadViewState(a[0]);
             var rebuilt = a[1] as Pair;
             if (rebuilt != null)
             {
@@ -545,7 +563,7 @@ namespace Telerik.Web.UI
 
         internal bool HasLayout { get { return layout != null; } }
 
-        protected override void Render(HtmlTextWriter writer)
+        internal void Render(HtmlTextWriter writer)
         {
             int span = SpanCount;
             foreach (var item in Rows.OfType<GridItem>())
@@ -557,7 +575,7 @@ namespace Telerik.Web.UI
                     if (!Columns[i].Display) item.Cells[i].Style["display"] = "none";
                 }
             }
-            base.Render(writer);
+            table.RenderControl(writer);
         }
     }
 
@@ -600,25 +618,15 @@ namespace Telerik.Web.UI
 
         public RadGrid()
         {
-            MasterTableView = new GridTableView();
+            master = new GridTableView(this);
+            Controls.Add(master.Table);
             EditIndexes = new GridIndexCollection(null);
             SelectedIndexes = new GridIndexCollection(null);
         }
 
         [PersistenceMode(PersistenceMode.InnerProperty)]
-        public GridTableView MasterTableView
-        {
-            get { return master; }
-            set
-            {
-                if (master != null) Controls.Remove(master);
-                master = value;
-                master.grid = this;
-                master.ID = "MTV";
-                Controls.Add(master);
-            }
-        }
-        GridTableView master;
+        public GridTableView MasterTableView { get { return master; } }
+        readonly GridTableView master;
         public GridColumnCollection Columns { get { return MasterTableView.Columns; } }
         [Bindable(true)]
         public object DataSource { get; set; }
@@ -694,6 +702,22 @@ namespace Telerik.Web.UI
             SelectedIndexes.Clear();
             foreach (int i in selected) SelectedIndexes.Add(new[] { i });
             if (!built) ChildControlsCreated = false;
+        }
+
+        protected override void TrackViewState()
+        {
+            base.TrackViewState();
+            master.TrackViewState();
+        }
+
+        protected override object SaveViewState() { return new Pair(base.SaveViewState(), master.SaveViewState()); }
+
+        protected override void LoadViewState(object savedState)
+        {
+            var p = savedState as Pair;
+            if (p == null) { base.LoadViewState(savedState); return; }
+            base.LoadViewState(p.First);
+            master.LoadViewState(p.Second);
         }
 
         protected override void CreateChildControls()
@@ -895,7 +919,7 @@ namespace Telerik.Web.UI
         {
             var s = ClientSettings.Scrolling;
             if (s.AllowScroll) writer.Write("<div style=\"overflow:auto;height:{0}\">", s.ScrollHeight.IsEmpty ? "300px" : s.ScrollHeight.ToString());
-            MasterTableView.RenderControl(writer);
+            MasterTableView.Render(writer);
             if (s.AllowScroll) writer.Write("</div>");
         }
     }
