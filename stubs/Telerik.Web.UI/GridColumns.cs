@@ -390,7 +390,7 @@ namespace Telerik.Web.UI
 
         internal override void InitCell(TableCell cell, GridItem item)
         {
-            if (item is GridDataItem && !(item is GridDataInsertItem))
+            if (item is GridDataItem)
                 cell.Controls.Add(new Image { ImageUrl = ImageUrl ?? "", AlternateText = AlternateText ?? "", Width = ImageWidth, Height = ImageHeight });
         }
 
@@ -404,33 +404,6 @@ namespace Telerik.Web.UI
                 img.ImageUrl = string.IsNullOrEmpty(DataImageUrlFormatString) ? Convert.ToString(args[0]) : string.Format(DataImageUrlFormatString, args);
             }
             if (!string.IsNullOrEmpty(DataAlternateTextField)) img.AlternateText = Convert.ToString(Eval(item, DataAlternateTextField));
-        }
-    }
-
-    public class GridHyperLinkColumn : GridColumn
-    {
-        public string Text { get; set; }
-        public string DataTextField { get; set; }
-        public string DataTextFormatString { get; set; }
-        public string NavigateUrl { get; set; }
-        [TypeConverter(typeof(StringArrayConverter))]
-        public string[] DataNavigateUrlFields { get; set; }
-        public string DataNavigateUrlFormatString { get; set; }
-        public string Target { get; set; }
-        protected override string DefaultUniqueName { get { return "HyperLinkColumn"; } }
-
-        internal override void InitCell(TableCell cell, GridItem item)
-        {
-            if (item is GridDataItem && !(item is GridDataInsertItem)) cell.Controls.Add(new HyperLink { Text = Text, NavigateUrl = NavigateUrl ?? "", Target = Target ?? "" });
-        }
-
-        internal override void FillCell(TableCell cell, GridItem item)
-        {
-            if (cell.Controls.Count == 0) return;
-            var h = (HyperLink)cell.Controls[0];
-            if (!string.IsNullOrEmpty(DataTextField)) h.Text = HttpUtility.HtmlEncode(Format(Eval(item, DataTextField), DataTextFormatString));
-            if (DataNavigateUrlFields != null && DataNavigateUrlFields.Length > 0)
-                h.NavigateUrl = string.Format(DataNavigateUrlFormatString ?? "{0}", DataNavigateUrlFields.Select(f => Eval(item, f)).ToArray());
         }
     }
 }

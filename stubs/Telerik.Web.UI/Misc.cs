@@ -379,6 +379,7 @@ namespace Telerik.Web.UI
 
         protected override void Render(HtmlTextWriter w)
         {
+            Fill();
             foreach (var f in filled)
             {
                 if (!TargetControls.Contains(f.Key)) continue;
