@@ -16,5 +16,5 @@ stop; rm -rf "$run"
 dotnet build Flow.sln || exit 1
 trap stop EXIT
 port=$(scripts/db.sh start "$run/db") && scripts/install.sh "$run/install" "$port" flowtest || exit 1
-cp "$run/install/Configurations/Web.Live.config" "$out/Web.Live.config"
+cp "$run/install/Configurations/Web.Live.config" "$out/Web.Live.config" && cp tests/Flow.Tests/App.config "$out/web.config"
 dotnet test tests/Flow.Tests --no-build "$@"
