@@ -18,4 +18,6 @@ rm -f "$site/Uploads/InstallReport.htm"
 MONO_IOMAP=all mono "$host" "$site/bin/Flow.dll" "DBIP=127.0.0.1:$dbport" DBLOGIN=flow DBPASS=flowpass "DBNAME=$dbname" \
   "INSTALLLOCATION=$site" TARGETSITE=/LM/W3SVC/1 TARGETVDIR= PRIMARY=1 PRODUCT=B
 [ -f "$site/Uploads/InstallReport.htm" ] || { echo "install.sh: the installer wrote no report" >&2; exit 1; }
+# On Windows the installer's web.config (from web.config.live) replaces Web.config; here they differ in case only.
+[ ! -f "$site/web.config" ] || rm -f "$site/Web.config"
 grep -o '<h1>[^<]*</h1>' "$site/Uploads/InstallReport.htm" | sed 's/<[^>]*>//g'
