@@ -20,7 +20,7 @@ namespace Flow.Tests.Site
         {
             Root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(Root, "Flow.sln"))) Root = Path.GetDirectoryName(Root.TrimEnd('/'));
-            Run = Path.Combine(Root, ".testrun", "site");
+            Run = Path.Combine(Root, ".testrun", "web");
             var l = new TcpListener(IPAddress.Loopback, 0); l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop();
             var psi = new ProcessStartInfo("bash", Path.Combine(Root, "scripts", "start.sh"))

@@ -80,10 +80,13 @@ namespace Flow.Tests.Site
         {
             var src = Path.Combine(site.Root, "001_Flow", "src") + "/";
             var failed = new List<string>();
-            foreach (var f in Markup())
+            foreach (var f in Markup().Select(f => f.Substring(src.Length)))
             {
-                var a = site.Get(f.Substring(src.Length), false);
-                if (a.Status >= 500 || a.Body.Contains(ErrorPage)) failed.Add(f.Substring(src.Length) + " " + a.Status);
+                var a = site.Get(f, false);
+                // Controls and masters are refused as on IIS (they compile with the pages that use them).
+                string error = Regex.Match(a.Body, "id=\"exMessage\">([^<]*)").Groups[1].Value;
+                string expected = f.EndsWith(".aspx") ? (f == "flow_ErrorHandler.aspx" ? "No error found." : "") : "This type of page is not served.";
+                if (a.Status >= 500 || error != expected) failed.Add(f + " " + a.Status + " " + error);
                 else if (a.Status == 302 && !Regex.IsMatch(a.Location, @"default\.aspx(\?msg=\d+)?$")) failed.Add(f + " -> " + a.Location);
             }
             Assert.Empty(failed);
