@@ -375,7 +375,8 @@ namespace Flow
                     row["clientName"].ToString(),
                     row["clientCode"].ToString(),
                     row["programName"].ToString(),
-                    (int)row["recId"]);
+                    (int)row["recId"],
+                    row["durationSecs"] == DBNull.Value ? (uint?)null : Convert.ToUInt32(row["durationSecs"]));
                     // add the item to the list
                     asRunItemsList.Add(item);
                 }
