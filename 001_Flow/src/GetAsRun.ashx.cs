@@ -354,7 +354,7 @@ namespace Flow
         /// </summary>
         /// <param name="asRunData">Datatable with asrun data</param>
         /// <returns></returns>
-        private List<AsRunItem> GetAsRunItemsList(DataTable asRunData)
+        internal static List<AsRunItem> GetAsRunItemsList(DataTable asRunData)
         {
             List<AsRunItem> asRunItemsList = new List<AsRunItem>();
            
@@ -375,7 +375,8 @@ namespace Flow
                     row["clientName"].ToString(),
                     row["clientCode"].ToString(),
                     row["programName"].ToString(),
-                    (int)row["recId"]);
+                    (int)row["recId"],
+                    row["durationSecs"] == DBNull.Value ? (uint?)null : Convert.ToUInt32(row["durationSecs"]));
                     // add the item to the list
                     asRunItemsList.Add(item);
                 }

@@ -110,10 +110,10 @@ namespace Flow
 					switch (item.RecurrenceState)
 					{
 					case Telerik.Web.UI.RecurrenceState.NotRecurring:
-					case Telerik.Web.UI.RecurrenceState.Master:
+					case Telerik.Web.UI.RecurrenceState.Exception:
 						programSchedule.Add(item);
 						break;
-					case Telerik.Web.UI.RecurrenceState.Occurence:
+					case Telerik.Web.UI.RecurrenceState.Master:
 						foreach (DateTime occurrence in item.FilteredOccurences)
 						{
 							var occurenceItem = new ScheduleItem(
@@ -188,7 +188,7 @@ namespace Flow
 				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "ResourceType", EventSchedule_itemAttributes);
 				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "ResourceTypeID", EventSchedule_itemAttributes);
 				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "ClipName", EventSchedule_itemAttributes);
-				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "IsSponsor", EventSchedule_itemAttributes);
+				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "SponsorId", EventSchedule_itemAttributes);
 				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "TagTime", EventSchedule_itemAttributes);
 				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "CountdownTo", EventSchedule_itemAttributes);
 				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "DynamicTags", EventSchedule_itemAttributes);
@@ -236,7 +236,7 @@ namespace Flow
 				}
 
 				// Hide sensitive items
-				List<string> excludedProperties = new List<string>() { "ID", "Channel", "RecurrenceRule", "RecurrenceParentID", "RecurrenceState", "ResourceID", "ResourceTypeID", "ResourceType", "ResourceTypeSingular", "ClipName", "IsSponsor", "CountdownTo", "TagTime", "Expiry", "FilteredOccurences", "UserModifiedName", "UserModified", "AdditionalFeedback", "DynamicTags" };
+				List<string> excludedProperties = new List<string>() { "ID", "Channel", "RecurrenceRule", "RecurrenceParentID", "RecurrenceState", "ResourceID", "ResourceTypeID", "ResourceType", "ResourceTypeSingular", "ClipName", "SponsorId", "CountdownTo", "TagTime", "Expiry", "FilteredOccurences", "UserModifiedName", "UserModified", "AdditionalFeedback", "DynamicTags" };
 
 				JsonSerializerSettings jsonSettings_before = new JsonSerializerSettings();
 				jsonSettings_before.Converters.Add(new Newtonsoft.Json.Converters.IsoDateTimeConverter());

@@ -38,7 +38,7 @@ namespace Flow
 
                     byte[] b = resourceImageDAO.GetThumbnail(resourceName, resourceID);
 
-                    b = ImageHelper.ConvertToPng(b);
+                    if (b != null && b.Length > 0) b = ImageHelper.ConvertToPng(b);
 
                     if (b != null && b.Length > 0)
                     {

@@ -17,16 +17,9 @@ namespace Flow.FlowCode
             var modifiedExclude = new List<string>();
             foreach (var s in excludedProperties)
             {
-                // Names are matched after camel-casing, so "Name" is stored as "name". An empty
-                // string throws here, since Substring(0, 1) needs one character.
-                if (s.Substring(0, 1) != s.Substring(0, 1).ToLower())
-                {
-                    modifiedExclude.Add(s.Substring(0, 1).ToLower() + s.Substring(1));
-                }
-                else
-                {
-                    modifiedExclude.Add(s);
-                }
+                // Names are matched after camel-casing by this resolver, so "Name" is stored as
+                // "name" and "ID" as "id".
+                modifiedExclude.Add(ResolvePropertyName(s));
             }
             listExclude = modifiedExclude;
         }

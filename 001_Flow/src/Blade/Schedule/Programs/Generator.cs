@@ -24,7 +24,7 @@ namespace Flow.Blade.Schedule.Programs {
     private static readonly Regex CallbackNamePattern =
       new Regex(@"^[\p{L}_$][\w$]*(\.[\p{L}_$][\w$]*)*$", RegexOptions.CultureInvariant);
 
-    private static Boolean IsValidCallbackName(String name) {
+    internal static Boolean IsValidCallbackName(String name) {
       // Length is checked first so very long input is rejected before the regex runs.
       return name.Length <= 256 && CallbackNamePattern.IsMatch(name);
     }
@@ -184,9 +184,9 @@ namespace Flow.Blade.Schedule.Programs {
 
           if(pv.SkipCount > 0 && currentSchedule.Count > 0) {
             var adjustedSkip = pv.SkipCount;
-            // if the start of the schedule is less than the brand.StartDate
+            // if the schedule starts after the requested start (nothing on air)
             // then we should skip one fewer item.
-            if(orderedItems.First().StartTime > searchStart) {
+            if(orderedItems.First().StartTime > pv.StartDate + timeAdjust) {
               adjustedSkip--;
             }
 

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Mime;
+using System.Text;
+using System.Web;
+using System.Xml;
+using Flow.Blade.Common;
+using Flow.Common;
+using Flow.Data;
+using Flow.FlowCode;
+using Newtonsoft.Json;
+
+namespace Flow.Blade.AsRun {
+  /// <summary>
+  /// The as-run records of a range, filtered by channel, client code, program and clip, as XML,
+  /// JSON(P) or CSV; the Blade successor of GetAsRun.ashx, over the same FlowReportDAO query.
+  /// </summary>
+  public class Generator : Common.Generator {
+    public void GenerateAsRun(HttpContext context, ParameterValues pv) {
+      context.Response.ContentType = "text/plain";
+      List<AsRunItem> items = null;
+      Exception exception = null;
+      try {
+        int channelId = 0;
+        if(!String.IsNullOrWhiteSpace(pv.ChannelName) && pv.ChannelName.ToLower() != "all") {
+          channelId = (new ChannelDAO().GetChannel(pv.ChannelName) ?? new Channel()).Id;
+          if(channelId == 0) throw new Exception("Channel not found: " + pv.ChannelName);
+        }
+        int clientId = 0;
+        if(!String.IsNullOrWhiteSpace(pv.ClientCode)) {
+          clientId = (new ClientDAO().GetClient(pv.ClientCode) ?? new Client()).Id;
+          if(clientId == 0) throw new Exception("Client not found: " + pv.ClientCode);
+        }
+        items = GetAsRun_ashx.GetAsRunItemsList(new FlowReportDAO().getAsRunData(String.Empty, pv.StartDate, pv.EndDate, String.Empty,
+          "AsRunData", channelId, clientId, pv.ProgramId, pv.ClipName));
+      } catch(Exception e) {
+        exception = e;
+      }
+
+      switch(pv.Format) {
+      case FormatType.Xml:
+        context.Response.ContentType = "text/xml";
+        context.Response.ContentEncoding = Encoding.UTF8;
+        if(exception != null) {
+          WriteErrorMessageXml(context.Response.OutputStream, exception.Message, pv);
+          return;
+        }
+        var dateTimePattern = pv.OdbcDates ? OdbcDatetimeFormat : "";
+        using(var writer = new XmlTextWriter(context.Response.OutputStream, Encoding.UTF8)) {
+          if(pv.PrettyPrinting) writer.Formatting = System.Xml.Formatting.Indented;
+          writer.WriteStartDocument();
+          WriteTimestampXml(writer, pv);
+          writer.WriteStartElement("AsRunRecords");
+          foreach(var item in items) {
+            writer.WriteStartElement("AsRun");
+            writer.WriteElementString("ChannelName", item.ChannelName);
+            writer.WriteElementDatetime("StartDate", item.StartDate, dateTimePattern);
+            writer.WriteElementDatetime("EndDate", item.EndDate, dateTimePattern);
+            writer.WriteElement("Duration", item.Duration);
+            writer.WriteElementString("Title", item.Title);
+            writer.WriteElementString("ClientName", item.ClientName);
+            writer.WriteElementString("ClientId", item.ClientId);
+            writer.WriteElementString("ProgramName", item.ProgramName);
+            writer.WriteEndElement();
+          }
+          writer.WriteEndElement();
+          writer.WriteEndDocument();
+        }
+        break;
+
+      case FormatType.Jsonp:
+        context.Response.ContentType = "application/json";
+        context.Response.ContentEncoding = Encoding.UTF8;
+        if(exception != null) {
+          context.Response.Write(JsonConvert.SerializeObject("An error occurred while accessing the data: " + exception.Message));
+          return;
+        }
+        if(!String.IsNullOrEmpty(pv.Callback) && !Schedule.Programs.Generator.IsValidCallbackName(pv.Callback)) {
+          context.Response.StatusCode = 400;
+          context.Response.Write(JsonConvert.SerializeObject("Invalid callback name"));
+          return;
+        }
+        if(pv.Timestamp) {
+          context.Response.Write(String.Format("/* Generated: {0:u} */ {1}", DateTime.Now, Environment.NewLine));
+        }
+        var json = JsonConvert.SerializeObject(new {
+          asRunRecords = items.Select(i => new { channelName = i.ChannelName, startDate = i.StartDate, endDate = i.EndDate, duration = i.Duration,
+            title = i.Title, clientName = i.ClientName, clientId = i.ClientId, programName = i.ProgramName })
+        }, pv.PrettyPrinting ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
+        context.Response.Write(String.IsNullOrEmpty(pv.Callback) ? json : pv.Callback + "(" + json + ");");
+        break;
+
+      case FormatType.Csv:
+        context.Response.ContentType = "text/csv";
+        context.Response.ContentEncoding = Encoding.UTF8;
+        context.Response.AddHeader("Content-Disposition", new ContentDisposition { DispositionType = DispositionTypeNames.Attachment, FileName = "talmevia_asrun_report.csv" }.ToString());
+        var response = context.Response;
+        if(pv.Timestamp) {
+          response.Write(String.Format("Generated: {0:u}", DateTime.Now) + Environment.NewLine);
+        }
+        if(exception != null) {
+          response.Write("Error" + Environment.NewLine + exception.Message + Environment.NewLine);
+          return;
+        }
+        var csv = new CsvValue(pv.CsvSeparator);
+        if(pv.CsvHeaders) {
+          response.Write(String.Format("ChannelName{0}StartDate{0}EndDate{0}Title{0}ClientName{0}ClientId{0}ProgramName", pv.CsvSeparator) + Environment.NewLine);
+        }
+        foreach(var item in items) {
+          response.Write(csv.PrepareCsvValue(item.ChannelName, false));
+          response.Write(csv.PrepareCsvValue(pv.OdbcDates ? item.StartDate.ToString(OdbcDatetimeFormat) : (object)item.StartDate, true));
+          response.Write(csv.PrepareCsvValue(pv.OdbcDates ? item.EndDate.ToString(OdbcDatetimeFormat) : (object)item.EndDate, true));
+          response.Write(csv.PrepareCsvValue(item.Title, true));
+          response.Write(csv.PrepareCsvValue(item.ClientName, true));
+          response.Write(csv.PrepareCsvValue(item.ClientId, true));
+          response.Write(csv.PrepareCsvValue(item.ProgramName, true));
+          response.Write(Environment.NewLine);
+        }
+        break;
+
+      default:
+        context.Response.Write("invalid request");
+        break;
+      }
+    }
+
+    public class ParameterValues : Common.ParameterValues {
+      public string ClientCode;
+      public int ProgramId;
+      public string ClipName;
+
+      public ParameterValues(HttpContext context) : base(context) {
+        var q = context.Request.QueryString;
+        ChannelName = InputHelper.DecodeInput(q[Common.Parameters.Channel]) ?? "";
+        ClientCode = InputHelper.DecodeInput(q[Parameters.ClientCode]);
+        Int32.TryParse(q[Parameters.ProgramId], out ProgramId);
+        ClipName = InputHelper.DecodeInput(q[Parameters.ClipName]);
+      }
+    }
+  }
+}
