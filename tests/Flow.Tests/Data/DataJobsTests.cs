@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Linq;
-using System.Reflection;
 using Flow.Common;
 using Flow.FlowCode;
 using Flow.FlowCode.Tag;
@@ -19,17 +17,7 @@ namespace Flow.Tests.Data
 
         public DataJobsTests()
         {
-            // Under Mono, System.Web outside a site needs an application path (HttpRuntime.Cache
-            // reads its settings through it), and a request context switches the settings to the
-            // web configuration, which has no FlowConnection: the test assembly's are put back.
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
             TestWeb.NewContext().Session["uID"] = 1;
-            var manager = typeof(ConfigurationManager);
-            var system = manager.GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
-            if (system != null && system.GetValue(null).GetType().Name == "HttpConfigurationSystem")
-                manager.GetMethod("ChangeConfigurationSystem", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null,
-                    new[] { Activator.CreateInstance(manager.Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true) });
         }
 
         private static int Insert(string sql, params object[] values)
