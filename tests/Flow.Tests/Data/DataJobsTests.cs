@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Flow.Blade;
+using Flow.Blade.Schedule.Programs;
 using Flow.Common;
 using Flow.FlowCode;
 using Flow.FlowCode.Tag;
@@ -211,6 +213,33 @@ namespace Flow.Tests.Data
             var row = dao.GetCollisionList(channel, false).Rows.Cast<System.Data.DataRow>().Single();
             Assert.Equal("Second", row["name1"]);
             Assert.Equal(day.AddHours(19), row["startTime"]);
+        }
+
+        [Fact]
+        public void TheBladeProgramScheduleListsAChannelsProgramsWithTheirTags()
+        {
+            LicensedTypes(TalmeviaType.Programs);
+            int channel = NewChannel("Blade");
+            int program = new ProgramDAO().AddProgram(new Program { Name = "Quiz " + Run, Hashtag = "#quiz" });
+            using (var tags = new TagValueDAO(TagValueDAO.SupportedTable.Program, program))
+                tags.Add(new TagEditorItem { Key = "Host", Value = "Sam", DataType = TagDAO.DataTypeText });
+            DateTime day = DateTime.Today.AddDays(1);
+            var item = new ScheduleItem("Quiz", day.AddHours(19), day.AddHours(20), channel, program, TalmeviaType.Programs, false);
+            new ScheduleDAO().Insert(ref item);
+
+            var context = TestWeb.NewContext();
+            context.Items["channel"] = "Blade" + Run;
+            context.Items["startdate"] = InputHelper.EncodeDate(day);
+            context.Items["enddate"] = "1day";
+            context.Items["format"] = "json";
+            context.Items["extras"] = "pretty/callback=cb";
+            new Generator().GeneratePrograms(context, new Generator.ParameterValues(context));
+
+            string output = context.Response.Output.ToString();
+            Assert.StartsWith("cb(", output);
+            Assert.Contains("\"title\": \"Quiz\"", output);
+            Assert.Contains("\"hashtag\": \"#quiz\"", output);
+            Assert.Contains("\"Host\": \"Sam\"", output);
         }
 
         [Fact]
