@@ -14,7 +14,7 @@ namespace Flow.FlowCode
     /// </summary>
     public class ScheduleItemCollection
     {
-        private const string LoadSql = @"SELECT id, resourceTitle, resourceID, resourceTypeID, startTime, endTime, recurrenceRule, recurrenceParentID, isLive, tagTime, countdownTo, rating, clientID FROM master_schedule WHERE resourceChannel=@channelId AND startTime < @end ORDER BY startTime, id;";
+        private const string LoadSql = @"SELECT id, resourceTitle, resourceID, resourceTypeID, startTime, endTime, recurrenceRule, recurrenceParentID, isLive, tagTime, countdownTo, rating, clientID FROM master_schedule WHERE resourceChannel=@channelId AND startTime < @end AND (IFNULL(recurrenceRule, '') <> '' OR IFNULL(endTime, startTime + INTERVAL 30 MINUTE) > @start) ORDER BY startTime, id;";
 
         public List<ScheduleItem> ScheduleItems { get; private set; }
 
@@ -30,6 +30,7 @@ namespace Flow.FlowCode
             using (MySqlCommand cmd = new MySqlCommand(LoadSql, conn))
             {
                 cmd.Parameters.AddWithValue("@channelId", channelId);
+                cmd.Parameters.AddWithValue("@start", start);
                 cmd.Parameters.AddWithValue("@end", end);
                 conn.Open();
                 using (MySqlDataReader dr = cmd.ExecuteReader())
