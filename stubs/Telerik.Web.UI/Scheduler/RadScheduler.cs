@@ -407,7 +407,7 @@ namespace Telerik.Web.UI
                 case "RecurrenceRule": a.RecurrenceRule = text ?? string.Empty; break;
                 case "TimeZoneID": a.TimeZoneID = text; break;
                 default:
-                    if (name.StartsWith("Attributes[")) name = name.Substring(11, name.Length - 12).Trim('\'', '"');
+                    if (name.StartsWith("Attributes[")) name = name.Substring(11, name.Length - 12).Trim('\'', '"', '\\');
                     a.Attributes[name] = text;
                     break;
             }
