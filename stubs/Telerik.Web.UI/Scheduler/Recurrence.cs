@@ -7,7 +7,8 @@ using System.Linq;
 
 namespace Telerik.Web.UI
 {
-    public enum RecurrenceState { NotRecurring, Master, Occurrence, Exception, RecurrenceMaster = Master, Occurence = Occurrence }
+    // Two names per value, as the callers spell them; this order makes ToString give Master and Occurrence under Mono.
+    public enum RecurrenceState { NotRecurring = 0, RecurrenceMaster = 1, Master = 1, Occurence = 2, Occurrence = 2, Exception = 3 }
 
     public enum RecurrenceFrequency { Daily, Weekly, Monthly, Yearly }
 
