@@ -95,7 +95,7 @@ namespace Telerik.Web.UI
             RecurrenceDay mask = Pattern.DaysOfWeekMask == RecurrenceDay.None ? DayOf(s.DayOfWeek) : Pattern.DaysOfWeekMask;
             int dom = Pattern.DayOfMonth > 0 ? Pattern.DayOfMonth : s.Day;
             int month = Pattern.Month > 0 ? Pattern.Month : s.Month;
-            while (p.Year + iv < 9998)
+            while ((long)p.Year + iv < 9998)
             {
                 switch (Pattern.Frequency)
                 {
