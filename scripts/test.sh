@@ -1,20 +1,20 @@
 #!/usr/bin/env bash
-# The test command: builds, starts a fresh private MariaDB (.testrun/db), creates the test database with the program's
-# own installer (scripts/install.sh, site laid out in .testrun/install), hands the tests the FlowConnection string the
-# installer wrote (tests/Flow.Tests/App.config reads Web.Live.config beside the test assembly), runs the tests and
-# stops the server. Arguments go to dotnet test (e.g. --filter Db).
+# The test command: builds, creates the test database with the program's own installer on a fresh private MariaDB
+# (scripts/install.sh: server in .testrun/harness/db, site laid out in .testrun/harness/site), hands the tests the
+# FlowConnection string the installer wrote (App.config and web.config beside the test assembly read Web.Live.config),
+# runs the tests and stops the server. Arguments go to dotnet test (e.g. --filter Db).
 set -u
 root=$(cd "$(dirname "$0")/.." && pwd); cd "$root"
 export MONO_IOMAP=all
-run=$root/.testrun; out=$root/tests/Flow.Tests/bin/Debug/net48
+run=$root/.testrun/harness; out=$root/tests/Flow.Tests/bin/Debug/net48
 stop() {
   local pid; pid=$(cat "$run/db/mysqld.pid" 2>/dev/null) || return 0
   scripts/db.sh stop "$run/db"
   while kill -0 "$pid" 2>/dev/null; do sleep 0.2; done
 }
-stop; rm -rf "$run"
+stop; rm -rf "$root/.testrun"
 dotnet build Flow.sln || exit 1
 trap stop EXIT
-port=$(scripts/db.sh start "$run/db") && scripts/install.sh "$run/install" "$port" flowtest || exit 1
-cp "$run/install/Configurations/Web.Live.config" "$out/Web.Live.config" && cp tests/Flow.Tests/App.config "$out/web.config"
+scripts/install.sh "$run" flowtest || exit 1
+cp "$run/site/Configurations/Web.Live.config" "$out/Web.Live.config" && cp tests/Flow.Tests/App.config "$out/web.config"
 dotnet test tests/Flow.Tests --no-build "$@"
