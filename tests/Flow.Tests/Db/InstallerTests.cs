@@ -15,7 +15,7 @@ using Xunit;
 namespace Flow.Tests.Db
 {
     /// <summary>A laid-out copy of the installer's files and one run of the installer on a database the server lacks.</summary>
-    public class FreshInstall
+    public class FreshInstall : IDisposable
     {
         public static readonly string Src = Path.Combine(FindRoot(AppDomain.CurrentDomain.BaseDirectory), "001_Flow", "src");
         public readonly MySqlConnectionStringBuilder Server = new MySqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["FlowConnection"].ConnectionString);
@@ -60,6 +60,12 @@ namespace Flow.Tests.Db
                     while (rd.Read()) values.Add(rd[rd.FieldCount - 1].ToString());
             }
             return values;
+        }
+
+        public void Dispose()
+        {
+            Column("DROP DATABASE `" + DbName + "`");
+            Directory.Delete(Site, true);
         }
 
         private static string FindRoot(string dir)
