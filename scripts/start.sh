@@ -13,7 +13,7 @@ export MONO_IOMAP=all
 "$root/scripts/deps.sh"
 
 [ "${FLOW_NOBUILD:-}" = 1 ] || dotnet build "$root/001_Flow/Flow.csproj" -nologo -v q
-trap '"$root/scripts/stop.sh"' INT TERM
+trap '"$root/scripts/stop.sh"' EXIT; trap 'exit 130' INT TERM
 dbport=$("$root/scripts/db.sh" start "$run/db" | tail -1)
 
 # Lay the site out as an install does; the files the installer writes are kept from the first start.
@@ -26,7 +26,7 @@ mkdir -p "$site/Uploads"
 
 # First start: the program's installer (scripts/install.sh) creates the database "flow" and writes the
 # FlowConnection string into $site/Configurations/Web.Live.config. Later starts find the database.
-mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null || "$root/scripts/install.sh" "$run" flow >/dev/null
+mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null || "$root/scripts/install.sh" "$site" "$dbport" flow >/dev/null
 # MariaDB may come back on another port: the stored connection string follows it.
 [ ! -f "$site/Configurations/Web.Live.config" ] ||
   sed -i "s/server=127\.0\.0\.1;port=[0-9]*;/server=127.0.0.1;port=$dbport;/" "$site/Configurations/Web.Live.config"
