@@ -354,7 +354,7 @@ namespace Flow
         /// </summary>
         /// <param name="asRunData">Datatable with asrun data</param>
         /// <returns></returns>
-        private List<AsRunItem> GetAsRunItemsList(DataTable asRunData)
+        internal static List<AsRunItem> GetAsRunItemsList(DataTable asRunData)
         {
             List<AsRunItem> asRunItemsList = new List<AsRunItem>();
            
