@@ -17,9 +17,8 @@ trap '"$root/scripts/stop.sh"' EXIT; trap 'exit 130' INT TERM
 dbport=$("$root/scripts/db.sh" start "$run/db" | tail -1)
 
 # Lay the site out as an install does; the files the installer writes are kept from the first start.
-rsync -a --delete --exclude '*.cs' --exclude obj --exclude /Uploads --exclude /web.config --exclude /Web.config \
+rsync -a --delete --exclude '*.cs' --exclude obj --exclude /Uploads --exclude /App_Data \
   --exclude /Configurations/Web.Live.config "$root/001_Flow/src/" "$site/"
-[ -e "$site/Web.config" ] || [ -e "$site/web.config" ] || cp "$root/001_Flow/src/Web.config" "$site/"
 [ -e "$site/Configurations/Web.Live.config" ] || { [ ! -e "$root/001_Flow/src/Configurations/Web.Live.config" ] ||
   install -D -m 644 "$root/001_Flow/src/Configurations/Web.Live.config" "$site/Configurations/Web.Live.config"; }
 mkdir -p "$site/Uploads"
