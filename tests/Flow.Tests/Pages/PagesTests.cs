@@ -25,9 +25,9 @@ namespace Flow.Tests.Pages
 
         private static string SignedInUser(string password)
         {
-            TestWeb.NewContext();
             string login = "pw" + Guid.NewGuid().ToString("N").Substring(0, 12);
             new FlowUserDAO().CreateInternalUser("Pat", "Tester", login, password, NewGroup("ALLUSR"));
+            TestWeb.NewContext();
             Assert.True(UserAuthenticationHelper.ValidLoginCredentials(login, password));
             return login;
         }
@@ -61,7 +61,8 @@ namespace Flow.Tests.Pages
         [Fact]
         public void TheDashboardGivesAGroupOnlyTheItemsItsRightsAllow()
         {
-            TestWeb.NewContext().Session["uGroup"] = NewGroup("ALLUSR", "INFADM");
+            string group = NewGroup("ALLUSR", "INFADM");
+            TestWeb.NewContext().Session["uGroup"] = group;
 
             var dashboard = new TalmeviaDashboard();
             List<string> names = dashboard.GetGroups(DashboardColumn.A).Concat(dashboard.GetGroups(DashboardColumn.B))

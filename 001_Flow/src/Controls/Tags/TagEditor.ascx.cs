@@ -11,6 +11,7 @@ using System.ComponentModel;
 using Flow.FlowCode.Tag;
 using Flow.Common;
 using Flow.FlowCode.Logos;
+using Flow.FlowCode;
 
 namespace Flow.Controls.Tags
 {
