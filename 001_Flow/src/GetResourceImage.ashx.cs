@@ -54,6 +54,10 @@ namespace Flow
                     response.End();
                 }
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                // Response.End above: the 400 stands (the abort goes on after this block).
+            }
             catch (Exception)
             {
                 response.StatusCode = 500;

@@ -91,7 +91,7 @@ CREATE TABLE `tag_group_key` (
   `ID` INT NOT NULL AUTO_INCREMENT, `groupID` INT NOT NULL, `name` VARCHAR(100) NOT NULL, `displayName` VARCHAR(100) NULL,
   `type` VARCHAR(20) NOT NULL DEFAULT 'text', PRIMARY KEY (`ID`), KEY `ix_tgk_group` (`groupID`));
 CREATE TABLE `logo_media` (
-  `ID` INT UNSIGNED NOT NULL AUTO_INCREMENT, `tagName` VARCHAR(100) NOT NULL, `fileName` VARCHAR(255) NOT NULL, `relativePath` VARCHAR(1024) NULL,
+  `ID` INT UNSIGNED NOT NULL AUTO_INCREMENT, `tagName` VARCHAR(100) NOT NULL, `fileName` VARCHAR(255) NOT NULL, `relativePath` VARCHAR(1024) NULL, `thumbnail` MEDIUMBLOB NULL,
   PRIMARY KEY (`ID`), KEY `ix_logo_tag` (`tagName`));
 CREATE TABLE `bug_tag` (
   `ID` INT NOT NULL AUTO_INCREMENT, `resourceID` INT NOT NULL, `tagID` INT NULL, `key` VARCHAR(100) NOT NULL, `value` TEXT NULL,
