@@ -37,7 +37,7 @@ namespace Flow.Tests.Site
             BaseUrl = line.Result.Substring(6);
             // The first request compiles the site under Mono.
             for (var until = DateTime.Now.AddMinutes(3); ; System.Threading.Thread.Sleep(1000))
-                try { Get("flow_ErrorHandler.aspx"); break; }
+                try { if (Get("flow_ErrorHandler.aspx").Status != 502 || DateTime.Now > until) break; }
                 catch (WebException) when (DateTime.Now < until) { }
         }
 
