@@ -1,18 +1,17 @@
 #!/usr/bin/env bash
-# Runs the program's own installer (Flow.FlowCode.Installer.InstallConfig) as an installer host does. It starts (or
-# finds) the private MariaDB in RUN/db (scripts/db.sh, user flow) and lays the built site out into RUN/site, the
+# Runs the program's own installer (Flow.FlowCode.Installer.InstallConfig) as an installer host does, against the
+# private MariaDB on 127.0.0.1:DBPORT (scripts/db.sh, user flow). First it lays the built site out into SITE, the
 # install folder (an ignored folder: the installer's writes stay there, tracked files never change). On a server
 # without the database it creates it (db/new/talmevia_NEW.sql); otherwise it takes the update path. It writes the
-# FlowConnection string into RUN/site/Configurations/Web.Live.config and the report into RUN/site/Uploads.
-#   scripts/install.sh RUN [DBNAME (flow)]      prints the report's headline
+# FlowConnection string into SITE/Configurations/Web.Live.config and the report into SITE/Uploads/InstallReport.htm.
+#   scripts/install.sh SITE DBPORT [DBNAME (flow)]      prints the report's headline
 set -eu
 root=$(cd "$(dirname "$0")/.." && pwd)
-run=$(mkdir -p "$1" && cd "$1" && pwd); dbname=${2:-flow}; site=$run/site
+site=$(mkdir -p "$1" && cd "$1" && pwd); dbport=$2; dbname=${3:-flow}
 [ -f "$root/001_Flow/src/bin/Flow.dll" ] || { echo "install.sh: build first (dotnet build Flow.sln)" >&2; exit 1; }
-dbport=$("$root/scripts/db.sh" start "$run/db" | tail -1)
 mkdir -p "$site/App_Data" "$site/Uploads"
 tar -C "$root/001_Flow/src" --exclude='*.cs' --exclude=./obj -cf - . | tar -C "$site" -xf -
-host=$run/InstallHost.exe
+host=$site/App_Data/InstallHost.exe
 [ "$host" -nt "$root/scripts/InstallHost.cs" ] ||
   mono-csc -nologo -out:"$host" -r:System.Configuration.Install.dll "$root/scripts/InstallHost.cs" >/dev/null
 rm -f "$site/Uploads/InstallReport.htm"

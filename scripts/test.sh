@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # The test command: builds, creates the test database with the program's own installer on a fresh private MariaDB
-# (scripts/install.sh: server in .testrun/harness/db, site laid out in .testrun/harness/site), hands the tests the
-# FlowConnection string the installer wrote (App.config and web.config beside the test assembly read Web.Live.config),
-# runs the tests and stops the server. Arguments go to dotnet test (e.g. --filter Db).
+# (scripts/db.sh in .testrun/harness/db; scripts/install.sh lays the site out in .testrun/harness/site), hands the
+# tests the FlowConnection string the installer wrote (App.config and web.config beside the test assembly read
+# Web.Live.config), runs the tests and stops the server. Arguments go to dotnet test (e.g. --filter Db).
 set -u
 root=$(cd "$(dirname "$0")/.." && pwd); cd "$root"
 export MONO_IOMAP=all
@@ -16,6 +16,6 @@ stop() {
 stop; rm -rf "$root/.testrun"
 dotnet build Flow.sln || exit 1
 trap stop EXIT
-scripts/install.sh "$run" flowtest || exit 1
+port=$(scripts/db.sh start "$run/db") && scripts/install.sh "$run/site" "$port" flowtest || exit 1
 cp "$run/site/Configurations/Web.Live.config" "$out/Web.Live.config" && cp tests/Flow.Tests/App.config "$out/web.config"
 dotnet test tests/Flow.Tests --no-build "$@"
