@@ -5,11 +5,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using System.Web;
 using System.Web.Compilation;
 using System.Web.UI;
 using System.Web.UI.WebControls;
