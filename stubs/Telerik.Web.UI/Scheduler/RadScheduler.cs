@@ -419,8 +419,10 @@ namespace Telerik.Web.UI
         {
             IEnumerable<Appointment> shown = _appointments.Where(a => a.RecurrenceState != RecurrenceState.Master
                 && a.Start < VisibleRangeEnd && (a.End > VisibleRangeStart || a.Start >= VisibleRangeStart));
-            return GroupBy.Contains("Flow") ? shown.OrderBy(a => a.Resources.Count > 0 ? a.Resources[0].Text : "").ThenBy(a => a.Start) : shown.OrderBy(a => a.Start);
+            return shown.OrderBy(a => a.Start);
         }
+
+        private static string ResourceText(Appointment a) { return a.Resources.Count > 0 ? a.Resources[0].Text : ""; }
 
         private string DomId(Appointment a) { return ClientID + "_apt_" + Convert.ToString(a.ID).Replace(' ', '_'); }
 
@@ -498,11 +500,19 @@ namespace Telerik.Web.UI
                 }
                 w.RenderEndTag();
             }
-            for (DateTime day = VisibleRangeStart; day < VisibleRangeEnd; day = day.AddDays(1))
+            // GroupBy "Flow" gives a row per resource and day (resource first), "Date, Flow" a row per day and resource.
+            var days = new List<DateTime>();
+            for (DateTime day = VisibleRangeStart; day < VisibleRangeEnd; day = day.AddDays(1)) days.Add(day);
+            var groups = GroupBy.Contains("Flow") ? shown.Select(ResourceText).Distinct().OrderBy(t => t).ToList() : new List<string>();
+            if (groups.Count == 0) groups.Add(null);
+            var rows = GroupBy.StartsWith("Date") || groups[0] == null ? days.SelectMany(d => groups.Select(g => Tuple.Create(d, g)))
+                : groups.SelectMany(g => days.Select(d => Tuple.Create(d, g)));
+            foreach (var row in rows)
             {
+                DateTime day = row.Item1;
                 w.RenderBeginTag(HtmlTextWriterTag.Tr);
                 w.RenderBeginTag(HtmlTextWriterTag.Th);
-                w.WriteEncodedText(day.ToString("ddd d MMM", Culture));
+                w.WriteEncodedText(day.ToString("ddd d MMM", Culture) + (row.Item2 == null ? "" : " " + row.Item2));
                 w.RenderEndTag();
                 for (int i = 0; i < slots.Count; i++)
                 {
@@ -516,7 +526,7 @@ namespace Telerik.Web.UI
                     foreach (Appointment a in shown)
                     {
                         DateTime s = a.Start < VisibleRangeStart ? VisibleRangeStart : a.Start;
-                        if (s >= from && s < to && a.Visible) RenderAppointment(w, a);
+                        if (s >= from && s < to && a.Visible && (row.Item2 == null || ResourceText(a) == row.Item2)) RenderAppointment(w, a);
                     }
                     w.RenderEndTag();
                 }
@@ -535,7 +545,7 @@ namespace Telerik.Web.UI
             if (!a.BorderColor.IsEmpty) w.AddStyleAttribute("border", "1px solid " + System.Drawing.ColorTranslator.ToHtml(a.BorderColor));
             w.RenderBeginTag(HtmlTextWriterTag.Div);
             w.WriteEncodedText(a.Start.ToString("t", Culture) + "-" + a.End.ToString("t", Culture) + " " + a.Subject);
-            if (ShowResourceHeaders && a.Resources.Count > 0) w.WriteEncodedText(" (" + a.Resources[0].Text + ")");
+            if (ShowResourceHeaders && a.Resources.Count > 0 && !GroupBy.Contains("Flow")) w.WriteEncodedText(" (" + ResourceText(a) + ")");
             w.Write(" ");
             if (!ReadOnly)
             {
