@@ -21,6 +21,8 @@ namespace Telerik.Web.UI
         public RadCalendar SharedCalendar { get; set; }
         public CultureInfo Culture { get; set; }
 
+        protected override HtmlTextWriterTag TagKey { get { return HtmlTextWriterTag.Div; } }
+
         protected override void CreateChildControls()
         {
             Controls.Clear();
