@@ -79,14 +79,17 @@ namespace Flow.Tests.Site
         public void EveryMarkupFileAnswersWithoutServerError()
         {
             var src = Path.Combine(site.Root, "001_Flow", "src") + "/";
+            // Controls and masters are not served (as on IIS): a page in the laid-out site compiles each one when asked.
+            File.WriteAllText(Path.Combine(site.Run, "site", "zz_compile.aspx"), "<%@ Page Language=\"C#\" %><% Response.Write(" +
+                "\"compiled \" + System.Web.Compilation.BuildManager.GetCompiledType(Request.QueryString[\"f\"])); %>");
             var failed = new List<string>();
             foreach (var f in Markup().Select(f => f.Substring(src.Length)))
             {
-                var a = site.Get(f, false);
-                // Controls and masters are refused as on IIS (they compile with the pages that use them).
+                bool page = f.EndsWith(".aspx");
+                var a = site.Get(page ? f : "zz_compile.aspx?f=~/" + f, false);
                 string error = Regex.Match(a.Body, "id=\"exMessage\">([^<]*)").Groups[1].Value;
-                string expected = f.EndsWith(".aspx") ? (f == "flow_ErrorHandler.aspx" ? "No error found." : "") : "This type of page is not served.";
-                if (a.Status >= 500 || error != expected) failed.Add(f + " " + a.Status + " " + error);
+                if (a.Status >= 500 || error != (f == "flow_ErrorHandler.aspx" ? "No error found." : "") || !page && !a.Body.StartsWith("compiled ASP."))
+                    failed.Add(f + " " + a.Status + " " + error);
                 else if (a.Status == 302 && !Regex.IsMatch(a.Location, @"default\.aspx(\?msg=\d+)?$")) failed.Add(f + " -> " + a.Location);
             }
             Assert.Empty(failed);
@@ -102,7 +105,7 @@ namespace Flow.Tests.Site
                 string text = File.ReadAllText(f);
                 var type = flow.GetType(Regex.Match(text, "Inherits=\"([^\"]+)\"").Groups[1].Value);
                 if (type == null) continue;
-                var ids = new HashSet<string>(Regex.Matches(text, @"<[^%>]*\brunat=""server""[^>]*>", RegexOptions.IgnoreCase).Cast<Match>()
+                var ids = new HashSet<string>(Regex.Matches(text, @"<[^%>]*\brunat\s*=\s*[""']?server[^>]*>", RegexOptions.IgnoreCase).Cast<Match>()
                     .Select(m => Regex.Match(m.Value, @"\bid=""([^""]+)""", RegexOptions.IgnoreCase).Groups[1].Value));
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (typeof(System.Web.UI.Control).IsAssignableFrom(field.FieldType) && !ids.Contains(field.Name))
