@@ -1,0 +1,33 @@
+<%@ Page Language="C#" MasterPageFile="~/GalbeVik_SingleColumn.master" AutoEventWireup="true" Inherits="Flow.ScheduleBug" %>
+<%@ Register Src="~/Controls/Flow_ChannelSelector.ascx" TagPrefix="flow" TagName="ChannelSelector" %>
+<%@ Register Src="~/Controls/ResourceSelector.ascx" TagPrefix="flow" TagName="ResourceSelector" %>
+<%@ Register Src="~/Controls/Talmevia_StandardScheduleView_V2.ascx" TagPrefix="flow" TagName="ScheduleView" %>
+<%@ Register Src="~/Controls/Tags/TagEditor.ascx" TagPrefix="flow" TagName="TagEditor" %>
+<asp:Content ContentPlaceHolderID="content_mainCol" runat="server">
+    <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
+    <flow:ChannelSelector ID="Flow_ChannelSelector1" runat="server" OnChannelChanged="FCS1_OnChannelChanged" />
+    <fieldset id="fld_scheduleControls" runat="server" visible="false" class="scheduleControls">
+        <legend id="legendEditSchedule" runat="server">Bug Scheduling</legend>
+        <div class="scheduleForm">
+            <flow:ResourceSelector ID="resourceList" runat="server" ResourceTableName="bug" ListHeaderText="Bugs" OnResourceChanged="BugListIndexChanged" />
+            <div>
+                <label>Date</label>
+                <telerik:RadDatePicker ID="dte_startDate" runat="server" AutoPostBack="true" OnSelectedDateChanged="CheckForProgram" />
+                <asp:Label ID="lblDateFormat" runat="server" CssClass="dateFormat" />
+            </div>
+            <div><label>Start time</label> <telerik:RadTimePicker ID="tme_startTime" runat="server" /></div>
+            <div><label>End time</label> <telerik:RadTimePicker ID="tme_endTime" runat="server" /></div>
+            <div><label>Tag time</label> <telerik:RadTimePicker ID="tme_tagTime" runat="server" /></div>
+            <div><label>Count down to</label> <telerik:RadDateTimePicker ID="tme_countTime" runat="server" Enabled="false" /></div>
+            <telerik:RadSchedulerRecurrenceEditor ID="cal_recur" runat="server" />
+            <flow:TagEditor ID="TagEditor1" runat="server" Visible="false" OnTagsChanged="TagEditor_OnTagsChanged" />
+            <asp:Button ID="btn_ADD" runat="server" Text="Add to schedule" OnClick="btn_ADD_Click" />
+            <asp:Label ID="lbl_addFeedback" runat="server" CssClass="flow_feedback" />
+        </div>
+        <div class="schedulePreview">
+            Schedule for <asp:Label ID="lbl_currentDate" runat="server" />
+            <asp:Button ID="btn_loadFullDay" runat="server" Text="Show full day" OnClick="btn_loadFullDay_Click" CausesValidation="false" />
+            <flow:ScheduleView ID="schd_preview" runat="server" />
+        </div>
+    </fieldset>
+</asp:Content>
