@@ -7,6 +7,7 @@ namespace Flow.Controls
     using System.Web.UI;
     using System.Web.UI.WebControls;
     using Flow.Common;
+    using Flow.FlowCode;
     using Telerik.Web.UI;
 
     public delegate void ResourceChangedEventHandler(object sender, ResourceChangedEventArgs e);

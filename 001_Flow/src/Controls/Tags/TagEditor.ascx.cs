@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using Telerik.Web.UI;
 using System.ComponentModel;
+using Flow.FlowCode;
 using Flow.FlowCode.Tag;
 using Flow.Common;
 using Flow.FlowCode.Logos;
