@@ -65,7 +65,7 @@ namespace Flow.FlowCode
                 }
             }
             // Remove trailing comma
-            RequestedResourceList = RequestedResourceList.Substring(0, RequestedResourceList.Length - 1);
+            RequestedResourceList = RequestedResourceList.TrimEnd(',');
         }
 
         /// <summary>
