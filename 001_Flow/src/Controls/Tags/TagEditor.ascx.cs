@@ -8,10 +8,10 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using Telerik.Web.UI;
 using System.ComponentModel;
-using Flow.FlowCode;
 using Flow.FlowCode.Tag;
 using Flow.Common;
 using Flow.FlowCode.Logos;
+using Flow.FlowCode;
 
 namespace Flow.Controls.Tags
 {
