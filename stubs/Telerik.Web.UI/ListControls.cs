@@ -202,6 +202,7 @@ namespace Telerik.Web.UI
     /// A drop-down list: a select element, a text box with suggestions when AllowCustomText or
     /// MarkFirstMatch is set, or a list of check boxes when CheckBoxes is set.
     /// </summary>
+    [ValidationProperty("Text")]
     public class RadComboBox : RadListControlBase
     {
         string oldText, oldValue;

@@ -52,6 +52,19 @@ namespace Flow.FlowCode.Tag
             }
         }
 
+        /// <summary>
+        /// The data types for a drop-down list (flow_tagGroupManagement's DataTypeDataSource): text and value.
+        /// </summary>
+        public DataTable GetDataTypeList()
+        {
+            DataTable table = new DataTable();
+            table.Columns.Add("text");
+            table.Columns.Add("value");
+            foreach (string t in new[] { DataTypeText, DataTypeNumber, DataTypeBoolean, DataTypeLogo })
+                table.Rows.Add(TranslateDataType(t), t);
+            return table;
+        }
+
         private const string GetTagSql = "SELECT k.`ID`, k.`name`, k.`displayName`, k.`type`, g.`ID`, g.`name`, g.`module`, g.`topic`, g.`code` FROM `tag_group_key` k JOIN `tag_group` g ON k.`groupID` = g.`ID` ";
         private const string GetTagByIdSql = GetTagSql + "WHERE k.`ID` = @tagId;";
         private const string CheckKeySql = "SELECT COUNT(*) FROM `tag_group_key` WHERE `groupID`=@groupId AND LOWER(`name`)=LOWER(@key) AND `ID`<>@id;";
