@@ -169,7 +169,7 @@ CREATE TABLE `reports_asrun` (
   `ar_clientID` INT NOT NULL DEFAULT 0, `ar_channelID` INT NOT NULL DEFAULT 0, `ar_programID` INT NOT NULL DEFAULT 0,
   `reconkey` VARCHAR(100) NULL, `status` VARCHAR(50) NULL, PRIMARY KEY (`id`), KEY `ix_ar_start` (`ar_start`));
 
--- Starting rows: one security group with every right, the administrator (password in README.md), the schedule resource types (ID = TalmeviaType; 5 and 6 fill the gap), and the versions of UpdateList as applied.
+-- Starting rows: one security group with every right, the administrator (password in README.md), the schedule resource types (ID = TalmeviaType), and the versions of UpdateList as applied.
 INSERT INTO `sr_users_groups` (`grp_groupname`,`grp_enabled`,`grp_description`,`display_order`) VALUES ('ADMIN',1,'Administrators',1);
 INSERT INTO `sr_security_tokens` (`tok_name`,`tok_description`,`display_order`) VALUES
  ('ALLUSR','All users',1),('UNIQUSR','Unique user',2),('PROMOS','Manage promos',3),('REPRTS','Reports',4),('INFVEW','Content viewer',5),
@@ -182,8 +182,8 @@ INSERT INTO `sr_users` (`usr_username`,`usr_password`,`usr_firstname`,`usr_lastn
 INSERT INTO `master_schedule_resource_types`
  (`ID`,`name`,`resourceType`,`resourceCSS`,`resourceBackColor`,`resourceForeColor`,`resourceBorderColor`,`resourceDisplayOrder`,`displaysEndTime`) VALUES
  (1,'Bug','Bug','bug','','','',1,0),(2,'Timed Snipe','TimedSnipe','timedsnipe','','','',5,1),(3,'Next Up','NextUp','nextup','','','',3,0),
- (4,'Program','Program','program','','','',0,1),(5,'(unused 5)','NetworkedPlayerSupport','','','','',98,0),(6,'(unused 6)','NetworkedPlayerSupport','','','','',99,0),
- (7,'Bumper','Bumper','bumper','','','',4,0),(8,'Snipe','Snipe','snipe','','','',6,0);
+ (4,'Program','Program','program','','','',0,1),
+ (7,'Bumper','Bumper','bumper','','','',4,0),(8,'Snipe','Snipe','snipe','','','',6,0),(9,'Shared Snipe','Snipe','sharedsnipe','','','',7,0);
 INSERT INTO `smc_versions` (`version`,`updated`,`status`) VALUES
  ('6.2.2.6',NOW(),'SUCCESS'),('6.3.3.2',NOW(),'SUCCESS'),('6.3.4.5',NOW(),'SUCCESS'),('6.3.5.4',NOW(),'SUCCESS'),('6.4.3.5',NOW(),'SUCCESS'),
  ('6.4.3.6',NOW(),'SUCCESS'),('6.4.4.6',NOW(),'SUCCESS'),('6.4.5.3',NOW(),'SUCCESS'),('6.5.5.3',NOW(),'SUCCESS'),('6.6.3.3',NOW(),'SUCCESS'),
