@@ -25,7 +25,7 @@ mkdir -p "$site/Uploads"
 
 # First start: the program's installer (scripts/install.sh) creates the database "flow" and writes the
 # FlowConnection string into $site/Configurations/Web.Live.config. Later starts find the database.
-mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null || "$root/scripts/install.sh" "$run" flow >/dev/null
+mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null || "$root/scripts/install.sh" "$site" "$dbport" flow >/dev/null
 # MariaDB may come back on another port: the stored connection string follows it.
 [ ! -f "$site/Configurations/Web.Live.config" ] ||
   sed -i "s/server=127\.0\.0\.1;port=[0-9]*;/server=127.0.0.1;port=$dbport;/" "$site/Configurations/Web.Live.config"
