@@ -13,8 +13,10 @@ namespace Flow.Tests.Api
 {
     /// <summary>
     /// The program schedule jobs in process over the test database: without a valid serial the site lists no resource
-    /// types, so these tests put the Program type in the cache a valid serial would fill.
+    /// types, so these tests put the Program type in the cache a valid serial would fill. They run alone: other tests
+    /// reload the shared preference and resource caches they read.
     /// </summary>
+    [Collection("schedule-api")]
     public class ScheduleApiTests
     {
         private static readonly string Run = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -118,4 +120,7 @@ namespace Flow.Tests.Api
             Assert.DoesNotContain("After " + Run, body);
         }
     }
+
+    [CollectionDefinition("schedule-api", DisableParallelization = true)]
+    public class ScheduleApiCollection { }
 }
