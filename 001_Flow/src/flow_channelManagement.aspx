@@ -2,7 +2,7 @@
 <asp:Content ContentPlaceHolderID="content_mainCol" runat="server">
     <telerik:RadCodeBlock ID="RadCodeBlock1" runat="server" />
     <telerik:RadAjaxLoadingPanel ID="RadAjaxLoadingPanel1" runat="server">
-        <asp:Image ID="Image1" runat="server" AlternateText="Loading..." />
+        <asp:Image ID="Image1" runat="server" ImageUrl="~/images/loading.gif" AlternateText="Loading..." />
     </telerik:RadAjaxLoadingPanel>
     <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
     <telerik:RadGrid ID="RadGrid1" runat="server" DataSourceID="ChannelDataSource" AllowSorting="true"

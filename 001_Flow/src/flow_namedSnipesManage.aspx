@@ -1,7 +1,7 @@
 <%@ Page Language="C#" MasterPageFile="~/GalbeVik_SingleColumn.master" AutoEventWireup="true" Inherits="Flow.NamedSnipesManage" %>
 <asp:Content ContentPlaceHolderID="content_mainCol" runat="server">
     <telerik:RadAjaxLoadingPanel ID="RadAjaxLoadingPanel1" runat="server">
-        <asp:Image ID="Image2" runat="server" AlternateText="Loading..." />
+        <asp:Image ID="Image2" runat="server" ImageUrl="~/images/loading.gif" AlternateText="Loading..." />
     </telerik:RadAjaxLoadingPanel>
     <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
     <asp:ObjectDataSource ID="ClientDataSource" runat="server" TypeName="Flow.FlowCode.ClientDAO" SelectMethod="GetClients">

@@ -5,7 +5,7 @@
         SelectMethod="GetProgramList" DeleteMethod="DeleteProgram" />
     <asp:ObjectDataSource ID="ProgramRatingsDataSource" runat="server" TypeName="Flow.FlowCode.ProgramRatingsDAO" SelectMethod="GetProgramRatingsList" />
     <telerik:RadAjaxLoadingPanel ID="RadAjaxLoadingPanel1" runat="server">
-        <asp:Image ID="Image1" runat="server" AlternateText="Loading..." />
+        <asp:Image ID="Image1" runat="server" ImageUrl="~/images/loading.gif" AlternateText="Loading..." />
     </telerik:RadAjaxLoadingPanel>
     <telerik:RadGrid ID="RadGrid1" runat="server" DataSourceID="ProgramDataSource" AllowPaging="true" PageSize="20" AllowSorting="true" AllowAutomaticDeletes="true"
         OnPreRender="RadGrid1_PreRender" OnItemCreated="RadGrid1_ItemCreated" OnItemDataBound="RadGrid1_ItemDataBound" OnItemCommand="RadGrid1_ItemCommand"
