@@ -725,10 +725,15 @@ namespace Telerik.Web.UI
             if (!built && MasterTableView.HasLayout) MasterTableView.Build(null);
         }
 
+        bool sourceChanged;
+
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             EnsureChildControls();
+            // On a postback a data source whose parameters change (e.g. a ControlParameter) has the rows bound again.
+            var ds = FindDataSource(DataSourceID) as IDataSource;
+            if (ds != null && Page != null && Page.IsPostBack) ds.GetView("").DataSourceViewChanged += (s, a) => sourceChanged = true;
         }
 
         /// <summary>Asks for the data again (NeedDataSource, DataSource or DataSourceID) and rebuilds the rows.</summary>
@@ -770,7 +775,7 @@ namespace Telerik.Web.UI
 
         protected override void OnPreRender(EventArgs e)
         {
-            if (!built) Rebind();
+            if (!built || sourceChanged) Rebind();
             base.OnPreRender(e);
         }
 
