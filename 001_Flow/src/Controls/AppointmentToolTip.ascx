@@ -4,9 +4,7 @@
     <asp:Label ID="lblTitle" runat="server" CssClass="title" /><br />
     <asp:Label ID="lblTime" runat="server" />
     <asp:Repeater ID="repeatItems" runat="server" OnItemDataBound="RepeatItems_ItemDataBound">
-        <HeaderTemplate><table></HeaderTemplate>
-        <ItemTemplate><tr><th><asp:Label ID="lblName" runat="server" /></th><td><asp:Label ID="lblValue" runat="server" /></td></tr></ItemTemplate>
-        <FooterTemplate></table></FooterTemplate>
+        <ItemTemplate><div><b><asp:Label ID="lblName" runat="server" /></b>: <asp:Label ID="lblValue" runat="server" /></div></ItemTemplate>
     </asp:Repeater>
     <asp:Panel ID="dynamicFields" runat="server">
         <flow:TagViewer ID="tagsView" runat="server" />

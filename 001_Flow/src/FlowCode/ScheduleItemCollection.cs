@@ -14,7 +14,7 @@ namespace Flow.FlowCode
     /// </summary>
     public class ScheduleItemCollection
     {
-        private const string LoadSql = @"SELECT id, resourceTitle, resourceID, resourceTypeID, startTime, endTime, recurrenceRule, recurrenceParentID, isLive, tagTime, countdownTo, rating, clientID FROM master_schedule WHERE resourceChannel=@channelId AND startTime < @end AND (IFNULL(recurrenceRule, '') <> '' OR IFNULL(endTime, startTime + INTERVAL 30 MINUTE) > @start) ORDER BY startTime, id;";
+        private const string LoadSql = @"SELECT m.id, resourceTitle, resourceID, resourceTypeID, startTime, endTime, recurrenceRule, recurrenceParentID, isLive, tagTime, countdownTo, rating, clientID, IFNULL(u.usr_username, '') FROM master_schedule m LEFT JOIN sr_users u ON u.ID = m.userModified WHERE resourceChannel=@channelId AND startTime < @end AND (IFNULL(recurrenceRule, '') <> '' OR IFNULL(endTime, startTime + INTERVAL 30 MINUTE) > @start) ORDER BY startTime, m.id;";
 
         public List<ScheduleItem> ScheduleItems { get; private set; }
 
@@ -54,6 +54,7 @@ namespace Flow.FlowCode
                         item.TagTime = dr.IsDBNull(9) ? (TimeSpan?)null : TimeSpan.Parse(dr.GetValue(9).ToString());
                         item.CountdownTo = dr.IsDBNull(10) ? (DateTime?)null : dr.GetDateTime(10);
                         item.SponsorId = dr.IsDBNull(12) ? (int?)null : dr.GetInt32(12);
+                        item.UserModifiedName = dr.GetString(13);
 
                         TimeSpan duration = item.EndTime - item.StartTime;
                         var occurrences = new List<DateTime>();

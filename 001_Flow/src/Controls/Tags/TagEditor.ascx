@@ -3,7 +3,9 @@
 <telerik:RadAjaxManagerProxy ID="AjaxManagerProxy1" runat="server" />
 <telerik:RadInputManager ID="RadInputManager1" runat="server" />
 <asp:ObjectDataSource ID="DataTypeDataSource" runat="server" />
-<asp:ObjectDataSource ID="ModuleDataSource" runat="server" TypeName="Flow.FlowCode.Tag.TagGroupDAO" SelectMethod="GetModuleList" />
+<asp:ObjectDataSource ID="ModuleDataSource" runat="server" TypeName="Flow.FlowCode.Tag.TagGroupDAO" SelectMethod="GetModuleList">
+    <SelectParameters><asp:Parameter Name="includeBlank" Type="Boolean" DefaultValue="true" /></SelectParameters>
+</asp:ObjectDataSource>
 <flow:SpellLangMenu ID="spellLangMenu" runat="server" />
 <telerik:RadSpell ID="spellCheck" runat="server" />
 <script type="text/javascript">
@@ -25,7 +27,7 @@
     OnPreRender="RadGrid1_PreRender" OnItemCommand="RadGrid1_ItemCommand">
     <MasterTableView DataKeyNames="Id, TagId, Key, IsKeyEditable" EditMode="InPlace" CommandItemDisplay="Top" NoMasterRecordsText="No dynamic fields.">
         <CommandItemTemplate>
-            <b><%# HeaderText %></b>
+            <b><%= HeaderText %></b>
             <asp:Button ID="btnSaveAll" runat="server" Text="Save" CommandName="UpdateAll" />
             <asp:Button ID="btnCancelAll" runat="server" Text="Cancel" CausesValidation="false" OnClientClick="returnToParent(true); return false;" />
             <telerik:RadComboBox ID="listModules" runat="server" DataSourceID="ModuleDataSource" DataTextField="text" DataValueField="value" />

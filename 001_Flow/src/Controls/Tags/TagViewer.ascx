@@ -1,12 +1,7 @@
 <%@ Control Language="C#" AutoEventWireup="true" Inherits="Flow.Controls.Tags.TagViewer" %>
 <asp:Repeater ID="repeatItems" runat="server" OnItemDataBound="repeatItems_ItemDataBound">
-    <HeaderTemplate><table class="tagViewer"></HeaderTemplate>
     <ItemTemplate>
-        <tr>
-            <th><%# HttpUtility.HtmlEncode(Eval("Key")) %></th>
-            <td><asp:Label ID="lblValue" runat="server" /><asp:CheckBox ID="chkValue" runat="server" Enabled="false" /></td>
-        </tr>
+        <div class="tagViewer"><b><%# HttpUtility.HtmlEncode(Eval("Key")) %></b>: <asp:Label ID="lblValue" runat="server" /><asp:CheckBox ID="chkValue" runat="server" Enabled="false" /></div>
     </ItemTemplate>
-    <FooterTemplate></table></FooterTemplate>
 </asp:Repeater>
-<a id="editTags" runat="server" href="#" class="editTags">edit dynamic fields</a>
+<span id="editTags" runat="server" class="editTags" style="cursor:pointer;text-decoration:underline">edit dynamic fields</span>
