@@ -27,7 +27,7 @@
         <div class="schedulePreview">
             Schedule for <asp:Label ID="lbl_currentDate" runat="server" />
             <asp:Button ID="btn_loadFullDay" runat="server" Text="Show full day" OnClick="btn_loadFullDay_Click" CausesValidation="false" />
-            <flow:ScheduleView ID="schd_preview" runat="server" />
+            <flow:ScheduleView ID="schd_preview" runat="server" ResourceViewList="Program,Bug" />
         </div>
     </fieldset>
 </asp:Content>

@@ -34,7 +34,7 @@
         <div class="schedulePreview">
             Schedule for <asp:Label ID="lbl_currentDate" runat="server" />
             <telerik:RadButton ID="btn_loadFullDay" runat="server" Text="Show full day" OnClick="btn_loadFullDay_Click" CausesValidation="false" />
-            <flow:ScheduleView ID="schd_preview" runat="server" />
+            <flow:ScheduleView ID="schd_preview" runat="server" ResourceViewList="Program,Bumper" />
         </div>
         </telerik:RadAjaxPanel>
     </fieldset>

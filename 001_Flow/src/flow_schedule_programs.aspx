@@ -31,7 +31,7 @@
     </asp:Panel>
     <fieldset id="fld_scheduleCalendar" runat="server" visible="false" class="schedulePreview">
         <legend><asp:Label ID="legendSchedule" runat="server" /></legend>
-        <flow:ScheduleView ID="schd_preview" runat="server" />
+        <flow:ScheduleView ID="schd_preview" runat="server" ResourceViewList="Program" />
     </fieldset>
     <telerik:RadScriptBlock ID="ScriptBlock1" runat="server">
         <script type="text/javascript">
