@@ -47,8 +47,12 @@ namespace Telerik.Web.UI
     }
 
     /// <summary>The items of a list control (they are its child controls).</summary>
-    public class RadItemCollection<T> : IEnumerable<T> where T : RadListItemBase
+    public class RadItemCollection<T> : IEnumerable<T>, ICollection where T : RadListItemBase
     {
+        // ICollection lets markup declare the items in an <Items> element.
+        bool ICollection.IsSynchronized { get { return false; } }
+        object ICollection.SyncRoot { get { return this; } }
+        void ICollection.CopyTo(Array array, int index) { foreach (T item in this) array.SetValue(item, index++); }
         readonly Control owner;
         internal RadItemCollection(Control owner) { this.owner = owner; }
         public int Count { get { return owner.Controls.Count; } }
@@ -202,6 +206,7 @@ namespace Telerik.Web.UI
     /// A drop-down list: a select element, a text box with suggestions when AllowCustomText or
     /// MarkFirstMatch is set, or a list of check boxes when CheckBoxes is set.
     /// </summary>
+    [ValidationProperty("Text")]
     public class RadComboBox : RadListControlBase
     {
         string oldText, oldValue;
