@@ -11,7 +11,7 @@
         <telerik:RadAjaxManager ID="RadAjaxManager1" runat="server" />
         <telerik:RadWindowManager ID="RadWindowManager1" runat="server" />
         <asp:Panel ID="Panel1" runat="server">
-            <flow:TagEditor ID="TagEditor1" runat="server" DataSource='<%# TagValueList %>' ShowSaveButton="true" ShowCancelButton="true"
+            <flow:TagEditor ID="TagEditor1" runat="server" DataSource='<%# TagValueList %>' IsResourceItem="false" ShowSaveButton="true" ShowCancelButton="true"
                 OnSaveTags="TagEditor_OnSaveTags" OnTagsChanged="TagEditor_OnTagsChanged" />
         </asp:Panel>
         <telerik:RadScriptBlock ID="RadScriptBlock2" runat="server">
