@@ -47,8 +47,12 @@ namespace Telerik.Web.UI
     }
 
     /// <summary>The items of a list control (they are its child controls).</summary>
-    public class RadItemCollection<T> : IEnumerable<T> where T : RadListItemBase
+    public class RadItemCollection<T> : IEnumerable<T>, ICollection where T : RadListItemBase
     {
+        // ICollection lets markup declare the items in an <Items> element.
+        bool ICollection.IsSynchronized { get { return false; } }
+        object ICollection.SyncRoot { get { return this; } }
+        void ICollection.CopyTo(Array array, int index) { foreach (T item in this) array.SetValue(item, index++); }
         readonly Control owner;
         internal RadItemCollection(Control owner) { this.owner = owner; }
         public int Count { get { return owner.Controls.Count; } }
