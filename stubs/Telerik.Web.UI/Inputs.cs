@@ -157,6 +157,7 @@ namespace Telerik.Web.UI
     }
 
     /// <summary>Common part of the pickers: SelectedDate kept in view state, posted back from an input.</summary>
+    [ValidationProperty("SelectedDate")]
     public abstract class RadPickerBase : WebControl, IPostBackDataHandler
     {
         DateTime? oldDate;

@@ -40,3 +40,15 @@ GalbeVik.timerControl = function () {
         stop: function () { clearInterval(handle); }
     };
 };
+
+// The user pages (flow_userAdd, flow_userManagement): pwd, pwd2 and vldMatch are set by the page.
+var pwd, pwd2, vldMatch;
+function CheckPwds() {
+    if (pwd && pwd2 && vldMatch) vldMatch.style.display = (pwd2.value === "" || pwd.value === pwd2.value) ? "none" : "inline";
+}
+// Default logins ("") take a password; LDAP logins take an LDAP group instead.
+function loginType_Changed(type) {
+    var p = document.getElementById("rowPassword"), g = document.getElementById("rowLdapGroup");
+    if (p) p.style.display = type ? "none" : "";
+    if (g) g.style.display = type === "ldap" ? "" : "none";
+}

@@ -21,7 +21,7 @@ namespace Flow.help
 
 		protected void Page_Init(object sender, EventArgs e)
 		{
-			UserAuthenticationHelper.CheckLoginAndSecurityAccess("default.aspx?msg=13", "ALLUSR");
+			UserAuthenticationHelper.CheckLoginAndSecurityAccess("../default.aspx?msg=13", "ALLUSR");
 		}
 
 		protected void Page_Load(object sender, EventArgs e)
