@@ -11,7 +11,7 @@
         <SelectParameters><asp:Parameter Name="includeBlank" Type="Boolean" DefaultValue="true" /></SelectParameters>
     </asp:ObjectDataSource>
     <asp:ObjectDataSource ID="GroupDataSource" runat="server" TypeName="Flow.Data.FlowUserDAO" SelectMethod="GetUserGroupList" />
-    <telerik:RadGrid ID="RadGridUsers" runat="server" AutoGenerateColumns="false" AllowSorting="true" AllowPaging="true" PageSize="20"
+    <telerik:RadGrid ID="RadGridUsers" runat="server" DataSourceID="UserDataSource" AutoGenerateColumns="false" AllowSorting="true" AllowPaging="true" PageSize="20"
         AllowAutomaticUpdates="true" AllowAutomaticDeletes="true"
         OnNeedDataSource="RadGridUsers_NeedDataSource" OnItemCreated="RadGridUsers_ItemCreated" OnItemDataBound="RadGrid1_ItemDataBound"
         OnItemUpdated="RadGridUsers_ItemUpdated" OnItemInserted="RadGridUsers_ItemInserted" OnItemDeleted="RadGridUsers_ItemDeleted">

@@ -316,9 +316,10 @@ namespace Telerik.Web.UI
             item.PrepareItemStyle();
             Rows.Add(item);
             sb.Append(kind);
+            // As the callers expect, a row being bound already holds its data item in ItemCreated.
+            if (data != null) item.DataItem = data;
             grid.OnItemCreated(new GridItemEventArgs(item));
             if (data == null) return item;
-            item.DataItem = data;
             if (kind == 'D') DataKeyValues.Add(Keys(data));
             foreach (var col in Columns)
             {
