@@ -3,7 +3,7 @@
 set -eu
 need=""
 for pair in mono:mono-complete fastcgi-mono-server4:mono-fastcgi-server4 nginx:nginx-light mariadbd:mariadb-server \
-            xvfb-run:xvfb rsync:rsync curl:curl openssl:openssl; do
+            xvfb-run:xvfb rsync:rsync curl:curl openssl:openssl slapd:slapd; do
   command -v "${pair%%:*}" >/dev/null 2>&1 || [ -x "/usr/sbin/${pair%%:*}" ] || need="$need ${pair#*:}"
 done
 if [ -n "$need" ]; then

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
-using System.DirectoryServices.Protocols;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -71,12 +70,13 @@ namespace Flow.Common
                         foundUser.Name2 = HttpUtility.UrlDecode(new Uri(result.Path).Segments.Last());
 
                         // the following properties are optional
-                        foundUser.FirstName = result.Properties[server.FirstNameProperty].Count > 0 ? Convert.ToString(result.Properties[server.FirstNameProperty][0]) : "";
-                        foundUser.LastName = result.Properties[server.LastNameProperty].Count > 0 ? Convert.ToString(result.Properties[server.LastNameProperty][0]) : "";
+                        // Mono gives no collection (null) for an attribute the entry lacks.
+                        foundUser.FirstName = result.Properties[server.FirstNameProperty]?.Count > 0 ? Convert.ToString(result.Properties[server.FirstNameProperty][0]) : "";
+                        foundUser.LastName = result.Properties[server.LastNameProperty]?.Count > 0 ? Convert.ToString(result.Properties[server.LastNameProperty][0]) : "";
 
-                        foundUser.Email = result.Properties[server.EmailProperty].Count > 0 ? Convert.ToString(result.Properties[server.EmailProperty][0]) : "";
+                        foundUser.Email = result.Properties[server.EmailProperty]?.Count > 0 ? Convert.ToString(result.Properties[server.EmailProperty][0]) : "";
 
-                        foundUser.CorpPhone = result.Properties[server.PhoneProperty].Count > 0 ? Convert.ToString(result.Properties[server.PhoneProperty][0]) : "";
+                        foundUser.CorpPhone = result.Properties[server.PhoneProperty]?.Count > 0 ? Convert.ToString(result.Properties[server.PhoneProperty][0]) : "";
 
                         ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: Found User DN: {0} Email: {1}", foundUser.Name2, foundUser.Email)));
                     }
@@ -217,36 +217,34 @@ namespace Flow.Common
                 return false;
             }
 
-            LdapDirectoryIdentifier identifier = new LdapDirectoryIdentifier(s.Host, s.Port, true, false);
-
-            using (LdapConnection ldapConn = new LdapConnection(identifier))
+            // Novell.Directory.Ldap (shipped with Mono) binds here: Mono does not implement the bind of
+            // System.DirectoryServices.Protocols.
+            var ldapConn = new Novell.Directory.Ldap.LdapConnection();
+            try
             {
+                ldapConn.Connect(s.Host, s.Port);
                 // The timeout preference is in seconds.
-                ldapConn.Timeout = new TimeSpan(0, 0, s.Timeout);
-                ldapConn.Credential = new NetworkCredential(userDn, userPwd);
-                ldapConn.AuthType = AuthType.Basic;
-                ldapConn.SessionOptions.ProtocolVersion = 3;
-
-                try
-                {
-                    ldapConn.Bind();
-                    ret = true;
-                    ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, "LDAP: IsUserValid: YES"));
-                }
-                catch (LdapException e)
-                {
-                    ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: Exception: {0} Message: {1}", e.ErrorCode, e.Message)));
-                    // Error code 49 is invalid credentials, the normal outcome of a wrong
-                    // password, so it is not reported as an error.
-                    if (e.ErrorCode != 49)
-                        ErrorHelper.ReportError(e, "LDAP user auth exception.");
-                }
-                catch (Exception e)
-                {
-                    ret = false;
-                    ErrorHelper.ReportError(e, "LDAP user auth error.");
-                    ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: Exception: {0} Message: {1}", "LDAP user auth error.", e.Message)));
-                }
+                ldapConn.Bind(Novell.Directory.Ldap.LdapConnection.Ldap_V3, userDn, userPwd, new Novell.Directory.Ldap.LdapConstraints(s.Timeout * 1000, false, null, 0));
+                ret = true;
+                ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, "LDAP: IsUserValid: YES"));
+            }
+            catch (Novell.Directory.Ldap.LdapException e)
+            {
+                ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: Exception: {0} Message: {1}", e.ResultCode, e.Message)));
+                // Error code 49 is invalid credentials, the normal outcome of a wrong
+                // password, so it is not reported as an error.
+                if (e.ResultCode != 49)
+                    ErrorHelper.ReportError(e, "LDAP user auth exception.");
+            }
+            catch (Exception e)
+            {
+                ret = false;
+                ErrorHelper.ReportError(e, "LDAP user auth error.");
+                ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: Exception: {0} Message: {1}", "LDAP user auth error.", e.Message)));
+            }
+            finally
+            {
+                if (ldapConn.Connected) ldapConn.Disconnect();
             }
 
             if (IsTracingOn()) AuditHelper.AddEntries(ai);
