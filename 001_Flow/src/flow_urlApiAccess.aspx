@@ -61,7 +61,7 @@
             </asp:DropDownList>
             Clients: <telerik:RadComboBox ID="listClientState" runat="server" AutoPostBack="true" OnSelectedIndexChanged="ClientOption_Changed">
                 <Items>
-                    <telerik:RadComboBoxItem Text="Active" Value="active" />
+                    <telerik:RadComboBoxItem Text="Active" Value="active" Selected="true" />
                     <telerik:RadComboBoxItem Text="Inactive" Value="inactive" />
                     <telerik:RadComboBoxItem Text="All" Value="all" />
                 </Items>
