@@ -16,19 +16,16 @@ export MONO_IOMAP=all
 trap '"$root/scripts/stop.sh"' EXIT; trap 'exit 130' INT TERM
 dbport=$("$root/scripts/db.sh" start "$run/db" | tail -1)
 
-# Lay the site out as an install does; the files the installer writes are kept from the first start.
+# Lay the current tree out (Web.config included); the installer's connection file, Uploads and App_Data stay.
 rsync -a --delete --exclude '*.cs' --exclude obj --exclude /Uploads --exclude /App_Data \
   --exclude /Configurations/Web.Live.config "$root/001_Flow/src/" "$site/"
-[ -e "$site/Configurations/Web.Live.config" ] || { [ ! -e "$root/001_Flow/src/Configurations/Web.Live.config" ] ||
-  install -D -m 644 "$root/001_Flow/src/Configurations/Web.Live.config" "$site/Configurations/Web.Live.config"; }
-mkdir -p "$site/Uploads"
 
 # First start: the program's installer (scripts/install.sh) creates the database "flow" and writes the
-# FlowConnection string into $site/Configurations/Web.Live.config. Later starts find the database.
-mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null || "$root/scripts/install.sh" "$site" "$dbport" flow >/dev/null
+# FlowConnection string into $site/Configurations/Web.Live.config. Later starts find both.
+[ -f "$site/Configurations/Web.Live.config" ] && mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null ||
+  "$root/scripts/install.sh" "$run" flow >/dev/null
 # MariaDB may come back on another port: the stored connection string follows it.
-[ ! -f "$site/Configurations/Web.Live.config" ] ||
-  sed -i "s/server=127\.0\.0\.1;port=[0-9]*;/server=127.0.0.1;port=$dbport;/" "$site/Configurations/Web.Live.config"
+sed -i "s/server=127\.0\.0\.1;port=[0-9]*;/server=127.0.0.1;port=$dbport;/" "$site/Configurations/Web.Live.config"
 
 fcport=$(python3 -c 'import socket;s=socket.socket();s.bind(("127.0.0.1",0));print(s.getsockname()[1])')
 mkdir -p "$run/nginx"
