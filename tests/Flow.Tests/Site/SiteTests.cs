@@ -50,7 +50,8 @@ namespace Flow.Tests.Site
             long before = ErrorCount();
             var a = site.Get(path);
             Assert.Contains(ErrorPage, a.Body);
-            Assert.True(ErrorCount() > before);
+            long after = ErrorCount();
+            Assert.True(after > before, before + " -> " + after + ": " + Regex.Match(a.Body, "id=\"exMessage\">([^<]*)").Groups[1].Value);
         }
 
         private long ErrorCount()
