@@ -18,4 +18,6 @@ dotnet build Flow.sln || exit 1
 trap stop EXIT
 port=$(scripts/db.sh start "$run/db") && scripts/install.sh "$run/site" "$port" flowtest || exit 1
 cp "$run/site/Configurations/Web.Live.config" "$out/Web.Live.config" && cp tests/Flow.Tests/App.config "$out/web.config"
-dotnet test tests/Flow.Tests --no-build "$@"
+dotnet test tests/Flow.Tests --no-build "$@" 2>&1 | tee "$run/test.log"; rc=${PIPESTATUS[0]}
+sed -nE 's/.*Failed: +([0-9]+), Passed: +([0-9]+), Skipped: +([0-9]+).*/\2 passed, \1 failed, \3 skipped/p' "$run/test.log"
+exit $rc
