@@ -13,7 +13,7 @@
         <MasterTableView DataKeyNames="Id" CommandItemDisplay="Top">
             <CommandItemSettings AddNewRecordText="Add program" />
             <Columns>
-                <telerik:GridBoundColumn DataField="Name" HeaderText="Name" />
+                <telerik:GridBoundColumn DataField="Name" SortExpression="name" HeaderText="Name" />
                 <telerik:GridBoundColumn DataField="ShortName" HeaderText="Short name" />
                 <telerik:GridBoundColumn DataField="NameLine1" HeaderText="Line 1" />
                 <telerik:GridBoundColumn DataField="NameLine2" HeaderText="Line 2" />

@@ -308,9 +308,8 @@ namespace Telerik.Web.UI
             {
                 if (ItemChecked != null) foreach (var i in changedChecks) ItemChecked(this, new RadComboBoxItemEventArgs(i));
                 if (CheckAllCheck != null) CheckAllCheck(this, EventArgs.Empty);
-                return;
             }
-            if (TextChanged != null && Text != oldText) TextChanged(this, EventArgs.Empty);
+            else if (TextChanged != null && Text != oldText) TextChanged(this, EventArgs.Empty);
             if (SelectedIndexChanged != null)
                 SelectedIndexChanged(this, new RadComboBoxSelectedIndexChangedEventArgs(Text, oldText, SelectedValue, oldValue));
         }
