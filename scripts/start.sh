@@ -23,7 +23,7 @@ rsync -a --delete --exclude '*.cs' --exclude obj --exclude /Uploads --exclude /A
 # First start: the program's installer (scripts/install.sh) creates the database "flow" and writes the
 # FlowConnection string into $site/Configurations/Web.Live.config. Later starts find both.
 [ -f "$site/Configurations/Web.Live.config" ] && mariadb -S "$run/db/mysqld.sock" -uroot -e 'use flow' 2>/dev/null ||
-  "$root/scripts/install.sh" "$run" flow >/dev/null
+  "$root/scripts/install.sh" "$site" "$dbport" flow >/dev/null
 # MariaDB may come back on another port: the stored connection string follows it.
 sed -i "s/server=127\.0\.0\.1;port=[0-9]*;/server=127.0.0.1;port=$dbport;/" "$site/Configurations/Web.Live.config"
 
