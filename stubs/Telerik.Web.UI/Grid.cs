@@ -316,9 +316,10 @@ namespace Telerik.Web.UI
             item.PrepareItemStyle();
             Rows.Add(item);
             sb.Append(kind);
+            // As the callers expect, a row being bound already holds its data item in ItemCreated.
+            if (data != null) item.DataItem = data;
             grid.OnItemCreated(new GridItemEventArgs(item));
             if (data == null) return item;
-            item.DataItem = data;
             if (kind == 'D') DataKeyValues.Add(Keys(data));
             foreach (var col in Columns)
             {
@@ -725,10 +726,15 @@ namespace Telerik.Web.UI
             if (!built && MasterTableView.HasLayout) MasterTableView.Build(null);
         }
 
+        bool sourceChanged;
+
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
             EnsureChildControls();
+            // On a postback a data source whose parameters change (e.g. a ControlParameter) has the rows bound again.
+            var ds = FindDataSource(DataSourceID) as IDataSource;
+            if (ds != null && Page != null && Page.IsPostBack) ds.GetView("").DataSourceViewChanged += (s, a) => sourceChanged = true;
         }
 
         /// <summary>Asks for the data again (NeedDataSource, DataSource or DataSourceID) and rebuilds the rows.</summary>
@@ -770,7 +776,7 @@ namespace Telerik.Web.UI
 
         protected override void OnPreRender(EventArgs e)
         {
-            if (!built) Rebind();
+            if (!built || sourceChanged) Rebind();
             base.OnPreRender(e);
         }
 
