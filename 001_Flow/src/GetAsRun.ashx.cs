@@ -149,7 +149,7 @@ namespace Flow
                     // meaning no filter.
                     programId = Convert.ToInt32(programTmp);
                     if (programId == 0)
-                        throw new Exception("Client id not found: " + programTmp);
+                        throw new Exception("Program id not found: " + programTmp);
                 }
 
                 string clip = InputHelper.DecodeInput(q["clip"]);
