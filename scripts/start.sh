@@ -51,7 +51,7 @@ http {
   }
 }
 EOF
-fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcport >"$run/fastcgi.log" 2>&1 &
+(cd "$run" && exec fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:$fcport >"$run/fastcgi.log" 2>&1) &
 echo $! > "$run/fastcgi.pid"
 nginx -c "$run/nginx/nginx.conf" >"$run/nginx/stdout.log" 2>&1 &
 echo $! > "$run/nginx.pid"
