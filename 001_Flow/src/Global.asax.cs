@@ -75,9 +75,6 @@ namespace Flow
 
         protected void Application_BeginRequest(object sender, EventArgs e)
         {
-            // Under Mono the WCF host (RemotePreferences.svc) leaves its ambient transaction on the worker thread; a
-            // later request there would write inside it and its writes would be rolled back.
-            System.Transactions.Transaction.Current = null;
             bool isHttpsRedirectEnabled = false;
             int hstsMaxAge = -1;
 

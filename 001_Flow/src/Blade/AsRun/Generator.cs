@@ -9,7 +9,6 @@ using Flow.Blade.Common;
 using Flow.Common;
 using Flow.Data;
 using Flow.FlowCode;
-using Newtonsoft.Json;
 
 namespace Flow.Blade.AsRun {
   /// <summary>
@@ -70,25 +69,10 @@ namespace Flow.Blade.AsRun {
         break;
 
       case FormatType.Jsonp:
-        context.Response.ContentType = "application/json";
-        context.Response.ContentEncoding = Encoding.UTF8;
-        if(exception != null) {
-          context.Response.Write(JsonConvert.SerializeObject("An error occurred while accessing the data: " + exception.Message));
-          return;
-        }
-        if(!String.IsNullOrEmpty(pv.Callback) && !Schedule.Programs.Generator.IsValidCallbackName(pv.Callback)) {
-          context.Response.StatusCode = 400;
-          context.Response.Write(JsonConvert.SerializeObject("Invalid callback name"));
-          return;
-        }
-        if(pv.Timestamp) {
-          context.Response.Write(String.Format("/* Generated: {0:u} */ {1}", DateTime.Now, Environment.NewLine));
-        }
-        var json = JsonConvert.SerializeObject(new {
+        WriteJsonp(context, pv, exception, () => new {
           asRunRecords = items.Select(i => new { channelName = i.ChannelName, startDate = i.StartDate, endDate = i.EndDate, duration = i.Duration,
             title = i.Title, clientName = i.ClientName, clientId = i.ClientId, programName = i.ProgramName })
-        }, pv.PrettyPrinting ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
-        context.Response.Write(String.IsNullOrEmpty(pv.Callback) ? json : pv.Callback + "(" + json + ");");
+        });
         break;
 
       case FormatType.Csv:

@@ -9,7 +9,6 @@ using System.Xml;
 using Flow.Blade.Common;
 using Flow.Common;
 using Flow.FlowCode;
-using Newtonsoft.Json;
 
 namespace Flow.Blade.Clients {
   /// <summary>
@@ -58,23 +57,7 @@ namespace Flow.Blade.Clients {
         break;
 
       case FormatType.Jsonp:
-        context.Response.ContentType = "application/json";
-        context.Response.ContentEncoding = Encoding.UTF8;
-        if(exception != null) {
-          context.Response.Write(JsonConvert.SerializeObject("An error occurred while accessing the data: " + exception.Message));
-          return;
-        }
-        if(!String.IsNullOrEmpty(pv.Callback) && !Schedule.Programs.Generator.IsValidCallbackName(pv.Callback)) {
-          context.Response.StatusCode = 400;
-          context.Response.Write(JsonConvert.SerializeObject("Invalid callback name"));
-          return;
-        }
-        if(pv.Timestamp) {
-          context.Response.Write(String.Format("/* Generated: {0:u} */ {1}", DateTime.Now, Environment.NewLine));
-        }
-        var json = JsonConvert.SerializeObject(new { clients = clients.Select(c => new { name = c.Name, code = c.Code, active = c.Active }) },
-          pv.PrettyPrinting ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
-        context.Response.Write(String.IsNullOrEmpty(pv.Callback) ? json : pv.Callback + "(" + json + ");");
+        WriteJsonp(context, pv, exception, () => new { clients = clients.Select(c => new { name = c.Name, code = c.Code, active = c.Active }) });
         break;
 
       case FormatType.Csv:

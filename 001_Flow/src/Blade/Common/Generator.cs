@@ -29,6 +29,30 @@ namespace Flow.Blade.Common
             }
         }
 
+        /// <summary>
+        /// The JSON(P) answer of the as-run and clients routes: the error text, a refused callback name, or the payload.
+        /// </summary>
+        protected void WriteJsonp(System.Web.HttpContext context, ParameterValues pv, Exception exception, Func<object> payload)
+        {
+            context.Response.ContentType = "application/json";
+            context.Response.ContentEncoding = System.Text.Encoding.UTF8;
+            if (exception != null)
+            {
+                context.Response.Write(JsonConvert.SerializeObject("An error occurred while accessing the data: " + exception.Message));
+                return;
+            }
+            if (!String.IsNullOrEmpty(pv.Callback) && !Schedule.Programs.Generator.IsValidCallbackName(pv.Callback))
+            {
+                context.Response.StatusCode = 400;
+                context.Response.Write(JsonConvert.SerializeObject("Invalid callback name"));
+                return;
+            }
+            if (pv.Timestamp)
+                context.Response.Write(String.Format("/* Generated: {0:u} */ {1}", DateTime.Now, Environment.NewLine));
+            var json = JsonConvert.SerializeObject(payload(), pv.PrettyPrinting ? Newtonsoft.Json.Formatting.Indented : Newtonsoft.Json.Formatting.None);
+            context.Response.Write(String.IsNullOrEmpty(pv.Callback) ? json : pv.Callback + "(" + json + ");");
+        }
+
         protected void WriteTimestampXml(XmlWriter writer, ParameterValues pv)
         {
             if (pv.Timestamp)
