@@ -40,50 +40,54 @@ namespace Flow.Common
             FlowUser foundUser = null;
 
             ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: User DN: {0} Port: {1}", searchBaseDn, server.Port)));
-            // Binds with the configured service account, not with the user being looked up.
-            using (DirectoryEntry entry = new DirectoryEntry(string.Format("LDAP://{0}:{1}/{2}", server.Host, server.Port, searchBaseDn), server.UserDn, server.UserPassword, AuthenticationTypes.ServerBind))
+            // Novell.Directory.Ldap (shipped with Mono) searches here, as it binds below: Mono's DirectorySearcher
+            // drops its connection racing its own reader thread.
+            var conn = new Novell.Directory.Ldap.LdapConnection();
+            try
             {
-                using (DirectorySearcher searcher = new DirectorySearcher(entry))
+                conn.Connect(server.Host, server.Port);
+                // Binds with the configured service account, not with the user being looked up.
+                conn.Bind(Novell.Directory.Ldap.LdapConnection.Ldap_V3, server.UserDn, server.UserPassword);
+
+                // Replaces the presence test with an equality test on the escaped login name,
+                // so that filter characters in the name cannot change the query.
+                string searchFilter = filter.Replace(string.Format("({0}=*)", server.UserAttribute), string.Format("({0}={1})", server.UserAttribute, EscapeLdapFilterValue(loginName)));
+                string[] properties = { server.FirstNameProperty, server.LastNameProperty, server.EmailProperty, server.PhoneProperty };
+
+                ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: Search Filter: {0}", searchFilter)));
+
+                // Only the first match is read; a login that matches more than one
+                // entry is not rejected here.
+                var results = conn.Search(searchBaseDn, Novell.Directory.Ldap.LdapConnection.SCOPE_SUB, searchFilter, properties, false);
+
+                if (results.hasMore())
                 {
-                    // Replaces the presence test with an equality test on the escaped login name,
-                    // so that filter characters in the name cannot change the query.
-                    searcher.Filter = filter.Replace(string.Format("({0}=*)", server.UserAttribute), string.Format("({0}={1})", server.UserAttribute, EscapeLdapFilterValue(loginName)));
+                    Novell.Directory.Ldap.LdapEntry result = results.next();
+                    foundUser = new FlowUser();
 
-                    searcher.PropertiesToLoad.Add(server.FirstNameProperty);
-                    searcher.PropertiesToLoad.Add(server.LastNameProperty);
-                    searcher.PropertiesToLoad.Add(server.EmailProperty);
-                    searcher.PropertiesToLoad.Add(server.PhoneProperty);
+                    ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, "LDAP: Found a user: " + result.DN));
 
-                    ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: Search Filter: {0}", searcher.Filter)));
+                    // the distinguished name of the found user
+                    foundUser.Name2 = result.DN;
 
-                    // FindOne returns only the first match; a login that matches more than one
-                    // entry is not rejected here.
-                    SearchResult result = searcher.FindOne();
+                    // the following properties are optional
+                    Func<string, string> property = name => result.getAttribute(name) != null ? result.getAttribute(name).StringValue : "";
+                    foundUser.FirstName = property(server.FirstNameProperty);
+                    foundUser.LastName = property(server.LastNameProperty);
 
-                    if (result != null)
-                    {
-                        foundUser = new FlowUser();
+                    foundUser.Email = property(server.EmailProperty);
 
-                        ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, "LDAP: Found a user: " + result.Path));
+                    foundUser.CorpPhone = property(server.PhoneProperty);
 
-                        // find the distinguished name of the found user
-                        foundUser.Name2 = HttpUtility.UrlDecode(new Uri(result.Path).Segments.Last());
-
-                        // the following properties are optional
-                        // Mono gives no collection (null) for an attribute the entry lacks.
-                        foundUser.FirstName = result.Properties[server.FirstNameProperty]?.Count > 0 ? Convert.ToString(result.Properties[server.FirstNameProperty][0]) : "";
-                        foundUser.LastName = result.Properties[server.LastNameProperty]?.Count > 0 ? Convert.ToString(result.Properties[server.LastNameProperty][0]) : "";
-
-                        foundUser.Email = result.Properties[server.EmailProperty]?.Count > 0 ? Convert.ToString(result.Properties[server.EmailProperty][0]) : "";
-
-                        foundUser.CorpPhone = result.Properties[server.PhoneProperty]?.Count > 0 ? Convert.ToString(result.Properties[server.PhoneProperty][0]) : "";
-
-                        ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: Found User DN: {0} Email: {1}", foundUser.Name2, foundUser.Email)));
-                    }
+                    ai.Add(new AuditHelper.AuditItem(AuditHelper.AuditClass.Login, AuditHelper.AuditType.SYS, string.Format("LDAP: Found User DN: {0} Email: {1}", foundUser.Name2, foundUser.Email)));
                 }
             }
+            finally
+            {
+                if (conn.Connected) conn.Disconnect();
+            }
 
-            // Audit entries are written only once the using blocks have finished; an exception
+            // Audit entries are written only once the search has finished; an exception
             // thrown by the search skips them and reaches the caller.
             if (IsTracingOn()) AuditHelper.AddEntries(ai);
             return foundUser;
