@@ -16,5 +16,18 @@ namespace Flow.Tests
             HttpContext.Current = context;
             return context;
         }
+
+        /// <summary>Runs a statement with its values as @p0, @p1, ... on the test database; gives the new row's id.</summary>
+        public static int Insert(string sql, params object[] values)
+        {
+            using (var conn = Flow.Common.QuickDataHelper.GetMySqlServerDBConnection())
+            using (var cmd = new MySql.Data.MySqlClient.MySqlCommand(sql, conn))
+            {
+                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                conn.Open();
+                cmd.ExecuteNonQuery();
+                return (int)cmd.LastInsertedId;
+            }
+        }
     }
 }

@@ -8,6 +8,7 @@ using Flow.Common;
 using Flow.FlowCode;
 using MySql.Data.MySqlClient;
 using Xunit;
+using static Flow.Tests.TestWeb;
 
 namespace Flow.Tests.Api
 {
@@ -47,17 +48,6 @@ namespace Flow.Tests.Api
             }
         }
 
-        private static int Insert(string sql, params object[] values)
-        {
-            using (var conn = QuickDataHelper.GetMySqlServerDBConnection())
-            using (var cmd = new MySqlCommand(sql, conn))
-            {
-                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                conn.Open();
-                cmd.ExecuteNonQuery();
-                return (int)cmd.LastInsertedId;
-            }
-        }
 
         private static string Answer(string query, Func<HttpContext, IHttpHandler> handler)
         {

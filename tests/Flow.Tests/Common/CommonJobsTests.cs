@@ -3,7 +3,6 @@ using System.IO;
 using Flow.Common;
 using Flow.Common.CssReader;
 using Flow.Data;
-using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace Flow.Tests.Common
@@ -40,14 +39,8 @@ namespace Flow.Tests.Common
         public void AnMd5PasswordSignsInOnceAndIsUpgradedToTheSaltedHash()
         {
             string login = "md5user" + DateTime.Now.Ticks % 100000;
-            using (var conn = QuickDataHelper.GetMySqlServerDBConnection())
-            using (var cmd = new MySqlCommand("INSERT INTO sr_users (usr_username, usr_password, usr_loginType, usr_groupname, usr_enabled) VALUES (@u, @p, 'local', 'admin', 1);", conn))
-            {
-                cmd.Parameters.AddWithValue("@u", login);
-                cmd.Parameters.AddWithValue("@p", UserAuthenticationHelper.ToMD5("oldpass"));
-                conn.Open();
-                cmd.ExecuteNonQuery();
-            }
+            TestWeb.Insert("INSERT INTO sr_users (usr_username, usr_password, usr_loginType, usr_groupname, usr_enabled) VALUES (@p0, @p1, 'local', 'ADMIN', 1);",
+                login, UserAuthenticationHelper.ToMD5("oldpass"));
             TestWeb.NewContext();
 
             Assert.False(UserAuthenticationHelper.ValidLoginCredentials(login, "wrong"));

@@ -9,6 +9,7 @@ using Flow.FlowCode.Tag;
 using MySql.Data.MySqlClient;
 using Telerik.Web.UI;
 using Xunit;
+using static Flow.Tests.TestWeb;
 
 namespace Flow.Tests.Data
 {
@@ -22,18 +23,6 @@ namespace Flow.Tests.Data
             TestWeb.NewContext().Session["uID"] = 1;
         }
 
-        private static int Insert(string sql, params object[] values)
-        {
-            using (var conn = QuickDataHelper.GetMySqlServerDBConnection())
-            using (var cmd = new MySqlCommand(sql, conn))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                conn.Open();
-                cmd.ExecuteNonQuery();
-                return (int)cmd.LastInsertedId;
-            }
-        }
 
         private static int NewChannel(string name)
         {

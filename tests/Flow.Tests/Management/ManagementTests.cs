@@ -14,6 +14,7 @@ using Flow.Tests.Site;
 using MySql.Data.MySqlClient;
 using Telerik.Web.UI;
 using Xunit;
+using static Flow.Tests.TestWeb;
 
 namespace Flow.Tests.Management
 {
@@ -27,17 +28,6 @@ namespace Flow.Tests.Management
             TestWeb.NewContext().Session["uID"] = 1;
         }
 
-        private static int Insert(string sql, params object[] values)
-        {
-            using (var conn = QuickDataHelper.GetMySqlServerDBConnection())
-            using (var cmd = new MySqlCommand(sql, conn))
-            {
-                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                conn.Open();
-                cmd.ExecuteNonQuery();
-                return (int)cmd.LastInsertedId;
-            }
-        }
 
         [Fact]
         public void NamedSnipesAreFilteredByChannelWhileAllChannelSnipesStay()
