@@ -24,7 +24,7 @@
 <asp:UpdatePanel ID="UpdatePanel1" runat="server">
     <ContentTemplate>
         <telerik:RadScheduler ID="schd_resources" runat="server" ReadOnly="true" OnInit="InitHappened"
-            CustomAttributeNames="ResourceID, TagTime, CountdownTo, Expiry, Rating, IsLive, SponsorId, UserModifiedName"
+            CustomAttributeNames="ResourceID, RecurrenceRule, TagTime, CountdownTo, Expiry, Rating, IsLive, SponsorId, UserModifiedName"
             OnNavigationComplete="NavigationComplete" OnAppointmentDelete="Scheduler_AppointmentDeleteV2"
             OnAppointmentUpdate="Scheduler_AppointmentUpdate" OnAppointmentInsert="Scheduler_AppointmentInsert"
             OnAppointmentDataBound="Scheduler_AppointmentDataBound" OnAppointmentCreated="Scheduler_AppointmentCreated"
