@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Mime;
 using System.Text;
 using System.Web;
 using System.Xml;
@@ -39,18 +38,9 @@ namespace Flow.Blade.AsRun {
 
       switch(pv.Format) {
       case FormatType.Xml:
-        context.Response.ContentType = "text/xml";
-        context.Response.ContentEncoding = Encoding.UTF8;
-        if(exception != null) {
-          WriteErrorMessageXml(context.Response.OutputStream, exception.Message, pv);
-          return;
-        }
         var dateTimePattern = pv.OdbcDates ? OdbcDatetimeFormat : "";
-        using(var writer = new XmlTextWriter(context.Response.OutputStream, Encoding.UTF8)) {
-          if(pv.PrettyPrinting) writer.Formatting = System.Xml.Formatting.Indented;
-          writer.WriteStartDocument();
-          WriteTimestampXml(writer, pv);
-          writer.WriteStartElement("AsRunRecords");
+        using(var writer = StartXml(context, pv, exception, "AsRunRecords")) {
+          if(writer == null) return;
           foreach(var item in items) {
             writer.WriteStartElement("AsRun");
             writer.WriteElementString("ChannelName", item.ChannelName);
@@ -76,21 +66,9 @@ namespace Flow.Blade.AsRun {
         break;
 
       case FormatType.Csv:
-        context.Response.ContentType = "text/csv";
-        context.Response.ContentEncoding = Encoding.UTF8;
-        context.Response.AddHeader("Content-Disposition", new ContentDisposition { DispositionType = DispositionTypeNames.Attachment, FileName = "talmevia_asrun_report.csv" }.ToString());
+        if(!StartCsv(context, pv, exception, "talmevia_asrun_report.csv", "ChannelName", "StartDate", "EndDate", "Title", "ClientName", "ClientId", "ProgramName")) return;
         var response = context.Response;
-        if(pv.Timestamp) {
-          response.Write(String.Format("Generated: {0:u}", DateTime.Now) + Environment.NewLine);
-        }
-        if(exception != null) {
-          response.Write("Error" + Environment.NewLine + exception.Message + Environment.NewLine);
-          return;
-        }
         var csv = new CsvValue(pv.CsvSeparator);
-        if(pv.CsvHeaders) {
-          response.Write(String.Format("ChannelName{0}StartDate{0}EndDate{0}Title{0}ClientName{0}ClientId{0}ProgramName", pv.CsvSeparator) + Environment.NewLine);
-        }
         foreach(var item in items) {
           response.Write(csv.PrepareCsvValue(item.ChannelName, false));
           response.Write(csv.PrepareCsvValue(pv.OdbcDates ? item.StartDate.ToString(OdbcDatetimeFormat) : (object)item.StartDate, true));

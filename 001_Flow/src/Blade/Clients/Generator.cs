@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Mime;
 using System.Text;
 using System.Web;
 using System.Xml;
@@ -33,17 +32,8 @@ namespace Flow.Blade.Clients {
 
       switch(pv.Format) {
       case FormatType.Xml:
-        context.Response.ContentType = "text/xml";
-        context.Response.ContentEncoding = Encoding.UTF8;
-        if(exception != null) {
-          WriteErrorMessageXml(context.Response.OutputStream, exception.Message, pv);
-          return;
-        }
-        using(var writer = new XmlTextWriter(context.Response.OutputStream, Encoding.UTF8)) {
-          if(pv.PrettyPrinting) writer.Formatting = System.Xml.Formatting.Indented;
-          writer.WriteStartDocument();
-          WriteTimestampXml(writer, pv);
-          writer.WriteStartElement("Clients");
+        using(var writer = StartXml(context, pv, exception, "Clients")) {
+          if(writer == null) return;
           foreach(var c in clients) {
             writer.WriteStartElement("Client");
             writer.WriteElementString("Name", c.Name);
@@ -61,21 +51,9 @@ namespace Flow.Blade.Clients {
         break;
 
       case FormatType.Csv:
-        context.Response.ContentType = "text/csv";
-        context.Response.ContentEncoding = Encoding.UTF8;
-        context.Response.AddHeader("Content-Disposition", new ContentDisposition { DispositionType = DispositionTypeNames.Attachment, FileName = "talmevia_clients.csv" }.ToString());
+        if(!StartCsv(context, pv, exception, "talmevia_clients.csv", "Name", "Code", "Active")) return;
         var response = context.Response;
-        if(pv.Timestamp) {
-          response.Write(String.Format("Generated: {0:u}", DateTime.Now) + Environment.NewLine);
-        }
-        if(exception != null) {
-          response.Write("Error" + Environment.NewLine + exception.Message + Environment.NewLine);
-          return;
-        }
         var csv = new CsvValue(pv.CsvSeparator);
-        if(pv.CsvHeaders) {
-          response.Write(String.Format("Name{0}Code{0}Active", pv.CsvSeparator) + Environment.NewLine);
-        }
         foreach(var c in clients) {
           response.Write(csv.PrepareCsvValue(c.Name, false));
           response.Write(csv.PrepareCsvValue(c.Code, true));

@@ -53,6 +53,47 @@ namespace Flow.Blade.Common
             context.Response.Write(String.IsNullOrEmpty(pv.Callback) ? json : pv.Callback + "(" + json + ");");
         }
 
+        /// <summary>
+        /// Opens the XML answer of the as-run and clients routes: null after writing the error document.
+        /// </summary>
+        protected XmlTextWriter StartXml(System.Web.HttpContext context, ParameterValues pv, Exception exception, string rootElement)
+        {
+            context.Response.ContentType = "text/xml";
+            context.Response.ContentEncoding = System.Text.Encoding.UTF8;
+            if (exception != null)
+            {
+                WriteErrorMessageXml(context.Response.OutputStream, exception.Message, pv);
+                return null;
+            }
+            var writer = new XmlTextWriter(context.Response.OutputStream, System.Text.Encoding.UTF8);
+            if (pv.PrettyPrinting) writer.Formatting = System.Xml.Formatting.Indented;
+            writer.WriteStartDocument();
+            WriteTimestampXml(writer, pv);
+            writer.WriteStartElement(rootElement);
+            return writer;
+        }
+
+        /// <summary>
+        /// Opens the CSV attachment of the as-run and clients routes with its header line: false after writing the error.
+        /// </summary>
+        protected bool StartCsv(System.Web.HttpContext context, ParameterValues pv, Exception exception, string fileName, params string[] headers)
+        {
+            var response = context.Response;
+            response.ContentType = "text/csv";
+            response.ContentEncoding = System.Text.Encoding.UTF8;
+            response.AddHeader("Content-Disposition", new System.Net.Mime.ContentDisposition { DispositionType = System.Net.Mime.DispositionTypeNames.Attachment, FileName = fileName }.ToString());
+            if (pv.Timestamp)
+                response.Write(String.Format("Generated: {0:u}", DateTime.Now) + Environment.NewLine);
+            if (exception != null)
+            {
+                response.Write("Error" + Environment.NewLine + exception.Message + Environment.NewLine);
+                return false;
+            }
+            if (pv.CsvHeaders)
+                response.Write(String.Join(pv.CsvSeparator, headers) + Environment.NewLine);
+            return true;
+        }
+
         protected void WriteTimestampXml(XmlWriter writer, ParameterValues pv)
         {
             if (pv.Timestamp)
