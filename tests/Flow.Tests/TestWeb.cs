@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Web;
 using System.Web.SessionState;
@@ -28,6 +29,21 @@ namespace Flow.Tests
                 cmd.ExecuteNonQuery();
                 return (int)cmd.LastInsertedId;
             }
+        }
+
+        /// <summary>The rows a query with one value, @id, gives on the test database.</summary>
+        public static List<object[]> Rows(string sql, int id)
+        {
+            var rows = new List<object[]>();
+            using (var conn = Flow.Common.QuickDataHelper.GetMySqlServerDBConnection())
+            using (var cmd = new MySql.Data.MySqlClient.MySqlCommand(sql, conn))
+            {
+                cmd.Parameters.AddWithValue("@id", id);
+                conn.Open();
+                using (var r = cmd.ExecuteReader())
+                    while (r.Read()) { var row = new object[r.FieldCount]; r.GetValues(row); rows.Add(row); }
+            }
+            return rows;
         }
     }
 }

@@ -59,7 +59,7 @@ namespace Flow.FlowCode
             //some variables to deal with the exceptions being given
             var errorMessageResult = String.Empty;
             var appendedMessageResult = " Please review and make corrections to the schedule as appropriate.";
-            var genErrorMessage = false;
+            var genErrorMessage = true;
             var isCollisionAllowed = CollisionManager.IsCollisionAllowed(ScheduleItemIn.ResourceType);
             bool throwException = false;
             int numberOfCollisions = 0;

@@ -35,6 +35,7 @@ namespace Flow.Tests.Api
                 seeded = true;
                 int one = Insert("INSERT INTO channel (name) VALUES (@p0)", "One " + Run), two = Insert("INSERT INTO channel (name) VALUES (@p0)", "Two " + Run);
                 int next = Insert("INSERT INTO channel (name) VALUES (@p0)", "Next " + Run);
+                int shifted = Insert("INSERT INTO channel (name, timeAdjust) VALUES (@p0, '01:00:00')", "Shifted " + Run);
                 Insert("INSERT INTO program_ratings (code, disclaimer) VALUES (@p0, @p1)", "R" + Run, "Disc " + Run);
                 int p = Insert("INSERT INTO program (name, shortName) VALUES (@p0, @p1)", "Show " + Run, "Short" + Run);
                 const string item = "INSERT INTO master_schedule (resourceTitle, resourceID, resourceTypeID, resourceChannel, startTime, endTime, recurrenceRule, rating, clientID) VALUES (@p0, @p1, 4, @p2, @p3, @p4, @p5, @p6, @p7)";
@@ -45,6 +46,7 @@ namespace Flow.Tests.Api
                 Insert(item, "Elsewhere " + Run, p, two, day.AddHours(10), day.AddHours(11), null, null, null);
                 Insert(item, "Soon " + Run, p, next, now.AddHours(1), now.AddHours(1.5), null, null, null);
                 Insert(item, "After " + Run, p, next, now.AddHours(2), now.AddHours(2.5), null, null, null);
+                Insert(item, "Adjusted " + Run, p, shifted, day.AddHours(67), day.AddHours(67.5), null, null, null);
             }
         }
 
@@ -99,6 +101,18 @@ namespace Flow.Tests.Api
             string body = Blade("One " + Run, "03-10-2030 00-00-00", "03-11-2030 00-00-00", format, extras);
             Assert.True(body.Contains(expected), body);
             OnlyTheProgramsInRange(body);
+        }
+
+        /// <summary>A program stored 19:00-19:30 on a channel an hour ahead is shown, and searched, at 20:00-20:30; the
+        /// query's timeAdjust stands before the channel's.</summary>
+        [Theory]
+        [InlineData("", "19-45-00", "21-00-00", "<StartTime>2030-03-12T20:00:00</StartTime><EndTime>2030-03-12T20:30:00</EndTime>")]
+        [InlineData("", "17-30-00", "18-45-00", null)]
+        [InlineData("timeAdjust=02:00:00", "20-45-00", "22-00-00", "<StartTime>2030-03-12T21:00:00</StartTime>")]
+        public void BladeProgramsShiftAChannelsProgramsByItsTimeAdjustOnce(string query, string start, string end, string expected)
+        {
+            string body = Blade("Shifted " + Run, "03-12-2030 " + start, "03-12-2030 " + end, "xml", "", query);
+            Assert.True(expected == null ? !body.Contains("Adjusted " + Run) : body.Contains(expected), body);
         }
 
         [Fact]

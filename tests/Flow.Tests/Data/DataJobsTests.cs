@@ -185,23 +185,37 @@ namespace Flow.Tests.Data
         }
 
         [Fact]
-        public void OverlappingProgramsAreRecordedAsACollision()
+        public void SavingAnOverlappingItemRecordsTheCollisionAndAnswersWithItsWarning()
         {
             int channel = NewChannel("Collide");
             int program = new ProgramDAO().AddProgram(new Program { Name = "Film " + Run });
             DateTime day = DateTime.Today.AddDays(1);
             var dao = new ScheduleDAO();
+            Func<int, List<object[]>> pairs = id => Rows("SELECT msid2, allowed FROM master_collision WHERE msid1=@id;", id);
             var first = new ScheduleItem("First", day.AddHours(18), day.AddHours(20), channel, program, TalmeviaType.Programs, false);
             var second = new ScheduleItem("Second", day.AddHours(19), day.AddHours(21), channel, program, TalmeviaType.Programs, false);
-            var third = new ScheduleItem("Third", day.AddHours(21), day.AddHours(22), channel, program, TalmeviaType.Programs, false);
-            dao.Insert(ref first); dao.Insert(ref second); dao.Insert(ref third);
+            dao.Insert(ref first);
+            Assert.Empty(Rows("SELECT * FROM master_collision WHERE msid1=@id OR msid2=@id;", first.ID));
 
-            Assert.False(CollisionManager.IsCollisionAllowed(TalmeviaType.Programs));
-            Assert.Equal(1, CollisionManager.SaveCollisions(second.ID, TalmeviaType.Programs));
-            Assert.Equal(0, CollisionManager.SaveCollisions(third.ID, TalmeviaType.Programs));
-            var row = dao.GetCollisionList(channel, false).Rows.Cast<System.Data.DataRow>().Single();
-            Assert.Equal("Second", row["name1"]);
-            Assert.Equal(day.AddHours(19), row["startTime"]);
+            var ex = Assert.Throws<ScheduledResourceCollisionException>(() => dao.Insert(ref second));
+            Assert.StartsWith("ATTENTION NEEDED: This new program schedule overlaps with 1 existing", ex.Message);
+            Assert.Single(Rows("SELECT * FROM program_schedule WHERE msid=@id;", second.ID));
+            Assert.Equal(new object[] { first.ID, false }, pairs(second.ID).Select(r => new object[] { Convert.ToInt32(r[0]), Convert.ToBoolean(r[1]) }).Single());
+            Assert.True(new ChannelDAO().GetChannel(channel).Collision);
+            Assert.Equal("Second", dao.GetCollisionList(channel, false).Rows.Cast<System.Data.DataRow>().Single()["name1"]);
+
+            var moved = new ScheduleItem("Second", day.AddHours(20), day.AddHours(22), channel, program, TalmeviaType.Programs, false) { ID = second.ID };
+            dao.Update(moved, second);
+            Assert.Empty(pairs(second.ID));
+            Assert.False(new ChannelDAO().GetChannel(channel).Collision);
+
+            var bug1 = new ScheduleItem("Logo", day.AddHours(18), day.AddHours(19), channel, 1, TalmeviaType.Bugs, false);
+            var bug2 = new ScheduleItem("Clock", day.AddHours(18.5), day.AddHours(19), channel, 1, TalmeviaType.Bugs, false);
+            dao.Insert(ref bug1);
+            Assert.StartsWith("WARNING:", Assert.Throws<ScheduledResourceCollisionException>(() => dao.Insert(ref bug2)).Message);
+            Assert.True(Convert.ToBoolean(pairs(bug2.ID).Single()[1]));
+            Assert.Empty(dao.GetCollisionList(channel, false).Rows);
+            Assert.Equal("Clock", dao.GetCollisionList(channel, true).Rows.Cast<System.Data.DataRow>().Single()["name1"]);
         }
 
         [Fact]

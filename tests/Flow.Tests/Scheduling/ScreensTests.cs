@@ -31,20 +31,6 @@ namespace Flow.Tests.Scheduling
         }
 
 
-        private static List<object[]> Rows(string sql, int id)
-        {
-            var rows = new List<object[]>();
-            using (var conn = QuickDataHelper.GetMySqlServerDBConnection())
-            using (var cmd = new MySqlCommand(sql, conn))
-            {
-                cmd.Parameters.AddWithValue("@id", id);
-                conn.Open();
-                using (var r = cmd.ExecuteReader())
-                    while (r.Read()) { var row = new object[r.FieldCount]; r.GetValues(row); rows.Add(row); }
-            }
-            return rows;
-        }
-
         private static int NewChannel()
         {
             int channel = Insert("INSERT INTO channel (name, ip, port) VALUES (@p0, '10.0.0.1', 65101);", "Screens " + Guid.NewGuid().ToString("N"));
@@ -169,28 +155,24 @@ namespace Flow.Tests.Scheduling
         }
 
         [Fact]
-        public void AProgramCollisionIsListedUntilTheViewMovesItAndAGraphicOverlapIsListedAsAllowed()
+        public void AProgramCollisionIsListedUntilTheViewMovesIt()
         {
             int channel = NewChannel();
             int program = new ProgramDAO().AddProgram(new Program { Name = "Film " + Run });
             var dao = new ScheduleDAO();
             var first = new ScheduleItem("First", Day.AddHours(18), Day.AddHours(20), channel, program, TalmeviaType.Programs, false);
             var second = new ScheduleItem("Second", Day.AddHours(19), Day.AddHours(21), channel, program, TalmeviaType.Programs, false);
-            var bug1 = new ScheduleItem("Logo", Day.AddHours(18), Day.AddHours(19), channel, 1, TalmeviaType.Bugs, false);
-            var bug2 = new ScheduleItem("Clock", Day.AddHours(18.5), Day.AddHours(19), channel, 1, TalmeviaType.Bugs, false);
-            foreach (var i in new[] { first, second, bug1, bug2 }) { var x = i; dao.Insert(ref x); }
-            CollisionManager.SaveCollisions(second.ID, TalmeviaType.Programs);
-            CollisionManager.SaveCollisions(bug2.ID, TalmeviaType.Bugs);
-
-            // The collision page lists the channel's unallowed collisions only.
-            Assert.Equal("Second", dao.GetCollisionList(channel, false).Rows.Cast<System.Data.DataRow>().Single()["name1"]);
-            Assert.Equal(new object[] { "Second", "Clock" }, dao.GetCollisionList(channel, true).Rows.Cast<System.Data.DataRow>().Select(r => r["name1"]));
+            dao.Insert(ref first);
+            Assert.Throws<ScheduledResourceCollisionException>(() => dao.Insert(ref second));
+            Assert.Single(dao.GetCollisionList(channel, false).Rows);
 
             Talmevia_StandardScheduleView_V2 view;
             RadScheduler scheduler = ScheduleView(Day, "Program", out view);
             Edit(scheduler, second.ID, Day.AddHours(20), Day.AddHours(22));
 
+            Assert.Empty(((RadAjaxManager)view.Page.Items[typeof(RadAjaxManager)]).ResponseScripts.Where(s => s.Contains("radalert")));
             Assert.Empty(dao.GetCollisionList(channel, false).Rows);
+            Assert.False(new ChannelDAO().GetChannel(channel).Collision);
             Assert.Equal(Day.AddHours(20), Rows("SELECT start FROM program_schedule WHERE msid=@id;", second.ID).Single()[0]);
         }
 

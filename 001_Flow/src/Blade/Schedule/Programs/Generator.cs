@@ -105,11 +105,11 @@ namespace Flow.Blade.Schedule.Programs {
 
           var currentSchedule = new List<ScheduleItem>();
 
-          // The search window is shifted by the same offset that is later added to each item, so
-          // results line up with the adjusted times.
+          // Each item found is shown at its stored time plus the offset, so the stored times
+          // searched are the requested window less the offset.
           if(hasTimeAdjust) {
-            searchStart = searchStart + timeAdjust;
-            searchEnd = searchEnd + timeAdjust;
+            searchStart = searchStart - timeAdjust;
+            searchEnd = searchEnd - timeAdjust;
           }
 
           do {
@@ -186,7 +186,7 @@ namespace Flow.Blade.Schedule.Programs {
             var adjustedSkip = pv.SkipCount;
             // if the schedule starts after the requested start (nothing on air)
             // then we should skip one fewer item.
-            if(orderedItems.First().StartTime > pv.StartDate + timeAdjust) {
+            if(orderedItems.First().StartTime > pv.StartDate) {
               adjustedSkip--;
             }
 
