@@ -10,7 +10,6 @@ using Flow.Controls;
 using Flow.Controls.Tags;
 using Flow.FlowCode;
 using Flow.FlowCode.Tag;
-using MySql.Data.MySqlClient;
 using Telerik.Web.UI;
 using Xunit;
 using static Flow.Tests.TestWeb;
