@@ -116,10 +116,10 @@ namespace Flow.Controls.Scheduler
                 if (CountDownToDate.SelectedDate == null)
                     return null;
 
-                // The date and the time come from separate pickers. Whenever a date is set,
-                // CountDownToTime must also be set, otherwise .Value throws.
+                // The date and the time come from separate pickers. When no time is set, the
+                // countdown falls at midnight of the chosen date.
                 DateTime tmp = (DateTime)CountDownToDate.SelectedDate;
-                tmp = tmp.Date.Add(CountDownToTime.SelectedDate.Value.TimeOfDay);
+                tmp = tmp.Date.Add(CountDownToTime.SelectedDate != null ? CountDownToTime.SelectedDate.Value.TimeOfDay : TimeSpan.Zero);
                 return Owner.DisplayToUtc(tmp).ToString();
             }
             set
@@ -193,9 +193,9 @@ namespace Flow.Controls.Scheduler
                 TimeSpan t;
                 if (!string.IsNullOrEmpty(value) && TimeSpan.TryParse(value, out t))
                 {
-                    // On load the UTC time is placed on today's date to convert it, so it uses
-                    // today's offset, not the start date's.
-                    TagTime.SelectedDate = Owner.UtcToDisplay(DateTime.Today.Add(t));
+                    // On load the UTC time is placed on the appointment's start date to convert
+                    // it, so it uses the offset in force on that day.
+                    TagTime.SelectedDate = Owner.UtcToDisplay(Appointment.Start.Date.Add(t));
                 }
             }
         }
@@ -634,9 +634,9 @@ namespace Flow.Controls.Scheduler
             if (!Options.HasDuration)
                 itemDuration.Attributes.CssStyle.Add("display", "none");
 
-            if (Options.HasDuration)
+            if (Options.HasDuration && BoundEndTime != default(DateTime))
             {
-                txtDuration.Value = (BoundEndTime - LocalStart).TotalMinutes;
+                txtDuration.Value = (Owner.UtcToDisplay(BoundEndTime) - LocalStart).TotalMinutes;
             }
 
             if (!Options.HasClient)
@@ -698,7 +698,7 @@ namespace Flow.Controls.Scheduler
             args.IsValid = true;
             if (Expiry != null)
             {
-                if (((DateTime)Expiry - Start) <= TimeSpan.Zero)
+                if (((DateTime)Expiry - LocalStart) <= TimeSpan.Zero)
                     args.IsValid = false;
             }
         }
@@ -708,7 +708,7 @@ namespace Flow.Controls.Scheduler
             args.IsValid = true;
             if (TagTime.SelectedDate != null)
             {
-                if ((TagTime.SelectedTime.Value - Start.TimeOfDay) < TimeSpan.Zero)
+                if ((TagTime.SelectedTime.Value - LocalStart.TimeOfDay) < TimeSpan.Zero)
                     args.IsValid = false;
             }
         }
