@@ -485,7 +485,8 @@ namespace Flow.Controls
 				// Set the channel
 				newScheduleItem.Channel = GetChannel();
 
-				newScheduleItem.LoadOthersScheduleExtras((int)e.Appointment.RecurrenceParentID);
+				if (e.Appointment.RecurrenceParentID != null)
+					newScheduleItem.LoadOthersScheduleExtras((int)e.Appointment.RecurrenceParentID);
 
 				// Lets setup a default Play Confirmation Time at the end time if the event is longer then a half hour!
 				TimeSpan duration = newScheduleItem.EndTime - newScheduleItem.StartTime;
