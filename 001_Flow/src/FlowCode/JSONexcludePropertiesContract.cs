@@ -8,12 +8,13 @@ namespace Flow.FlowCode
     /// <summary>
     /// Camel-cases property names and drops the excluded ones from the JSON output.
     /// </summary>
-    public class JSONexcludePropertiesContract : CamelCasePropertyNamesContractResolver
+    public class JSONexcludePropertiesContract : DefaultContractResolver
     {
         readonly IEnumerable<string> listExclude;
 
         public JSONexcludePropertiesContract(IEnumerable<string> excludedProperties)
         {
+            NamingStrategy = new CamelCaseNamingStrategy { ProcessDictionaryKeys = true, OverrideSpecifiedNames = true };
             var modifiedExclude = new List<string>();
             foreach (var s in excludedProperties)
             {
