@@ -217,9 +217,8 @@ order by mc.allowed, mc.startTime;", mscon))
         public void Update(ScheduleItem NewScheduleItemIn, ScheduleItem OldScheduleItemIn)
         {
             bool isLowerThird = NewScheduleItemIn.ResourceType == TalmeviaType.Lower3rds || NewScheduleItemIn.ResourceType == TalmeviaType.Lower3rdTails;
-            // Lower thirds always use Expiry. Other types use Expiry when it is set and otherwise
-            // EndTime.
-            DateTime? endTime = !isLowerThird && NewScheduleItemIn.Expiry == null ? NewScheduleItemIn.EndTime : NewScheduleItemIn.Expiry;
+            // Lower thirds always use Expiry. Other types use EndTime, as in Insert.
+            DateTime? endTime = isLowerThird ? NewScheduleItemIn.Expiry : NewScheduleItemIn.EndTime;
             if (string.IsNullOrWhiteSpace(NewScheduleItemIn.Rating))
             {
                 NewScheduleItemIn.Rating = null;
