@@ -368,7 +368,7 @@ namespace Flow.FlowCode.Tag {
 			if(g.Code != oldTagGroup.Code) {
 				// add the code change
 				sbSet.Append("`code`=@code,");
-				sbKeys.Append(" AND `code`=@old_code");
+				sbKeys.Append(" AND IFNULL(`code`,'')=IFNULL(@old_code,'')");
 				// add the parameter
 				cmd.Parameters.AddWithValue("code", g.Code);
 				cmd.Parameters.AddWithValue("old_code", oldTagGroup.Code);
@@ -379,7 +379,7 @@ namespace Flow.FlowCode.Tag {
 			if(g.Module != oldTagGroup.Module) {
 				// add the module change
 				sbSet.Append("`module`=@module,");
-				sbKeys.Append(" AND `module`=@old_module");
+				sbKeys.Append(" AND IFNULL(`module`,'')=IFNULL(@old_module,'')");
 				// add the param
 				cmd.Parameters.AddWithValue("module", g.Module);
 				cmd.Parameters.AddWithValue("old_module", oldTagGroup.Module);
@@ -387,7 +387,7 @@ namespace Flow.FlowCode.Tag {
 			if(g.Topic != oldTagGroup.Topic) {
 				// add the topic change
 				sbSet.Append("`topic`=@topic,");
-				sbKeys.Append(" AND `topic`=@old_topic");
+				sbKeys.Append(" AND IFNULL(`topic`,'')=IFNULL(@old_topic,'')");
 				// add the param
 				cmd.Parameters.AddWithValue("topic", g.Topic);
 				cmd.Parameters.AddWithValue("old_topic", oldTagGroup.Topic);
