@@ -779,7 +779,7 @@ namespace Flow.FlowCode.Tag
                 if (t.Value != old.Value)
                 {
                     setColumns.Append("`value`=@new_value,");
-                    whereColumns.Append(" AND `value`=@old_value");
+                    whereColumns.Append(" AND IFNULL(`value`,'')=IFNULL(@old_value,'')");
                     command.Parameters.AddWithValue("new_value", t.Value);
                     command.Parameters.AddWithValue("old_value", old.Value);
                 }
