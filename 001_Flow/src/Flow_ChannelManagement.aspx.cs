@@ -121,7 +121,7 @@ namespace Flow
                     DropDownList drop_hubs = (DropDownList)editableItem.FindControl("listHubs");
                     drop_hubs.Focus();
                     RequiredFieldValidator vldHubRequired = (RequiredFieldValidator)editableItem.FindControl("vld_hubRequired");
-                    vldHubRequired.InitialValue = SelectHub;
+                    vldHubRequired.InitialValue = "0";
                 }
                 else
                 {
