@@ -126,9 +126,12 @@ namespace Flow
             {
                 GridDataItem item = e.Item as GridDataItem;
                 Client user = e.Item.DataItem as Client;
-                // Single quotes are backslash-escaped because the name goes inside single-quoted
-                // JavaScript strings below. For example, O'Neil becomes O\'Neil.
-                string userDisplay = user.Name.Replace("'", "\\'");
+                // Backslashes, single quotes and line breaks are backslash-escaped because the name
+                // goes inside single-quoted JavaScript strings below. For example, O'Neil becomes
+                // O\'Neil.
+                string userDisplay = user.Name.Replace("\\", "\\\\").Replace("'", "\\'")
+                    .Replace("\r", "\\r").Replace("\n", "\\n")
+                    .Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
                 ImageButton btn = item["ActiveColumn"].Controls[0] as ImageButton;
 
                 // The button carries the opposite of the current state: an active client gets the
