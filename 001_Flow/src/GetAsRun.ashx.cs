@@ -22,6 +22,9 @@ namespace Flow
     /// </summary>
     public class GetAsRun_ashx : IHttpHandler
     {
+        private static readonly object asRunSerializerLock = new object();
+        private static XmlSerializer asRunSerializer;
+
         public void ProcessRequest(HttpContext context)
         {
             context.Response.ContentType = "text/plain";
@@ -211,7 +214,13 @@ namespace Flow
                     // default ArrayOfAsRunItem.
                     xmlOverrides.Add(typeof(List<AsRunItem>), asRunXmlAttributes);
 
-                    XmlSerializer serializer = new XmlSerializer(asRunItemsList.GetType(), xmlOverrides);
+                    XmlSerializer serializer;
+                    lock (asRunSerializerLock)
+                    {
+                        if (asRunSerializer == null)
+                            asRunSerializer = new XmlSerializer(asRunItemsList.GetType(), xmlOverrides);
+                        serializer = asRunSerializer;
+                    }
 
                     using (XmlTextWriter writer = new XmlTextWriter(context.Response.OutputStream, System.Text.Encoding.UTF8))
                     {
