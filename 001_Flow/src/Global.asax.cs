@@ -106,6 +106,7 @@ namespace Flow
                             string requestedUrl = "https://" + Request.Url.Host + Request.Url.PathAndQuery;
                             Response.Status = "301 Moved Permanently";
                             Response.AddHeader("Location", requestedUrl);
+                            CompleteRequest();
                         }
                         break;
 
