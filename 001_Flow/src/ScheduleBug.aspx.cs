@@ -134,7 +134,7 @@ namespace Flow
                     ShowErrorMessage("please add both a start time and an end time");
                 else if (!dte_startDate.SelectedDate.HasValue)
                     ShowErrorMessage("please add a start date");
-                else if (tme_countTime.SelectedDate != null && tme_countTime.SelectedDate <= (dte_startDate.SelectedDate.Value + tme_startTime.SelectedTime.Value))
+                else if (tme_countTime.SelectedDate != null && tme_countTime.SelectedDate <= (dte_startDate.SelectedDate.Value.Date + tme_startTime.SelectedTime.Value))
                     ShowErrorMessage("The countdown date should be after the start date");
                 else if (resourceList.SelectedItem == null)
                     ShowErrorMessage("please select a bug");
