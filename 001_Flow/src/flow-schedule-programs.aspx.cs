@@ -130,8 +130,8 @@ namespace Flow
         }
         /// <summary>
         /// The order matters: the rating, then the programme, then the schedule item. Later steps
-        /// use the earlier rating text and programme id, and a failed add only alerts and does not
-        /// stop them.
+        /// use the earlier rating text and programme id; a failed rating add only alerts and does not
+        /// stop them, while a failed programme add alerts and stops the save.
         /// </summary>
         protected void btn_savePrograms_OnClick(object sender, EventArgs e)
         {
@@ -179,6 +179,7 @@ namespace Flow
                 catch (Exception sqle)
                 {
                     ShowErrorMessage(sqle.InnerException != null ? sqle.InnerException.Message : sqle.Message);
+                    return;
                 }
             }
             else //not new so use the existing program id instead (DONT ADD A NEW program)
