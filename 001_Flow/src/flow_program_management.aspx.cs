@@ -196,6 +196,10 @@ namespace Flow
                     // Inserts are handled here rather than by an insert command handler.
                     AddNewProgram(sender, e);
                     break;
+                case "Delete":
+                    if (!IsEditable)
+                        e.Canceled = true;
+                    break;
             }
         }
 
