@@ -211,12 +211,18 @@ namespace Flow
       string responseScript = string.Format("loginType_Changed('{0}')", listLoginType.SelectedValue);
 
       // Must run before Page.Validate so the password validators skip non-default logins;
-      // ClearForm turns them back on.
+      // a default login turns them back on.
       if (!isDefaultLoginType)
       {
         vld_passwordReq.Enabled = false;
         vld_pwdConfirmReq.Enabled = false;
         vld_pwdMatch.Enabled = false;
+      }
+      else
+      {
+        vld_passwordReq.Enabled = true;
+        vld_pwdConfirmReq.Enabled = true;
+        vld_pwdMatch.Enabled = true;
       }
 
       Page.Validate();
