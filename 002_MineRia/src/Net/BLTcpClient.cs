@@ -90,6 +90,10 @@ namespace MineRia.Net
             if (readThread != null)
             {
                 abortEvent.Set();
+                if (readThread == Thread.CurrentThread)
+                {
+                    return;
+                }
                 readThread.Join();
                 
                 OnReadCompletion();
@@ -169,7 +173,7 @@ namespace MineRia.Net
                     
                     StopReadThread();
                     
-                    if (notify && Disconnected != null)
+                    if (notify && Disconnected != null && readThread != Thread.CurrentThread)
                     {
                         ErrorLog.Log(ErrorLogType.eDebug, "BLTcpClient.Disconnect", "Notifying client!");   
                         Disconnected(this, new DisconnectedEventArgs() { Client = this });
@@ -215,7 +219,15 @@ namespace MineRia.Net
             {
                 try
                 {
-                    string host = ResolveHost(hostName);
+                    string host = hostName;
+                    try
+                    {
+                        host = ResolveHost(hostName);
+                    }
+                    catch (Exception)
+                    {
+                        // The address is resolved again below.
+                    }
                     IPAddress ipAddress;
                     if (!IPAddress.TryParse(hostName, out ipAddress))
                     {
@@ -251,19 +263,22 @@ namespace MineRia.Net
                         }
                         else
                         {
-                            sslStream = new SslStream(Client.GetStream());
+                            lock (receiveLock)
+                            {
+                                sslStream = new SslStream(Client.GetStream());
 
-                            string ipStr = ipAddress.ToString();
-                            sslStream.AuthenticateAsClient(ipStr);
+                                string ipStr = ipAddress.ToString();
+                                sslStream.AuthenticateAsClient(ipStr);
 
-                            byte[] byData = new byte[2048];
-                            sslStream.Read(byData, 0, byData.Length);
-                            sslStream.Write(Encoding.ASCII.GetBytes(string.Format("USER {0}\r\n", this.Username)));
+                                byte[] byData = new byte[2048];
+                                sslStream.Read(byData, 0, byData.Length);
+                                sslStream.Write(Encoding.ASCII.GetBytes(string.Format("USER {0}\r\n", this.Username)));
 
-                            sslStream.Read(byData, 0, byData.Length);
-                            sslStream.Write(Encoding.ASCII.GetBytes(string.Format("PASS {0}\r\n", this.Password)));
+                                sslStream.Read(byData, 0, byData.Length);
+                                sslStream.Write(Encoding.ASCII.GetBytes(string.Format("PASS {0}\r\n", this.Password)));
 
-                            sslStream.Read(byData, 0, byData.Length);
+                                sslStream.Read(byData, 0, byData.Length);
+                            }
                         }
 
                         this.Host = hostName;
@@ -358,38 +373,41 @@ namespace MineRia.Net
             {
                 do
                 {
-                    TcpClient client = Client;
-                    if ((client != null && client.Connected) && client.Client.Poll(1, SelectMode.SelectRead) && client.Client.Available == 0)
+                    lock (receiveLock)
                     {
-                        // Connection was properly closed by Host
-                        break;
-                    }
-                    else if ((client != null && (client.Connected && client.Client.Available > 0)))
-                    {
-                        Stream stream = GetStream();
-                        if (DataAvailable != null)
+                        TcpClient client = Client;
+                        if ((client != null && client.Connected) && client.Client.Poll(1, SelectMode.SelectRead) && client.Client.Available == 0)
                         {
-                            if (ReceiveBinaryDataObjects)
+                            // Connection was properly closed by Host
+                            break;
+                        }
+                        else if ((client != null && (client.Connected && client.Client.Available > 0)))
+                        {
+                            Stream stream = GetStream();
+                            if (DataAvailable != null)
                             {
-                                BinaryFormatter bf = new BinaryFormatter();
-                                if (bf != null)
+                                if (ReceiveBinaryDataObjects)
                                 {
-                                    object o = bf.Deserialize(stream);
-                                    if (o != null)
+                                    BinaryFormatter bf = new BinaryFormatter();
+                                    if (bf != null)
                                     {
-                                        DataAvailable(this, new DataAvailableEventArgs() { Object = o });
+                                        object o = bf.Deserialize(stream);
+                                        if (o != null)
+                                        {
+                                            DataAvailable(this, new DataAvailableEventArgs() { Object = o });
+                                        }
                                     }
                                 }
-                            }
-                            else
-                            {
-                                int numBytesRead = stream.Read(buffer, 0, buffer.Length);
-                                if (numBytesRead > 0)
+                                else
                                 {
-                                    byte[] data = new byte[numBytesRead];
-                                    Array.Copy(buffer, data, numBytesRead);
+                                    int numBytesRead = stream.Read(buffer, 0, buffer.Length);
+                                    if (numBytesRead > 0)
+                                    {
+                                        byte[] data = new byte[numBytesRead];
+                                        Array.Copy(buffer, data, numBytesRead);
 
-                                    DataAvailable(this, new DataAvailableEventArgs() { Data = data });
+                                        DataAvailable(this, new DataAvailableEventArgs() { Data = data });
+                                    }
                                 }
                             }
                         }
