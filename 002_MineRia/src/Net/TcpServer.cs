@@ -79,12 +79,17 @@ namespace MineRia.Net
 
         public bool Stop()
         {
-            foreach (var c in connections.Where(x => x.IsConnected))
+            List<BLTcpClient> clients;
+            lock (connections)
+            {
+                clients = connections.ToList();
+                connections.Clear();
+            }
+
+            foreach (var c in clients.Where(x => x.IsConnected))
             {
                 c.Disconnect(false);
             }
-
-            connections.Clear();
 
             if (mthrServer == null)
             {
@@ -110,11 +115,19 @@ namespace MineRia.Net
             }
         }
 
+        private List<BLTcpClient> GetConnections()
+        {
+            lock (connections)
+            {
+                return connections.ToList();
+            }
+        }
+
         public bool SendAll(string data, Encoding encoding)
         {
             bool result = true;
 
-            foreach (var c in connections)
+            foreach (var c in GetConnections())
             {
                 result = !Send(c, data, encoding) ? false : result;
             }
@@ -126,7 +139,7 @@ namespace MineRia.Net
         {
             bool result = true;
 
-            foreach (var c in connections)
+            foreach (var c in GetConnections())
             {
                 result = !Send(c, data, offset, length) ? false : result;
             }
@@ -138,7 +151,7 @@ namespace MineRia.Net
         {
             bool result = true;
 
-            foreach (var c in connections)
+            foreach (var c in GetConnections())
             {
                 result = !Send(c, data) ? false : result;
             }
@@ -288,14 +301,20 @@ namespace MineRia.Net
                 blClient.Disconnected += (s, e) =>
                 {
                     ErrorLog.Log(ErrorLogType.eDebug, "BLTcpClient.Disconnected event called!");
-                    connections = connections.Where(x => x != blClient).ToList();
+                    lock (connections)
+                    {
+                        connections.Remove(blClient);
+                    }
                     if (this.Disconnected != null)
                     {
                         this.Disconnected(this, new DisconnectedEventArgs() { Client = blClient });
                     }
                 };
 
-                connections.Add(blClient);
+                lock (connections)
+                {
+                    connections.Add(blClient);
+                }
 
                 if (Connected != null)
                 {
