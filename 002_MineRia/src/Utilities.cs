@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -141,10 +142,17 @@ namespace MineRia
         {
             try
             {
-                // Port 0 registers a client channel without listening on a fixed port. Each call
-                // registers a new channel, and a failure here is logged and then turned into null.
-                HttpChannel remoteChannel = new HttpChannel(0);
-                ChannelServices.RegisterChannel(remoteChannel, false);
+                // Port 0 registers a client channel without listening on a fixed port. The channel
+                // is registered once under its own name and reused by later calls, and a failure
+                // here is logged and then turned into null.
+                if (ChannelServices.GetChannel("httpRemoteClient") == null)
+                {
+                    Hashtable channelProps = new Hashtable();
+                    channelProps["name"] = "httpRemoteClient";
+                    channelProps["port"] = 0;
+                    HttpChannel remoteChannel = new HttpChannel(channelProps, null, null);
+                    ChannelServices.RegisterChannel(remoteChannel, false);
+                }
                 // Connect returns a proxy without contacting the server, so a server that cannot
                 // be reached only shows up on the first call made through the proxy.
                 return RemotingServices.Connect(remoteType, "http://" + ipAddress + ":" + port.ToString() + "/" + serverName);
