@@ -68,8 +68,7 @@ namespace Flow.Common
         /// </summary>
         protected DataTable RunCommand(MySqlCommand cmd)
         {
-            // On a MySqlException the error is reported and an empty table is returned. Callers
-            // cannot tell this from a query with no rows.
+            // On a MySqlException the error is reported and then rethrown to the caller.
             DataTable res = new DataTable();
 
             try
@@ -87,6 +86,7 @@ namespace Flow.Common
             catch (MySqlException dbExcp)
             {
                 Flow.Common.ErrorHelper.ReportError(dbExcp, System.Web.HttpUtility.HtmlEncode(cmd.CommandText));
+                throw;
             }
             finally
             {
@@ -116,6 +116,7 @@ namespace Flow.Common
             catch (MySqlException dbExcp)
             {
                 Flow.Common.ErrorHelper.ReportError(dbExcp, System.Web.HttpUtility.HtmlEncode(cmd.CommandText));
+                throw;
             }
             finally
             {
