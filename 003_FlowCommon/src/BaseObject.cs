@@ -105,8 +105,8 @@ namespace Flow.Common
 		{
 			get 
 			{
-                // _name.Trim() throws if Name was set to null.
-                if (string.IsNullOrEmpty(_name2) && UseDefaultAlternateName && !string.IsNullOrEmpty(_name.Trim()))
+                // A null or blank Name gives no fallback.
+                if (string.IsNullOrEmpty(_name2) && UseDefaultAlternateName && _name != null && !string.IsNullOrEmpty(_name.Trim()))
                 {
                     return _name;
                 }
