@@ -350,6 +350,7 @@ namespace Flow.Common
             int usedLength = maxLength;
             for (int i = 0; i < numOfParts; i++)
             {
+                if (fullNameParts[i].Length == 0) continue;
                 if (fullNameParts[i].Length < usedLength)
                 {
                     if (usedParts > 0) fullNameParts[i] = " " + fullNameParts[i];
@@ -361,6 +362,7 @@ namespace Flow.Common
                 {
                     if (usedParts != 0) break;
                     shortName.Append(fullNameParts[i].Substring(0, maxLength));
+                    break;
                 }
             }
 
@@ -540,7 +542,7 @@ namespace Flow.Common
                 // Make recursive calls here
                 foreach (HtmlNode node in n.SelectNodes("node()[not (@*)] | *"))
                 {
-                    processedText += ProcessRichTextNode(node);
+                    processedText += ProcessRichTextNode(node, allowBold);
                 }
             }
             else
@@ -723,12 +725,12 @@ namespace Flow.Common
 
             using (System.Drawing.Image img = System.Drawing.Image.FromStream(new MemoryStream(imageData)))
             {
-                if (img.RawFormat == System.Drawing.Imaging.ImageFormat.Jpeg) return "jpg";
-                else if (img.RawFormat == System.Drawing.Imaging.ImageFormat.Png) return "png";
-                else if (img.RawFormat == System.Drawing.Imaging.ImageFormat.Gif) return "gif";
-                else if (img.RawFormat == System.Drawing.Imaging.ImageFormat.Tiff) return "tiff";
-                else if (img.RawFormat == System.Drawing.Imaging.ImageFormat.Bmp) return "bmp";
-                else if (img.RawFormat == System.Drawing.Imaging.ImageFormat.Icon) return "ico";
+                if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg)) return "jpg";
+                else if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Png)) return "png";
+                else if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Gif)) return "gif";
+                else if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Tiff)) return "tiff";
+                else if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Bmp)) return "bmp";
+                else if (img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Icon)) return "ico";
                 else return "img";
             }
 
