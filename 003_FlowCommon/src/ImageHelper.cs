@@ -175,8 +175,9 @@ namespace Flow.Common
             using (MemoryStream stream = new MemoryStream(logo, 0, logo.Length))
             {
                 stream.Write(logo, 0, logo.Length);
+                stream.Position = 0;
                 // The stream is fixed to the input bytes, so the write above overwrites them with
-                // the same bytes; decoding reads the buffer as given.
+                // the same bytes; decoding reads the buffer from the start.
                 img = Image.FromStream(stream);
                 using (MemoryStream s = new MemoryStream())
                 {
