@@ -205,8 +205,7 @@ namespace Flow.Common.Installer
             try
             {
                 UpdateItem dbItem = new UpdateItem();
-                // Falls back to now only until the audit row is read; an empty audit result throws
-                // on the column read instead.
+                // Falls back to now when no audit row is found.
                 System.DateTime lastUpdateTime = System.DateTime.Now;
 
                 //grab the last thing we did
@@ -221,17 +220,18 @@ namespace Flow.Common.Installer
                     {
                         using (MySqlDataReader dr = cmd.ExecuteReader())
                         {
-                            dr.Read();
+                            if (dr.Read())
+                            {
+                                //first get our version from the last update in the audit table
+                                //aud_event = 'Successful Update 1.0.2.6'  
+                                string[] res = dr["aud_event"].ToString().Split(' ');
+                                // Fewer than four numeric parts or a non-numeric part throws, aborting
+                                // the migration after the table was created.
+                                string[] resVars = res[2].Split('.');  //should be in version form 1.0.2.6 so split it apart
+                                dbItem = new UpdateItem(Convert.ToInt32(resVars[0]), Convert.ToInt32(resVars[1]), Convert.ToInt32(resVars[2]), Convert.ToInt32(resVars[3]));
 
-                            //first get our version from the last update in the audit table
-                            //aud_event = 'Successful Update 1.0.2.6'  
-                            string[] res = dr["aud_event"].ToString().Split(' ');
-                            // Fewer than four numeric parts or a non-numeric part throws, aborting
-                            // the migration after the table was created.
-                            string[] resVars = res[2].Split('.');  //should be in version form 1.0.2.6 so split it apart
-                            dbItem = new UpdateItem(Convert.ToInt32(resVars[0]), Convert.ToInt32(resVars[1]), Convert.ToInt32(resVars[2]), Convert.ToInt32(resVars[3]));
-
-                            lastUpdateTime = dr.GetDateTime("aud_date");
+                                lastUpdateTime = dr.GetDateTime("aud_date");
+                            }
                         }
                     }
                     conn.Close();
