@@ -265,10 +265,9 @@ namespace Flow.Common.Installer
                         using (var rd = cmd.ExecuteReader()){
                             while (rd.Read()){
                                 foreach (var item in updateList){
-                                    // Uses a substring match, so a stored version that contains
-                                    // this item's version text also marks the item as already
-                                    // applied.
-                                    if (rd[@"version"].ToString().Contains(item.Version)){
+                                    // Only a stored version equal to this item's version text
+                                    // marks the item as already applied.
+                                    if (rd[@"version"].ToString() == item.Version){
                                         item.UpdateItemStatus = UpdateItem.UpdateStatus.Exists;
                                         item.UpdateDetails = "Already updated";
                                     }
