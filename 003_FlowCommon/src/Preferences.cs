@@ -557,16 +557,19 @@ namespace Flow.Common
         {
             // A session with no "uID" is treated as the external configuration module. This needs
             // HttpContext.Current and a session to be present.
+            string shownValue = (piIn.Name == "ReplicationSlavePassword" || piIn.Name == "LDAPserverUserPwd")
+                ? "********"
+                : HttpUtility.HtmlEncode(Convert.ToString(piIn.PrefValue));
             if (HttpContext.Current.Session["uID"] != null)
             {
-                // The value is put into the HTML message as it is, with no encoding.
+                // The value is HTML encoded before it is put into the message, and passwords are masked.
                 new AuditHelper(AuditHelper.AuditClass.Configuration, AuditHelper.AuditType.UPD,
-                    "has updated the <b>" + piIn.UserName + "</b> preference key to the be <b>" + piIn.PrefValue + "</b>");
+                    "has updated the <b>" + piIn.UserName + "</b> preference key to the be <b>" + shownValue + "</b>");
             }
             else  // a non flow user is updating via the flow external configure module
             {
                 new AuditHelper(AuditHelper.AuditClass.Configuration, AuditHelper.AuditType.UPD,
-                    "An external configuration module user has updated the <b>" + piIn.UserName + "</b> preference key to the be <b>" + piIn.PrefValue + "</b>");
+                    "An external configuration module user has updated the <b>" + piIn.UserName + "</b> preference key to the be <b>" + shownValue + "</b>");
             }
         }
     }
