@@ -80,12 +80,9 @@ namespace Flow.Common
             catch (Exception e)
             {
                 ErrorHelper.ReportError(e, sqlIn);
-                // On failure return the latest error record to the calling
+                // On failure pass the error on to the calling
                 // pages to reveal the issue.
-                using (var cmd = new MySqlCommand(@"SELECT * FROM `sr_errors` ORDER BY `ID` DESC LIMIT 1;", connIn))
-                {
-                    myReader = cmd.ExecuteReader();
-                }
+                throw;
             }
             return myReader;
         } // end method
@@ -214,7 +211,12 @@ namespace Flow.Common
         {
             try
             {
-               GetASingleObjectFromATable("SELECT ID FROM sr_audit LIMIT 1; ", "ID");
+               using (var conn = GetMySqlServerDBConnection())
+               using (var cmd = new MySqlCommand("SELECT ID FROM sr_audit LIMIT 1; ", conn))
+               {
+                   conn.Open();
+                   cmd.ExecuteScalar();
+               }
             }
             catch
             {
