@@ -13,6 +13,6 @@ namespace Flow.Common
         protected RecordedException(
             SerializationInfo info,
             StreamingContext context)
-            : base(info, context) { Data.Add(RecordedKey, "True"); }
+            : base(info, context) { Data[RecordedKey] = "True"; }
     }
 }
