@@ -67,7 +67,7 @@ namespace Flow.Common
                 }
             }
 
-            if (i < length)
+            if (i < length && String.Join(String.Empty, words, i, length - i).Trim().Length > 0)
                 sb.Append(" ...");
 
             return sb.ToString();
