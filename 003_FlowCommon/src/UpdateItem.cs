@@ -80,11 +80,11 @@ namespace Flow.Common
             MonthVersion = Convert.ToInt32(splitVersion[1]);
 
             // Turns the "00" separator into a single '0' and splits on '0', so "2004" gives week 2
-            // and day 4. A week or day value that itself contains a zero splits into the wrong
-            // parts or throws.
+            // and day 4. An empty day part means day 0. A week value that itself contains a zero
+            // splits into the wrong parts or throws.
             string[] weekDaySplit = splitVersion[2].Replace("00", "0").Split('0');
             WeekVersion = Convert.ToInt32(weekDaySplit[0]);
-            DayVersion = Convert.ToInt32(weekDaySplit[1]);
+            DayVersion = weekDaySplit[1].Length == 0 ? 0 : Convert.ToInt32(weekDaySplit[1]);
         }
 
         #endregion
