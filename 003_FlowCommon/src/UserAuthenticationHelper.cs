@@ -78,7 +78,7 @@ namespace Flow.Common
                             FirstName=reader.GetString("firstname"),
                             LastName=reader.GetString("lastname"),
                             UserGroup=reader.GetString("usr_groupname"),
-                            UserGroupName=reader.GetString("grp_description"),
+                            UserGroupName=reader["grp_description"].ToString(),
                             HubId=reader.GetInt32("hub_Id"),
                             HubName=(String.IsNullOrEmpty(reader["hub_name"].ToString())) ? "All" : reader["hub_name"].ToString(),
                             TimeZoneId=reader.GetString("timezoneID"),
