@@ -39,7 +39,7 @@ namespace Flow.Common
                 StringBuilder versionList = new StringBuilder();               
 
                 // get the .dll files in the project
-                string dirPath = HttpContext.Current.Server.MapPath("bin");
+                string dirPath = HttpContext.Current.Server.MapPath("~/bin");
                 DirectoryInfo dir = new DirectoryInfo(dirPath);
                 FileInfo[] files = dir.GetFiles("*.dll");
 
