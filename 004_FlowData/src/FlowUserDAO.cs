@@ -148,9 +148,10 @@ namespace Flow.Data
                     this.ApplyBold(this.GetUserGroupName(user.UserGroup)),
                     this.ApplyBold(user.FirstName + " " + user.LastName)
                 ));
-                // These fields are not set by CreateInternalUser. They are copied onto the
-                // returned object so that the UPDATE in Save writes them.
+                // These fields are not set, or only defaulted, by CreateInternalUser. They are
+                // copied onto the returned object so that the UPDATE in Save writes them.
                 user.Email = newUser.Email;
+                user.Enabled = newUser.Enabled;
                 user.HubId = newUser.HubId;
                 user.LoginType = newUser.LoginType;
                 user.LdapUserDnId = newUser.LdapUserDnId;
