@@ -69,6 +69,11 @@ namespace Flow.Tests.Admin
 
             Assert.True(dao.IsLoginUsed(login));
             Assert.Throws<LoginNameInUseException>(() => dao.Save(NewUser(login)));
+
+            FlowUser disabled = NewUser("of" + Mark());
+            disabled.Enabled = false;
+            int id = dao.Save(disabled).Id;
+            Assert.False(dao.GetCurrentUsers().Single(u => u.Id == id).Enabled);
         }
 
         [Fact]

@@ -22,6 +22,13 @@ namespace Flow.Tests.Common
             Assert.True(ex.Data.Contains(RecordedException.RecordedKey));
             var rows = new FlowReportDAO().getErrData("ERR", DateTime.Now.AddMinutes(-5), DateTime.Now.AddMinutes(5), ex.Message);
             Assert.Equal("while testing", rows.Rows[0]["localmsg"]);
+
+            using (var conn = QuickDataHelper.GetMySqlServerDBConnection())
+            {
+                conn.Open();
+                Assert.Throws<MySql.Data.MySqlClient.MySqlException>(() => QuickDataHelper.GetMySqlDataReader(conn, "SELECT ID FROM no_such_table;"));
+            }
+            Assert.Equal(before + 2, log.GetErrorCount());
         }
 
         [Fact]

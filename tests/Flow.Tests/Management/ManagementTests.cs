@@ -71,6 +71,16 @@ namespace Flow.Tests.Management
             Assert.Null(groups.GetTagGroup(group.Id));
         }
 
+        [Fact]
+        public void AGroupStoredWithoutModuleTopicOrCodeIsEditedAsThePageHandsItsOldValues()
+        {
+            var groups = new TagGroupDAO();
+            int id = Insert("INSERT INTO tag_group (name) VALUES (@p0);", "Bare " + Run);
+            groups.Update(new TagGroup { Id = id, Name = "Bare " + Run, Code = "B" + Run, Module = "Program", Topic = "News" }, new TagGroup { Id = id, Name = "Bare " + Run });
+            TagGroup read = groups.GetTagGroup(id);
+            Assert.Equal(new[] { "B" + Run, "Program", "News" }, new[] { read.Code, read.Module, read.Topic });
+        }
+
         private class ProgramPage : flow_program_management
         {
             public bool Validate(string rating)

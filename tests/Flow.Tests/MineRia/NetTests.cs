@@ -68,9 +68,11 @@ namespace Flow.Tests.MineRia
                 Assert.True(server.SendAll("after drop", Encoding.UTF8));
                 Assert.Equal("after drop", Take(aIn));
 
+                var aGone = new ManualResetEvent(false);
+                a.Disconnected += (s, e) => { a.Dispose(); aGone.Set(); };
                 Assert.True(server.Stop());
                 Assert.False(server.IsRunning);
-                a.Dispose();
+                Assert.True(aGone.WaitOne(5000), "a Disconnected handler that disposes its client did not return");
             }
         }
 

@@ -185,15 +185,17 @@ namespace Flow.Tests.Scheduling
             MethodInfo save = typeof(tagEditor).GetMethod("TagEditor_OnTagsChanged", Own);
             Func<List<TagEditorItem>> stored = () => { using (var d = new TagValueDAO(TagValueDAO.SupportedTable.Program, program)) return d.GetEditorTags(false, 0).Where(t => t.Id > 0).OrderBy(t => t.Key).ToList(); };
 
-            var added = new List<TagEditorItem> { new TagEditorItem { Key = "Host", Value = "Sam", DataType = "text", IsIncluded = true }, new TagEditorItem { Key = "Live", Value = "True", DataType = "boolean", IsIncluded = true } };
+            var added = new List<TagEditorItem> { new TagEditorItem { Key = "Host", Value = "Sam", DataType = "text", IsIncluded = true }, new TagEditorItem { Key = "Live", Value = "True", DataType = "boolean", IsIncluded = true },
+                new TagEditorItem { Key = "Note", Value = "", DataType = "text", IsIncluded = true } };
             save.Invoke(page, new object[] { null, new TagsChangedEventArgs(added, new List<TagEditorItem>(), new List<TagEditorItem>()) });
             List<TagEditorItem> read = stored();
-            Assert.Equal(new[] { "Host=Sam", "Live=True" }, read.Select(t => t.Key + "=" + t.Value));
+            Assert.Equal(new[] { "Host=Sam", "Live=True", "Note=" }, read.Select(t => t.Key + "=" + t.Value));
 
             var host = new TagEditorItem { Id = read[0].Id, Key = "Host", Value = "Alex", DataType = "text", IsIncluded = true };
             var live = new TagEditorItem { Id = read[1].Id, Key = "Live", Value = "True", DataType = "boolean", IsIncluded = false };
-            save.Invoke(page, new object[] { null, new TagsChangedEventArgs(new List<TagEditorItem>(), new List<TagEditorItem> { host, live }, read) });
-            Assert.Equal(new[] { "Host=Alex" }, stored().Select(t => t.Key + "=" + t.Value));
+            var note = new TagEditorItem { Id = read[2].Id, Key = "Note", Value = "Hi", DataType = "text", IsIncluded = true };
+            save.Invoke(page, new object[] { null, new TagsChangedEventArgs(new List<TagEditorItem>(), new List<TagEditorItem> { host, live, note }, read) });
+            Assert.Equal(new[] { "Host=Alex", "Note=Hi" }, stored().Select(t => t.Key + "=" + t.Value));
         }
     }
 }
