@@ -125,51 +125,51 @@ namespace Flow
             if (e.Item is GridDataItem)
             {
                 GridDataItem item = e.Item as GridDataItem;
-                Client user = e.Item.DataItem as Client;
+                Client client = e.Item.DataItem as Client;
                 // Backslashes, single quotes and line breaks are backslash-escaped because the name
                 // goes inside single-quoted JavaScript strings below. For example, O'Neil becomes
                 // O\'Neil.
-                string userDisplay = user.Name.Replace("\\", "\\\\").Replace("'", "\\'")
+                string clientDisplay = client.Name.Replace("\\", "\\\\").Replace("'", "\\'")
                     .Replace("\r", "\\r").Replace("\n", "\\n")
                     .Replace("\u2028", "\\u2028").Replace("\u2029", "\\u2029");
                 ImageButton btn = item["ActiveColumn"].Controls[0] as ImageButton;
 
                 // The button carries the opposite of the current state: an active client gets the
                 // deactivate command, and an inactive one gets activate.
-                if (user.Active)
+                if (client.Active)
                 {
                     btn.ImageUrl = imgNameOn;
                     btn.CommandName = "ClientDeActivate";
-                    btn.CommandArgument = user.Id.ToString();
+                    btn.CommandArgument = client.Id.ToString();
                     btn.AlternateText = "Active";
 
                     // In view-only mode the click only shows an alert and returns false, so no
                     // postback is made.
                     if (viewOnly)
                     {
-                        btn.OnClientClick = String.Format("alert('The {0} client is active.'); return false;", userDisplay);
+                        btn.OnClientClick = String.Format("alert('The {0} client is active.'); return false;", clientDisplay);
                     }
                     else
                     {
                         // Returning the confirm result cancels the postback when the user chooses
                         // Cancel.
-                        btn.OnClientClick = String.Format("return confirm('Are you sure you want to deactivate the {0} client?');", userDisplay);
+                        btn.OnClientClick = String.Format("return confirm('Are you sure you want to deactivate the {0} client?');", clientDisplay);
                     }
                 }
                 else
                 {
                     btn.ImageUrl = imgNameOff;
                     btn.CommandName = "ClientActivate";
-                    btn.CommandArgument = user.Id.ToString();
+                    btn.CommandArgument = client.Id.ToString();
                     btn.AlternateText = "Inactive";
 
                     if (viewOnly)
                     {
-                        btn.OnClientClick = String.Format("alert('The {0} client is inactive.'); return false;", userDisplay);
+                        btn.OnClientClick = String.Format("alert('The {0} client is inactive.'); return false;", clientDisplay);
                     }
                     else
                     {
-                        btn.OnClientClick = String.Format("return confirm('Are you sure you want the {0} client to be active?');", userDisplay);
+                        btn.OnClientClick = String.Format("return confirm('Are you sure you want the {0} client to be active?');", clientDisplay);
                     }
                 }
             }
