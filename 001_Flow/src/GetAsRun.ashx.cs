@@ -203,13 +203,13 @@ namespace Flow
                     var asRunXmlAttributes = new XmlAttributes() { XmlRoot = new XmlRootAttribute("AsRunRecords"), XmlType = new XmlTypeAttribute("AsRunRecords") };
 
                     // The properties bellow will not be included in the xml output
-                    XmlAttributes xmlAtralibutes = new XmlAttributes();
-                    xmlAtralibutes.XmlIgnore = true;
+                    XmlAttributes xmlIgnoreAttributes = new XmlAttributes();
+                    xmlIgnoreAttributes.XmlIgnore = true;
                     XmlAttributeOverrides xmlOverrides = new XmlAttributeOverrides();
                     // RecID and ProgramID are left out of the XML; the JSON path drops the same
                     // two fields.
-                    xmlOverrides.Add(typeof(AsRunItem), "RecID", xmlAtralibutes);
-                    xmlOverrides.Add(typeof(AsRunItem), "ProgramID", xmlAtralibutes);
+                    xmlOverrides.Add(typeof(AsRunItem), "RecID", xmlIgnoreAttributes);
+                    xmlOverrides.Add(typeof(AsRunItem), "ProgramID", xmlIgnoreAttributes);
                     // The overrides rename the list root and type to AsRunRecords instead of the
                     // default ArrayOfAsRunItem.
                     xmlOverrides.Add(typeof(List<AsRunItem>), asRunXmlAttributes);

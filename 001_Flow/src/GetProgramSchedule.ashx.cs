@@ -172,11 +172,11 @@ namespace Flow
 					break;
 				}
 				
-				XmlAttributes EventSchedule_itemAttributes = new XmlAttributes(), XmlBasicImplmentation = new XmlAttributes();
+				XmlAttributes EventSchedule_itemAttributes = new XmlAttributes(), XmlBasicImplementation = new XmlAttributes();
 				
 				EventSchedule_itemAttributes.XmlIgnore = true;
-				XmlBasicImplmentation.XmlRoot = new XmlRootAttribute("ProgramSchedule") { Namespace = "http://selvetra.com/talmevia/blade" };
-				XmlBasicImplmentation.XmlType = new XmlTypeAttribute("ProgramSchedule") { Namespace = "http://selvetra.com/talmevia/blade" };
+				XmlBasicImplementation.XmlRoot = new XmlRootAttribute("ProgramSchedule") { Namespace = "http://selvetra.com/talmevia/blade" };
+				XmlBasicImplementation.XmlType = new XmlTypeAttribute("ProgramSchedule") { Namespace = "http://selvetra.com/talmevia/blade" };
 				
 				 // Hide sensitive items
 				XmlAttributeOverrides before_BasicXmlOverrides = new XmlAttributeOverrides();
@@ -198,7 +198,7 @@ namespace Flow
 				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "FilteredOccurences", EventSchedule_itemAttributes);
 				before_BasicXmlOverrides.Add(typeof(ScheduleItem), "UserModifiedName", EventSchedule_itemAttributes);
 
-				before_BasicXmlOverrides.Add(typeof(List<ScheduleItem>), XmlBasicImplmentation);
+				before_BasicXmlOverrides.Add(typeof(List<ScheduleItem>), XmlBasicImplementation);
 
 				var XML_Serializer = ProgramScheduleSerializer ?? (ProgramScheduleSerializer = new XmlSerializer(programSchedule.GetType(), before_BasicXmlOverrides));
 
