@@ -398,7 +398,7 @@ namespace Flow.Controls
 					                    modified.ResourceType.GetDescription() +
 					                    " resource type. You can not change resource types once added.");
 
-				// If we've resized the item... we need to change the expiry time as well! (Case 2423)
+				// If we've resized the item... we need to change the expiry time as well!
 				if ((original.EndTime - original.StartTime) != (modified.EndTime - modified.StartTime))
 				{
 					if (modified.Expiry == original.Expiry)
