@@ -8,9 +8,9 @@
 set -eu
 root=$(cd "$(dirname "$0")/.." && pwd)
 site=$(mkdir -p "$1" && cd "$1" && pwd); dbport=$2; dbname=${3:-flow}
-[ -f "$root/001_Flow/src/bin/Flow.dll" ] || { echo "install.sh: build first (dotnet build Flow.sln)" >&2; exit 1; }
+[ -f "$root/Flow/src/bin/Flow.dll" ] || { echo "install.sh: build first (dotnet build Flow.sln)" >&2; exit 1; }
 mkdir -p "$site/App_Data" "$site/Uploads"
-tar -C "$root/001_Flow/src" --exclude='*.cs' --exclude=./obj -cf - . | tar -C "$site" -xf -
+tar -C "$root/Flow/src" --exclude='*.cs' --exclude=./obj -cf - . | tar -C "$site" -xf -
 host=$site/App_Data/InstallHost.exe
 [ "$host" -nt "$root/scripts/InstallHost.cs" ] ||
   mono-csc -nologo -out:"$host" -r:System.Configuration.Install.dll "$root/scripts/InstallHost.cs" >/dev/null

@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the Flow web site: builds, starts a private MariaDB, installs the database on first start,
-# lays 001_Flow/src out into RUN/site (the install folder; the installer's writes stay there) and
+# lays Flow/src out into RUN/site (the install folder; the installer's writes stay there) and
 # serves it with fastcgi-mono-server4 behind nginx on http://127.0.0.1:PORT/.
 #   scripts/start.sh             foreground; Ctrl-C (or scripts/stop.sh) ends what it started
 # Settings (environment): FLOW_PORT (8080), FLOW_RUN (run folder, default .run), FLOW_NOBUILD=1 skips the build.
@@ -12,13 +12,13 @@ site=$run/site
 export MONO_IOMAP=all
 "$root/scripts/deps.sh"
 
-[ "${FLOW_NOBUILD:-}" = 1 ] || dotnet build "$root/001_Flow/Flow.csproj" -nologo -v q
+[ "${FLOW_NOBUILD:-}" = 1 ] || dotnet build "$root/Flow/Flow.csproj" -nologo -v q
 trap '"$root/scripts/stop.sh"' EXIT; trap 'exit 130' INT TERM
 dbport=$("$root/scripts/db.sh" start "$run/db" | tail -1)
 
 # Lay the current tree out (Web.config included); the installer's connection file, Uploads and App_Data stay.
 rsync -a --delete --exclude '*.cs' --exclude obj --exclude /Uploads --exclude /App_Data \
-  --exclude /Configurations/Web.Live.config "$root/001_Flow/src/" "$site/"
+  --exclude /Configurations/Web.Live.config "$root/Flow/src/" "$site/"
 
 # First start: the program's installer (scripts/install.sh) creates the database "flow" and writes the
 # FlowConnection string into $site/Configurations/Web.Live.config. Later starts find both.

@@ -17,7 +17,7 @@ namespace Flow.Tests.Db
     /// <summary>A laid-out copy of the installer's files and one run of the installer on a database the server lacks.</summary>
     public class FreshInstall : IDisposable
     {
-        public static readonly string Src = Path.Combine(FindRoot(AppDomain.CurrentDomain.BaseDirectory), "001_Flow", "src");
+        public static readonly string Src = Path.Combine(FindRoot(AppDomain.CurrentDomain.BaseDirectory), "Flow", "src");
         public readonly MySqlConnectionStringBuilder Server = new MySqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["FlowConnection"].ConnectionString);
         public readonly string DbName = "flowinstall" + DateTime.Now.Ticks;
         public readonly string Site;

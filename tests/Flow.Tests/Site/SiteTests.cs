@@ -73,13 +73,13 @@ namespace Flow.Tests.Site
         }
 
         private IEnumerable<string> Markup() =>
-            Directory.GetFiles(Path.Combine(site.Root, "001_Flow", "src"), "*.*", SearchOption.AllDirectories)
+            Directory.GetFiles(Path.Combine(site.Root, "Flow", "src"), "*.*", SearchOption.AllDirectories)
                 .Where(f => Regex.IsMatch(f, @"\.(aspx|ascx|master)$", RegexOptions.IgnoreCase) && !f.Contains("/bin/") && !f.Contains("/obj/"));
 
         [Fact]
         public void EveryMarkupFileAnswersWithoutServerError()
         {
-            var src = Path.Combine(site.Root, "001_Flow", "src") + "/";
+            var src = Path.Combine(site.Root, "Flow", "src") + "/";
             // Controls and masters are not served (as on IIS): a page in the laid-out site compiles each one when asked.
             File.WriteAllText(Path.Combine(site.Run, "site", "zz_compile.aspx"), "<%@ Page Language=\"C#\" %><% Response.Write(" +
                 "\"compiled \" + System.Web.Compilation.BuildManager.GetCompiledType(Request.QueryString[\"f\"])); %>");
