@@ -219,15 +219,6 @@ namespace MineRia.Net
             {
                 try
                 {
-                    string host = hostName;
-                    try
-                    {
-                        host = ResolveHost(hostName);
-                    }
-                    catch (Exception)
-                    {
-                        // The address is resolved again below.
-                    }
                     IPAddress ipAddress;
                     if (!IPAddress.TryParse(hostName, out ipAddress))
                     {
