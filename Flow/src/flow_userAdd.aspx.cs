@@ -210,20 +210,11 @@ namespace Flow
       // This is used for the javascript toggle
       string responseScript = string.Format("loginType_Changed('{0}')", listLoginType.SelectedValue);
 
-      // Must run before Page.Validate so the password validators skip non-default logins;
-      // a default login turns them back on.
-      if (!isDefaultLoginType)
-      {
-        vld_passwordReq.Enabled = false;
-        vld_pwdConfirmReq.Enabled = false;
-        vld_pwdMatch.Enabled = false;
-      }
-      else
-      {
-        vld_passwordReq.Enabled = true;
-        vld_pwdConfirmReq.Enabled = true;
-        vld_pwdMatch.Enabled = true;
-      }
+      // Set on every submit, before Page.Validate, so the password validators check a default
+      // login only, whatever an earlier postback left them at.
+      vld_passwordReq.Enabled = isDefaultLoginType;
+      vld_pwdConfirmReq.Enabled = isDefaultLoginType;
+      vld_pwdMatch.Enabled = isDefaultLoginType;
 
       Page.Validate();
 
