@@ -22,7 +22,6 @@ namespace Flow
     /// </summary>
     public class GetAsRun_ashx : IHttpHandler
     {
-        private static readonly object asRunSerializerLock = new object();
         private static XmlSerializer asRunSerializer;
 
         public void ProcessRequest(HttpContext context)
@@ -214,13 +213,7 @@ namespace Flow
                     // default ArrayOfAsRunItem.
                     xmlOverrides.Add(typeof(List<AsRunItem>), asRunXmlAttributes);
 
-                    XmlSerializer serializer;
-                    lock (asRunSerializerLock)
-                    {
-                        if (asRunSerializer == null)
-                            asRunSerializer = new XmlSerializer(asRunItemsList.GetType(), xmlOverrides);
-                        serializer = asRunSerializer;
-                    }
+                    XmlSerializer serializer = asRunSerializer ?? (asRunSerializer = new XmlSerializer(asRunItemsList.GetType(), xmlOverrides));
 
                     using (XmlTextWriter writer = new XmlTextWriter(context.Response.OutputStream, System.Text.Encoding.UTF8))
                     {

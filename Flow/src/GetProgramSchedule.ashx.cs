@@ -21,7 +21,7 @@ namespace Flow
     {
         private static readonly Regex CallbackPattern = new Regex(@"^[A-Za-z_$][A-Za-z0-9_$]*(\.[A-Za-z_$][A-Za-z0-9_$]*)*$", RegexOptions.CultureInvariant);
 
-        private static XmlSerializer ProgramScheduleSerializer;
+        private static XmlSerializer programScheduleSerializer;
 
         private static bool IsValidCallback(string name)
         {
@@ -200,7 +200,7 @@ namespace Flow
 
 				before_BasicXmlOverrides.Add(typeof(List<ScheduleItem>), XmlBasicImplementation);
 
-				var XML_Serializer = ProgramScheduleSerializer ?? (ProgramScheduleSerializer = new XmlSerializer(programSchedule.GetType(), before_BasicXmlOverrides));
+				var XML_Serializer = programScheduleSerializer ?? (programScheduleSerializer = new XmlSerializer(programSchedule.GetType(), before_BasicXmlOverrides));
 
 				//The behavior of the serializer is changed by the overrides.
 				using (XmlTextWriter xmlWriter = new XmlTextWriter(context.Response.OutputStream, System.Text.Encoding.UTF8))
