@@ -110,8 +110,7 @@ namespace Flow.Common
         /// </summary>
         public static List<AuditResult> AddEntries(List<AuditItem> auditItems)
         {
-            // The list gets one entry per call, not one per item. It holds only the result of the
-            // last item, and it is empty if auditItems is empty.
+            // The list gets one entry per item, in order, and is empty if auditItems is empty.
             List<AuditResult> allResult = new List<AuditResult>();
             using (MySqlConnection conn = QuickDataHelper.GetMySqlServerDBConnection("FlowConnection"))
             {
@@ -175,10 +174,8 @@ namespace Flow.Common
                                 ErrorHelper.ReportError(ex, cmd.CommandText);
                                 result = new AuditResult(false, "Audit record was not saved. " + ex.Message);
                             }
+                            allResult.Add(result);
                         }
-                        // This runs once after the loop, so earlier item results are overwritten
-                        // and never returned.
-                        allResult.Add(result);
                         transaction.Commit();
                     }
                 }

@@ -28,6 +28,11 @@ namespace Flow.Tests.Admin
             string mark = Mark();
             new AuditHelper(AuditHelper.AuditClass.System, AuditHelper.AuditType.SYS, "sys " + mark);
             new AuditHelper(AuditHelper.AuditClass.General, AuditHelper.AuditType.DMN, "dmn " + mark);
+            // A batch answers for each of its items: a message too long for its column fails, the next is written.
+            var batch = AuditHelper.AddEntries(new List<AuditHelper.AuditItem> {
+                new AuditHelper.AuditItem(AuditHelper.AuditClass.System, AuditHelper.AuditType.SYS, new string('x', 70000), 1),
+                new AuditHelper.AuditItem(AuditHelper.AuditClass.System, AuditHelper.AuditType.SYS, "batch " + mark, 1) });
+            Assert.Equal(new[] { false, true }, batch.Select(r => r.Success));
             ErrorHelper.ReportError(new InvalidOperationException("boom"), "err " + mark);
             QuickDataHelper.SetDataRecord("INSERT INTO reports_asrun (ar_start, ar_end, ar_promoname) VALUES (NOW(), NOW(), @t);",
                 new Dictionary<string, object> { { "@t", "asrun " + mark } });
@@ -50,6 +55,7 @@ namespace Flow.Tests.Admin
             Assert.Contains("sys " + mark, rows("AUD:AUD"));
             Assert.Contains("dmn " + mark, rows("AUD:AUD"));
             Assert.Contains("sys " + mark, rows("AUD:SYS"));
+            Assert.Contains("batch " + mark, rows("AUD:SYS"));
             Assert.DoesNotContain("dmn " + mark, rows("AUD:SYS"));
             Assert.Contains("dmn " + mark, rows("AUD:DMN"));
             Assert.Contains("err " + mark, rows("ERR:ERR"));
