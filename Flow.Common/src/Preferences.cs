@@ -66,6 +66,9 @@ namespace Flow.Common
         {
             get
             {
+                // A group built here is whole once it is read, so only then is it shared through
+                // the cache: another request never adopts a list that is still being filled.
+                if (!CachePresent) HttpRuntime.Cache[cacheName] = prefsList;
                 return prefsList;
             }
         }
@@ -128,9 +131,6 @@ namespace Flow.Common
                                             minValueIn,
                                             maxValueIn,
                                             publishExternally));
-
-                // Repopulate the cache
-                HttpRuntime.Cache[cacheName] = prefsList;
             }
         }
 
@@ -158,9 +158,6 @@ namespace Flow.Common
                                             preferenceValueIn,
                                             preferenceDescriptionIn,
                                             publishExternally));
-
-                // Repopulate the cache
-                HttpRuntime.Cache[cacheName] = prefsList;
             }
         }
 
@@ -211,6 +208,7 @@ namespace Flow.Common
         // Get the value of a key based on its name
         public Object PreferenceKeyDefault(string keyNameIn)
         {
+            if (!CachePresent) HttpRuntime.Cache[cacheName] = prefsList;
             // Check that a key with that name exists in the collection
             if (!prefsList.Exists(p => p.Name == keyNameIn)) throw new PreferencesException(keyNameIn + " key does not exist in the " + groupName + " preferences key collection");
 
@@ -222,6 +220,7 @@ namespace Flow.Common
         // Get the db stored value of a key based on its name
         public Object PreferenceKey(string keyNameIn)
         {
+            if (!CachePresent) HttpRuntime.Cache[cacheName] = prefsList;
             // Check that a key with that name exists in the collection
             if (!prefsList.Exists(p => p.Name == keyNameIn)) throw new PreferencesException(keyNameIn + " key does not exist in the " + groupName + " preferences key collection");
 

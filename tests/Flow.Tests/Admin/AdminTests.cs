@@ -115,6 +115,21 @@ namespace Flow.Tests.Admin
             key.PrefValue = key.DefaultPrefValue;
             config.CommitKey(key);
             Assert.Equal(15, new TalmeviaPreferences(true).PreferenceKeyInt("ChannelStatusRefresh"));
+
+            // A second request that builds a group while the first still adds its keys reads them all.
+            Assert.Equal(2, new Racing(true).Inner);
+        }
+
+        private class Racing : ProductPreferences
+        {
+            public int Inner;
+
+            public Racing(bool first) : base("Racing", first)
+            {
+                AddPref("A", "A", 1, "a", false);
+                if (first) Inner = new Racing(false).PreferenceKeyInt("B");
+                AddPref("B", "B", 2, "b", false);
+            }
         }
 
         [Fact]
