@@ -88,8 +88,7 @@ namespace MineRia.Net
         #region connect and disconnect
 
         /// <summary>
-        /// After this the client is null and Connect always returns false, because Connect only
-        /// runs when the client is still set.
+        /// Closes and drops the socket; Connect makes a new one.
         /// </summary>
         public override void Disconnect(Boolean notify = true)
         {
@@ -116,48 +115,49 @@ namespace MineRia.Net
         {
             LastError = "";
 
-            // Connect needs an existing client, which it then replaces with one bound to the same
-            // local port as the remote one.
-            if (udpClient != null)
+            // Connect closes any earlier client and replaces it with a new one that has the
+            // timeouts, so a client also connects again after Disconnect.
+            try
             {
-                try
+                IPAddress ipAddress;
+                if (!IPAddress.TryParse(hostName, out ipAddress))
                 {
-                    IPAddress ipAddress;
-                    if (!IPAddress.TryParse(hostName, out ipAddress))
+                    IPHostEntry host = Dns.GetHostEntry(hostName);
+                    if (host != null)
                     {
-                        IPHostEntry host = Dns.GetHostEntry(hostName);
-                        if (host != null)
-                        {
-                            // Uses the first resolved address, which may be IPv6 even if the host
-                            // has IPv4 addresses too.
-                            ipAddress = host.AddressList[0];
-                        }
-                    }
-                    if (ipAddress != null)
-                    {
-                        endpoint = new IPEndPoint(ipAddress, port);
-                    }
-
-                    // The previous client is not closed before it is replaced, and the new one
-                    // does not get the timeouts.
-                    udpClient = new UDPClientImpl(port);
-                    // If resolving gave no address, the endpoint may be null or left from an
-                    // earlier call.
-                    udpClient.Connect(endpoint);
-
-                    if (udpClient.Connected)
-                    {
-                        Host = hostName;
-                        Port = port;
-
-                        return (true);
+                        // Uses the first resolved address, which may be IPv6 even if the host
+                        // has IPv4 addresses too.
+                        ipAddress = host.AddressList[0];
                     }
                 }
-                catch (Exception ex)
+                if (ipAddress != null)
                 {
-                    LastError = "Connect failed - " + ex.Message;
-                    return (false);
+                    endpoint = new IPEndPoint(ipAddress, port);
                 }
+
+                if (udpClient != null)
+                {
+                    udpClient.Close();
+                }
+                udpClient = new UDPClientImpl();
+                udpClient.SendTimeout = SendTimeout;
+                udpClient.ReceiveTimeout = ReceiveTimeout;
+                // If resolving gave no address, the endpoint may be null or left from an
+                // earlier call.
+                udpClient.Connect(endpoint);
+
+                if (udpClient.Connected)
+                {
+                    Host = hostName;
+                    Port = port;
+
+                    return (true);
+                }
+            }
+            catch (Exception ex)
+            {
+                LastError = "Connect failed - " + ex.Message;
+                return (false);
             }
 
             return (false);

@@ -178,6 +178,12 @@ namespace Flow.Tests.MineRia
                 Assert.True(client.Send(new byte[] { 4 }), client.LastError);
                 client.Disconnect();
                 Assert.False(client.IsConnected);
+
+                // After Disconnect it connects again, to a port that is in use on this machine.
+                Assert.True(client.Connect("127.0.0.1", ((IPEndPoint)receiver.Client.LocalEndPoint).Port), client.LastError);
+                Assert.True(client.Send(new byte[] { 5 }), client.LastError);
+                Assert.Equal(new byte[] { 5 }, receiver.Receive(ref from));
+                client.Dispose();
             }
         }
     }
