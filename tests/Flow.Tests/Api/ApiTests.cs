@@ -110,6 +110,7 @@ namespace Flow.Tests.Api
         [InlineData("reports/asrun/today/1day/json?callback=alert(1)", 400, "\"Invalid callback name\"")]
         [InlineData("reports/asrun/2030-03-10/1day/xml", 200, "<AsRunRecords />")]
         [InlineData("schedule/programs/Nowhere/today/1day/xml", 200, "<string>Error: Channel not found: Nowhere</string>")]
+        [InlineData("schedule/programs/Nowhere/today/1day/csv", 200, "Error\nChannel not found: Nowhere")]
         [InlineData("schedule/programs/all/today/1day/json?callback=alert(1)", 400, "\"Invalid callback name\"")]
         [InlineData("clients/bogus/json", 200, "\"An error occurred while accessing the data: Unknown client state: bogus\"")]
         [InlineData("clients/all/json?callback=a-b", 400, "\"Invalid callback name\"")]

@@ -42,6 +42,7 @@ namespace Flow.Tests.Api
                 DateTime day = new DateTime(2030, 3, 10), now = DateTime.Now;
                 Insert(item, "Morning " + Run, p, one, day.AddHours(9), day.AddHours(9.5), null, "R" + Run, 7);
                 Insert(item, "Nightly " + Run, p, one, day.AddHours(-28), day.AddHours(-27), "DTSTART:20300308T200000\r\nDTEND:20300308T210000\r\nRRULE:FREQ=DAILY;COUNT=5;INTERVAL=1", null, null);
+                Insert(item, "Orphan " + Run, int.MaxValue, one, day.AddHours(12), day.AddHours(12.5), null, null, null); // no such program
                 Insert(item, "Later " + Run, p, one, day.AddHours(57), day.AddHours(58), null, null, null);
                 Insert(item, "Elsewhere " + Run, p, two, day.AddHours(10), day.AddHours(11), null, null, null);
                 Insert(item, "Soon " + Run, p, next, now.AddHours(1), now.AddHours(1.5), null, null, null);
@@ -74,6 +75,7 @@ namespace Flow.Tests.Api
         {
             Assert.Contains("Morning " + Run, body);
             Assert.Contains("Nightly " + Run, body);
+            Assert.Contains("Orphan " + Run, body);
             Assert.DoesNotContain("Later " + Run, body);
             Assert.DoesNotContain("Elsewhere " + Run, body);
         }

@@ -356,6 +356,10 @@ namespace Flow.Blade.Schedule.Programs {
         if(addTimestamp) {
           response.Write(String.Format("Generated: {0:u}", DateTime.Now) + Environment.NewLine);
         }
+        if(isError) {
+          response.Write("Error" + Environment.NewLine + exception.Message + Environment.NewLine);
+          return;
+        }
 
         if(pv.CsvHeaders) {
           // The header column order must match the order of the value writes in the report loop
@@ -383,7 +387,9 @@ namespace Flow.Blade.Schedule.Programs {
             response.Write(csvWriter.PrepareCsvValue(item.IsLive, true));
             response.Write(csvWriter.PrepareCsvValue(item.Rating, true));
             response.Write(csvWriter.PrepareCsvValue(durationStr, true));
-            var tempProgram = programs[item.ResourceID];
+            // A program that is no longer stored leaves its four cells empty, as the other formats leave
+            // out its elements.
+            var tempProgram = programs[item.ResourceID] ?? new Program();
             response.Write(csvWriter.PrepareCsvValue(tempProgram.ShortName, true));
             response.Write(csvWriter.PrepareCsvValue(tempProgram.NameLine1, true));
             response.Write(csvWriter.PrepareCsvValue(tempProgram.NameLine2, true));
