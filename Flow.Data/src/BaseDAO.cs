@@ -42,8 +42,8 @@ namespace Flow.Data
         }
 
         /// <summary>
-        /// The userId argument is not passed on; every entry is written with user 0u, so both
-        /// overloads record the same thing.
+        /// The userId argument is not passed on: AddEntry records the session's user, the one every
+        /// caller passes, and 0u is the related record. Both overloads record the same thing.
         /// </summary>
         protected void AddAuditItem(int userId, AuditHelper.AuditType type, string message)
         {
