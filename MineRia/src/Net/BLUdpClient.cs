@@ -135,10 +135,7 @@ namespace MineRia.Net
                     endpoint = new IPEndPoint(ipAddress, port);
                 }
 
-                if (udpClient != null)
-                {
-                    udpClient.Close();
-                }
+                Disconnect(false);
                 udpClient = new UDPClientImpl();
                 udpClient.SendTimeout = SendTimeout;
                 udpClient.ReceiveTimeout = ReceiveTimeout;
